@@ -1,0 +1,8 @@
+using UnityEngine;
+public class GrowthbeatControler : MonoBehaviour {
+	void Start () {
+    }
+
+    void Update () {
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ReceiveButton : MonoBehaviour {
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}
