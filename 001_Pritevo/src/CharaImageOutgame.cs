@@ -2,11 +2,9 @@ using UnityEngine;
 using DG.Tweening;
 using System.Collections;
 using System.Linq;
-using Easing = DG.Tweening.Core.Easing;
 using Pritevo.Utility;
 using Pritevo.MasterDataManager;
 using Pritevo.Audio;
-using P31RestKit;
 
 public class CharaImageOutgame : TweeningObject
 {

@@ -7,7 +7,6 @@
  * throughout.
  */
 using UnityEngine;
-using ConnectServer;
 using Pritevo.Utility;
 using System.Collections;
 

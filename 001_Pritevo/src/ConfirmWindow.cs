@@ -2,8 +2,6 @@ using Pritevo;
 using Pritevo.MasterDataManager;
 using Pritevo.Audio;
 using Pritevo.Configurate;
-using Pritevo.Sequence;
-using Pritevo.Model;
 using System.Collections.Generic;
 using System.Collections;
 using System.Globalization;
@@ -561,7 +559,7 @@ public class ConfirmWindow : TweeningObject {
                 break;
             case Type.UseSupply:
                 destroy = false;
-                StartCoroutine(ExecuteFunctionAndDeleteWindow(gameManager.UseSupply(num, isForMastershipScroll: false)));
+                StartCoroutine(ExecuteFunctionAndDeleteWindow(gameManager.UseSupply(num, finalAskForRareItem: false)));
                 break;
 
             case Type.SendFriendRequest:
@@ -602,7 +600,7 @@ public class ConfirmWindow : TweeningObject {
 
             case Type.MastershipScroll:
                 destroy = false;
-                StartCoroutine(ExecuteFunctionAndDeleteWindow(gameManager.UseSupply(num, isForMastershipScroll: true)));
+                StartCoroutine(ExecuteFunctionAndDeleteWindow(gameManager.UseSupply(num, finalAskForRareItem: true)));
                 break;
 
             case Type.TermsOfUse:

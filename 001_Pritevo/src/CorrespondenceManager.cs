@@ -2042,6 +2042,8 @@ public class CorrespondenceManager : MonoBehaviour
       }
     }
 
+    public List<StoryEnable> StoryEnableList { get; private set; } = new List<StoryEnable> ();
+
     public IEnumerator GetScenarioStatus (Action<ScenarioStatus> callback)
     {
       GameManager.corresponding = true;
@@ -2057,6 +2059,7 @@ public class CorrespondenceManager : MonoBehaviour
         NotEditor.Debug.Log ("result -> " + errStr);
         var obj = JsonConvert.DeserializeObject<ScenarioStatus> (errStr);
         if (obj.err_no == 0) {
+          if (obj.story_enable != null) StoryEnableList = obj.story_enable;
           callback (obj);
         } else {
           NotEditor.Debug.Log ("error " + obj.err_no + " : " + obj.err_msg);

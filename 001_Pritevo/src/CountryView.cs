@@ -15,7 +15,6 @@ using Pritevo.Utility;
 using Pritevo.Audio;
 using Pritevo;
 using System.Linq;
-using Pritevo.Sound;
 using Pritevo.Outgame;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 

@@ -6,9 +6,6 @@
 using UnityEngine;
 
 using Pritevo;
-using Pritevo.Battle;
-using Pritevo.Replay;
-using Pritevo.Battle.StateMachine.SubState;
 
 public class Debug_addFriendly : MonoBehaviour
 {

@@ -694,7 +694,7 @@ public class DeckMenu : PageHundler
 				viewContainerForGeneral = (Instantiate(viewContainerPrefab) as GameObject).GetComponent<ViewContainer>();
 				GameManager.AdjustForUI(viewContainerForGeneral.transform, this.transform.GetChild(0), Vector3.down * 15);	// [NOTE]メッセージウィンドウ対策
 
-				TableItem.Type t = (curSub == Sub.GeneralSelect) ? TableItem.Type.Group_All_for_select : TableItem.Type.Group_All_view;
+				TableItem.Type t = (curSub == Sub.GeneralSelect) ? TableItem.Type.General_selectDeck : TableItem.Type.General_view;
 
 				if(isLargeView)
 				{

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GamePlayer.GameController;
 using Pritevo.Utility;
-using Pritevo.Networking;
 using Pritevo.Audio;
 
 /// <summary>

@@ -5,11 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CorrespondenceManager;
+using static CorrespondenceManager;
 using Pritevo.Audio;
 using Pritevo.MasterDataManager;
-using Pritevo.Models;
-using Pritevo.UI;
 using Pritevo.Utility;
 using UnityEngine;
 

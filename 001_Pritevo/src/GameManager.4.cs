@@ -3,16 +3,11 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AssemblyCSharp;
 using System.Text;
 using Pritevo.MasterDataManager;
 using Pritevo.Configurate;
 using Pritevo.Audio;
-using Pritevo.VoiceManager;
 using Pritevo.Utility;
-using Pritevo.Data.ResResource;
-using Pritevo.Network.Request.EnemyBattle;
-using Pritevo.Network.Response;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 
 

@@ -28,17 +28,17 @@ public partial class GameManager : MonoBehaviour {
 			// ●貴重な巻物使用時確認窓
 			window = Instantiate(windowPrefab);
 			window.Init(
-				wClickDestroy: 0,
-				wItemIndex: m_player.item_box.IndexOf(use_items[0]),
-				Message: "貴重な巻物を使用します。 \n本当によろしいですか？",
-				windowtype: ConfirmWindow.Type.MastershipScroll,
-				Title: "貴重な巻物を使用",
-				nMaxButtonNum: 0,
-				showConfirmOnly: true,
-				ButtonType: "",
-				OnYes: null,
-				OnNo: null,
-				OnButton: null
+				cost: 0,
+				num: m_player.item_box.IndexOf(use_items[0]),
+				text: "貴重な巻物を使用します。 \n本当によろしいですか？",
+				newType: ConfirmWindow.Type.MastershipScroll,
+				textOnTitle: "貴重な巻物を使用",
+				id: 0,
+				withDarkScreen: true,
+				param: "",
+				callback: null,
+				cancel_callback: null,
+				other_callback: null
 			);
 			yield break;
 		}
@@ -46,17 +46,17 @@ public partial class GameManager : MonoBehaviour {
 			// ●解呪の巻物使用時確認窓
 			window = Instantiate(windowPrefab);
 			window.Init(
-				wClickDestroy: 0,
-				wItemIndex: 0,
-				Message: "解呪画面に移動します。\nよろしいですか？",
-				windowtype: ConfirmWindow.Type.MoveToBreakCurseMenu,
-				Title: "解呪画面に移動",
-				nMaxButtonNum: 0,
-				showConfirmOnly: true,
-				ButtonType: "",
-				OnYes: null,
-				OnNo: null,
-				OnButton: null
+				cost: 0,
+				num: 0,
+				text: "解呪画面に移動します。\nよろしいですか？",
+				newType: ConfirmWindow.Type.MoveToBreakCurseMenu,
+				textOnTitle: "解呪画面に移動",
+				id: 0,
+				withDarkScreen: true,
+				param: "",
+				callback: null,
+				cancel_callback: null,
+				other_callback: null
 			);
 			yield break;
 		}

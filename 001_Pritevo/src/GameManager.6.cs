@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using Pritevo.Utility;
 using Pritevo.MasterDataManager;
-using Pritevo.ServerData;
 using System.Text;
 using System.Collections.Generic;
 using Pritevo.SceneParameter;

@@ -6,7 +6,6 @@ using UnityEngine;
 using Pritevo.Utility;
 using Pritevo.MasterDataManager;
 using Pritevo.Configurate;
-using Pritevo.Net;
 using Pritevo.Audio;
 
 public partial class GameManager : MonoBehaviour {
@@ -677,6 +676,7 @@ public partial class GameManager : MonoBehaviour {
 		QUEST,
 		COUNTRY,
 		OTHER,		//ちゃんとしたページでないとき利用（出力フォーマットの確認で利用）
+		NONE,
 	};
 
 }

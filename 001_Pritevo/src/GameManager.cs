@@ -8,7 +8,6 @@ using Pritevo.Configurate;
 using Pritevo.Utility;
 using Pritevo.Outgame;
 using Pritevo.MasterDataManager;
-using Pritevo.Util;
 using Store;	// v2.0
 using Debug = Pritevo.Utility.NotEditor.Debug;
 
@@ -676,7 +675,7 @@ public partial class GameManager : MonoBehaviour
 						ConfirmWindow.Type.LeadToOmikuji,
 						"「榛名のかけら」が足りません",
 						0,
-						onlyConfirm: true
+						withDarkScreen: true
 					);
 				}
 				else
@@ -688,7 +687,7 @@ public partial class GameManager : MonoBehaviour
 						message,
 						ConfirmWindow.Type.LeadToPurchase,
 						"「榛名のかけら」が足りません",
-						onlyConfirm: true
+						withDarkScreen: true
 					);
 
 				}

@@ -825,7 +825,7 @@ public class GeneralDetailWindow : TweeningObject
         }
 
         CorrespondenceManager.StUnitData unitData = new CorrespondenceManager.StUnitData();
-        unitData.unit_data = new List<General.UnitData>() { m_general.unit_data };
+        unitData.unit_data = new List<CorrespondenceManager.StUnit>() { m_general.unit_data };
         unitData.id = GameManager.m_player.data.id;
 
         List<General> generals = new List<General>() { m_general };

@@ -991,6 +991,7 @@ public class Item
 		Treasure,
 		Zeni,
 	}
+	public enum ItemId { Ebisu_Gold = 41, Ebisu_Silver = 42, }
 	#endregion // var
 	
 	

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Pritevo.Audio;
 using Pritevo.MasterDataManager;
-using Pritevo.UI;
 using Pritevo.Utility;
 using System;
 using System.Collections;
@@ -381,7 +380,7 @@ public class ItemDetailWindow : TweeningObject
 		this.bgSprites[2].SetActive(true);
 		this.infoSet.transform.localPosition = new Vector3(0f, 41f);
 		this.buttonSet.transform.localPosition = new Vector3(0f, -85.6f);
-		if (item.itemType == Item.ItemType.None)
+		if (item.itemType == Item.ItemType.Undefined)
 		{
 			return;
 		}
@@ -467,7 +466,7 @@ public class ItemDetailWindow : TweeningObject
 		this.bgSprites[2].SetActive(true);
 		this.infoSet.transform.localPosition = new Vector3(0f, 41f);
 		this.buttonSet.transform.localPosition = new Vector3(0f, -85.6f);
-		if (item.itemType == Item.ItemType.None)
+		if (item.itemType == Item.ItemType.Undefined)
 		{
 			return;
 		}

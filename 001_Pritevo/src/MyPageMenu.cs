@@ -6,7 +6,6 @@ using Pritevo.Audio;
 using Pritevo.Utility;
 using System.Linq;
 using System.Xml.Serialization;
-using Pritevo.UI;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 
 /// <summary>
@@ -116,7 +115,7 @@ public class MyPageMenu : PageHundler
 
 	protected override bool CheckDisplayFlag()
 	{
-		if(GameManager.cur_page == GameManager.PAGE.HOME)
+		if(GameManager.cur_page == GameManager.PAGE.MYPAGE)
 		{
             return true;
 		}
@@ -669,7 +668,7 @@ public class MyPageMenu : PageHundler
 			case "DetailFromMypage":
 				return Sub.Detail;
 			default:
-				if (GameManager.cur_page == GameManager.PAGE.HOME)
+				if (GameManager.cur_page == GameManager.PAGE.MYPAGE)
 					return Sub.Home;
 				return Sub.NotInMypage;
 		}

@@ -173,7 +173,7 @@ public class NewArmorExpression : MonoBehaviour {
 			
 			darkScreen.FadeOutAndIn(
 				() => { ShowItemDetail(); },
-				0.25f, 0.25f, retain: true
+				0.25f, 0.25f, deleteAtEnd: false
 			);
 		}
 	}

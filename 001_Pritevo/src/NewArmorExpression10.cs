@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Pritevo.Utility;
 using Pritevo.Audio;
-using P31RestKit;
-using DorroDor.frame;
 
 public class NewArmorExpression10 : MonoBehaviour
 {

@@ -3,15 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Pritevo.BattleLogDataManager;
 using Pritevo.MasterDataManager;
-using Pritevo.DeckDataManager;
 using Pritevo.Audio;
-using Pritevo.Debug;
-using Pritevo.Memory;
 using Pritevo.Utility;
-using Pritevo.RestAPI;
-using Pritevo.GameGlobalVariables;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 
 public class OtherMenu : PageHundler {

@@ -1552,7 +1552,7 @@ public class QuestMenu : PageHundler
         var contentsLabel = m_quest.hyourou.ToString() + "\n" + starBuilder.ToString() + "\n" + m_quest.weather;
 		var confirmLabel = "よろしいですか？";
 
-		confirm.GetComponent<ConfirmWindow>().InitYesNo(confirmLabel, CheckStaminaAndMoveToChooseHelper);
+		confirm.GetComponent<ConfirmWindow>().InitYesNo(confirmLabel, CheckStaminaAndMoveToChooseHelper, null);
 		confirm.transform.GetChild(2).transform.localPosition = new Vector3(0f, -19f, 0f);
 
 		UILabel lab = confirm.transform.GetChild(6).GetComponent<UILabel>();

@@ -3,13 +3,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using Pritevo.Audio;
 using Pritevo.Outgame;
 using Pritevo.MasterDataManager;
 using Pritevo.SceneParameter;
-using Pritevo.Tutorial;
 using Pritevo.Utility;
 
 public class ResultManager : MonoBehaviour {

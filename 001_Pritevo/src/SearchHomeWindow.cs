@@ -8,7 +8,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using PlayerOutgame;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 
 public class SearchHomeWindow : TweeningObject

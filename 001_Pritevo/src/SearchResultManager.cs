@@ -102,7 +102,7 @@ public class SearchResultManager : MonoBehaviour
 		GameManager.AdjustForUI(image.transform, window.transform.FindChild("ItemVisualPanel").transform, new Vector3(-100, 15), Vector3.one * 0.5f);
 
 		string title = "武将経験値獲得";
-		window.Init("", title, Wintype: ConfirmWindow.Type.OK);
+		window.Init("", ConfirmWindow.Type.OK, title);
 
 		string message = "[000000]経験値 " + m_info.exp.ToString() + "獲得";
 		if (diff >= 1)
@@ -132,7 +132,7 @@ public class SearchResultManager : MonoBehaviour
 		GameManager.AdjustForUI(window.transform, GameObject.Find("AnnounceLayer").transform, Vector3.zero);
 		string message = m_info.zeni + "銭を獲得した。";
 		string title = "銭獲得！";
-		window.Init("", title, Wintype: ConfirmWindow.Type.OK);
+		window.Init("", ConfirmWindow.Type.OK, title);
 
 		Transform textTransform = window.transform.FindChild("TextEx10_greco");
 		UILabel textLabel = textTransform.GetComponent<UILabel>();
@@ -175,7 +175,7 @@ public class SearchResultManager : MonoBehaviour
 
 			string title = "戦利品獲得！";
 			window.transform.GetChild(2).transform.localPosition = new Vector3(20, 15);
-			window.Init("", title, Wintype: ConfirmWindow.Type.OK);
+			window.Init("", ConfirmWindow.Type.OK, title);
 
 			Transform textTransform = window.transform.FindChild("TextEx11_greco");
 			UILabel textLabel = textTransform.GetComponent<UILabel>();
@@ -215,7 +215,7 @@ public class SearchResultManager : MonoBehaviour
 			string message = "秘境「" + questName + "」\nが出現しました。\n\n今すぐ探索しますか？";
 
 			string title = "秘境出現！";
-			window.InitYesNo("", MoveToUnexplored, null, title, Wintype: ConfirmWindow.Type.OK);
+			window.InitYesNo("", MoveToUnexplored, null, title, type: ConfirmWindow.Type.OK);
 
 			advanceFlag = true;
 

@@ -402,7 +402,7 @@ public class ShopMenu : PageHundler
 		string title = "所属国を決定";
 		int selectIndex = CountryView.countryIndexCenter;
 		int brandIndex = selectIndex + 1;
-		window.Init(0, brandIndex, message, ConfirmWindow.Type.NewCountry, title, SystemSE: false, Endflag: !GameObject.Find("DarkScreen(Clone)"));
+		window.Init(0, brandIndex, message, ConfirmWindow.Type.NewCountry, title, withDarkScreen: !GameObject.Find("DarkScreen(Clone)"));
 	}
 
 

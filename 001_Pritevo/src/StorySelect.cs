@@ -10,8 +10,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using Pritevo.MasterDataManager;
-using Pritevo.GameDefine;
-using Pritevo.UI;
 using System.Collections.Generic;
 using Pritevo.Audio;
 using Pritevo.Utility;

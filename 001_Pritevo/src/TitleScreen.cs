@@ -5,19 +5,10 @@ using System.Text;
 using UnityEngine;
 using DG.Tweening;
 using Pritevo.Utility;
-using Pritevo.UI;
 using Pritevo.Common;
 
-using Communication;
-using Communication.multi;
-using Communication.event0260;
-using Communication.activity;
-using Communication.actstamp;
-using Communication.matsuri;
-using Communication.mission;
 
 using MasterDataTable;
-using DataTable;
 using Pritevo.Configurate;
 using Debug = Pritevo.Utility.NotEditor.Debug;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using UniRx;
-using DataTable;
 using MasterDataTable;
 
 /// <summary>

@@ -6,7 +6,6 @@ using Pritevo.Utility;
 using Pritevo.Common;
 using Pritevo.SceneParameter;
 using Pritevo.MasterDataManager;
-using Pritevo.Debug;
 
 /// <summary>
 /// 武将合戦終了後のシーン処理
@@ -153,7 +152,7 @@ public class WarResultManager : MonoBehaviour
 		this.functions[6].iFun = AnnounceGetTitle;
 		this.functions[7].iFun = AnnounceAchievePoint;
 		this.tabBg = tabBg;
-		tabBg.transform.FindChild("TabView").GetComponent<TabView>().ExecuteNodeAction("WarResult", setNowLayout: true, returnSelfLayout: true);
+		tabBg.transform.FindChild("TabView").GetComponent<TabView>().ExecuteNodeAction("WarResult", forcefully: true);
 		backButton = GameObject.Find("TabBackButton");
 		backButton.SetActive(false);
 
@@ -223,7 +222,7 @@ public class WarResultManager : MonoBehaviour
 		string expNo = m_info.isWin ? "clap" : "abuse";
 		if (g != null)
 		{
-			charaImage.SetImage(g.unit_data.unit_id, g.name, expNo, isBack: true, priority: 30);
+			charaImage.SetImage(g.unit_data.unit_id, g.name, expNo, uiMode: true, depth: 30);
 			charaImage.MoveAndFit(0.5f);
 			string str = m_info.isWin ? g.GetSerifuString(General.SerifuType.clap) : g.GetSerifuString(General.SerifuType.abuse);
 			StartCoroutine(charaImage.SetSaying(str, 3.0f));
@@ -478,7 +477,7 @@ public class WarResultManager : MonoBehaviour
 	/// </summary>
 	private void BackToWarHome()
 	{
-		tabBg.transform.FindChild("TabView").GetComponent<TabView>().ExecuteNodeAction("War", setNowLayout: true, returnSelfLayout: true);
+		tabBg.transform.FindChild("TabView").GetComponent<TabView>().ExecuteNodeAction("War", forcefully: true);
 
 		backButton.SetActive(true);
 

@@ -7,7 +7,6 @@ using DG.Tweening;
 
 using Pritevo.Utility;
 using Pritevo.Configurate;
-using Pritevo.Debug;
 
 namespace Pritevo.Common
 {

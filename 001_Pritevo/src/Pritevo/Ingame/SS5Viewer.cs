@@ -5,10 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Pritevo.Utility;
 using Pritevo.MasterDataManager;
-using Pritevo.UserDataManager;
-using Pritevo.Network.Response;
 using DG.Tweening;
-using Pritevo.Network;
 
 namespace Pritevo.Ingame
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Parameter;
 using Pritevo.Utility;
 
 namespace Pritevo.Ingame

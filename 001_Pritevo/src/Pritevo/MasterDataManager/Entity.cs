@@ -200,6 +200,9 @@ namespace Pritevo.MasterDataManager
 		public int story_id;
 		public string geki_asset_name;
 		public string map_asset_name;
+		public int scenario_type;
+		public string sAccessCondition;
+		public string thum_asset_name;
 
 		public override string ToString()
 		{

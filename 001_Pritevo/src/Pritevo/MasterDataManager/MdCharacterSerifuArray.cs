@@ -4,7 +4,6 @@
  * assigned.
  */
 using System.Collections.Generic;
-using Pritevo.Modules;
 
 namespace Pritevo.MasterDataManager
 {

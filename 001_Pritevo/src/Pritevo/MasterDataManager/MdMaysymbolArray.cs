@@ -2,7 +2,6 @@
  * Wraps the map symbol rows loaded under the server key "mapsymbol" and looks one up by its id.
  */
 using System.Collections.Generic;
-using Pritevo.Modules;
 
 namespace Pritevo.MasterDataManager
 {

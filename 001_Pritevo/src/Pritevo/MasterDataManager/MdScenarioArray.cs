@@ -21,6 +21,7 @@ namespace Pritevo.MasterDataManager
 
     public List<MdScenario> data { get { return _data; } set { _data = value; } }
     public int count { get { return (_data != null) ? _data.Count : 0; } }
+    public List<MdScenario>.Enumerator GetEnumerator() { return _data.GetEnumerator(); }
     public MdScenario this[int i]
     {
       get

@@ -3,7 +3,6 @@
  * symbol.
  */
 using System.Collections.Generic;
-using Pritevo.Modules;
 
 namespace Pritevo.MasterDataManager
 {

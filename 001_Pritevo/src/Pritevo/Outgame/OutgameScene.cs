@@ -4,7 +4,6 @@ using Pritevo.Common;
 using Pritevo.Utility;
 using System.Collections.Generic;
 
-using NotEditor = Pritevo.Utility.NotEditor;
 
 namespace Pritevo.Outgame {
 	public class OutgameScene : SceneRoot {
