@@ -21,7 +21,8 @@ public class RalmerexView : ScrollView
 
 	protected override void CreateNodes()
 	{
-		ralmerexSet = GameManager.m_player.curRalmerexSet.FindAll(item => item != null);
+		List<Item> cur = GameManager.m_player.curRalmerexSet;
+		ralmerexSet = cur != null ? cur.FindAll(item => item != null) : new List<Item>();
 		numOfNode = ralmerexSet.Count;
 		base.CreateNodes();
 		UpdateLabels();

@@ -1,7 +1,8 @@
 /*
  * Base of the gauges (ExpGauge, StatusGauge). Awake takes the fill sprite from the first child
  * and the gauge's label from the second; the subclasses take further children themselves. Update
- * calls UpdateGauge, which the subclasses fill in; the base shows the fill as a percentage.
+ * calls UpdateGauge, which the subclasses fill in (the label's text is theirs); the base only
+ * keeps the label's alpha with the bar's, so a faded gauge fades whole.
  */
 using UnityEngine;
 
@@ -23,6 +24,6 @@ public class UIGauge : MonoBehaviour
 
 	protected virtual void UpdateGauge()
 	{
-		gaugeLabel.text = Mathf.FloorToInt(fillSprite.fillAmount * 100f) + "%";
+		gaugeLabel.alpha = fillSprite.alpha;
 	}
 }

@@ -10,6 +10,7 @@ public class UIButtonColor : UIWidgetContainer
 
 	public GameObject tweenTarget;
 	protected State mState = State.Normal;
+	bool mInit;
 
 	public State state
 	{
@@ -17,8 +18,13 @@ public class UIButtonColor : UIWidgetContainer
 		set { SetState(value); }
 	}
 
-	protected virtual void Awake()
+	protected virtual void Awake() { Init(); }
+
+	// The state is shown on this object unless another target is given.
+	protected void Init()
 	{
+		if (mInit) return;
+		mInit = true;
 		if (tweenTarget == null) tweenTarget = gameObject;
 	}
 
@@ -68,6 +74,7 @@ public class UIButton : UIButtonColor
 
 	void ApplySprite(string name)
 	{
+		Init();
 		if (string.IsNullOrEmpty(name) || tweenTarget == null) return;
 		UISprite sp = tweenTarget.GetComponent<UISprite>();
 		if (sp != null) sp.spriteName = name;

@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
 		readonly string m_Name;
 		internal Scene(string name) { m_Name = name; }
 		public string name { get { return m_Name ?? ""; } }
-		public bool IsValid() { return m_Name != null; }
 	}
 
 	public static class SceneManager
@@ -54,7 +53,6 @@ namespace UnityEngine.SceneManagement
 				if (!go.m_Destroyed && !go.m_DontDestroy && !go.m_IsTemplate && (object)go.transform.m_Parent == null)
 					EngineLoop.DestroyNow(go);
 			s_Active = sceneName;
-			Time.s_LevelLoadTime = Time.time;
 			Action build;
 			if (!s_Builders.TryGetValue(sceneName, out build)) { Debug.LogWarning("Scene '" + sceneName + "' is not registered: loaded empty."); return; }
 			try { build(); }

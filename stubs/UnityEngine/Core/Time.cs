@@ -8,11 +8,9 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; } = 1f / 30f;
 		public static float realtimeSinceStartup { get; internal set; }
-		public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		internal static float s_LevelLoadTime;
 
 		internal static void Advance(float dt)
 		{
@@ -26,7 +24,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			time = unscaledTime = realtimeSinceStartup = s_LevelLoadTime = 0f;
+			time = unscaledTime = realtimeSinceStartup = 0f;
 			deltaTime = unscaledDeltaTime = 1f / 30f;
 			frameCount = 0;
 			timeScale = 1f;

@@ -72,8 +72,6 @@ namespace UnityEngine
 			else rotation = QMath.Mul(q, rotation);
 		}
 
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-
 		// ---- hierarchy ----
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
 

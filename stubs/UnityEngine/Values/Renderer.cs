@@ -7,6 +7,8 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 
+		public string sortingLayerName { get; set; } = "Default";
+
 		// Like Unity's instance material: made on first use, one per renderer.
 		public Material material
 		{

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServerStub;
+using Pritevo.MasterDataManager;
+using Pritevo.Outgame;
+using Pritevo.SceneParameter;
+using UnityEngine;
+using Xunit;
+using EngineScenes = UnityEngine.SceneManagement.SceneManager;
+
+namespace Pritevo.Tests
+{
+	/// <summary>Jobs 17-21: from the quest choice into the battle scene, the battle, its result, the challenge mode and the war.</summary>
+	public class QuestAndBattleTests : OutgameTest
+	{
+		/// <summary>The home's scene root and what the start of a battle reads besides it (the mouse mask, the unit preview root).</summary>
+		OutgameScene OutgameRoot()
+		{
+			GameObject root = Obj("OutgameScene", null, typeof(OutgameScene));
+			Obj("DarkScreen", Obj("BG", root.transform).transform, typeof(SpriteRenderer));
+			Obj("UnitRoot", null);
+			Obj("DarkScreenLayer3", null);
+			Set(gm, "m_mask", Obj("Mask", null, typeof(BoxCollider)).GetComponent<BoxCollider>());
+			GameObject dark = Prefab(Obj("DarkScreen", null, typeof(UITexture)));
+			dark.AddComponent<DarkScreen>();
+			Set(gm, "darkScreenPrefab", dark.GetComponent<DarkScreen>());
+			RunUntil(() => !GameManager.corresponding);
+			return root.GetComponent<OutgameScene>();
+		}
+
+		[Fact]
+		public void Job17_QuestStart_HandsTheDeckAndHelperToTheBattleScene()
+		{
+			Home();
+			GameManager.mStoryMode = false;
+			GameManager.curQuestId = 1;
+			GameManager.selectedHelper = new CorrespondenceManager.StFriend { player_id = 99, leader_unit_id = 3 };
+			General leader = GameManager.m_player.decks[0].generals[0];
+			GameManager.m_player.curDeckIndex = 0;
+
+			OutgameRoot().gotoIngame();
+
+			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
+			Assert.Equal(1, arg.quest_id);
+			Assert.Equal(MasterData.quest.forQuestId(1).stage_id, arg.stage_id);
+			Assert.Equal(new[] { leader.unit_data.unit_id, 3 }, arg.character.Select(c => c.character_id));
+			Assert.True(arg.character[0].is_leader);
+			Assert.Equal(leader.weapon_id, arg.character[0].buki_id);
+			Assert.True(arg.character[1].is_helper);
+			Assert.Equal(GameManager.m_player.ralmerexPiece, arg.ralmerex_num);
+			RunUntil(() => EngineScenes.GetActiveScene().name == "IngameScene");
+			Assert.NotNull(GameObject.Find("IngameScene"));
+		}
+
+		[Fact]
+		public void Job18_Battle_SetsUpTheStageAndReportsTheWinBackToOutgame()
+		{
+			StartPlayer();
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3, mission_id1 = 1 };
+			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 1, buki_id = 1, bougu_id = 11, is_leader = true });
+			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
+			GameManager.curQuestId = 1;
+			EngineScenes.LoadScene("IngameScene");
+			foreach (string name in new[] { "PauseMenu", "ContinueMenu", "TsuushinErrorMenu", "MenuRoot", "SliderOfs", "GageOfsY", "UnitButtonRoot",
+				"View_SS5", "Tutorial", "MenuButton", "ChainAbleTime", "ChainPlateOfs", "BossTelopSkipOfs", "FlashRalmerexRoot", "GotoIngame" })
+				Obj(name, null);
+			Obj("ContinueRemainTimes", null, typeof(UILabel));
+			Obj("GameSpeed", null, typeof(UISlider));
+			foreach (string name in new[] { "Gage_Blue", "Gage_Red", "Gage_Base_Red" })
+				Obj(name, null, typeof(UISprite));
+			Obj("UnitRoot", null, typeof(Pritevo.Ingame.UnitManager));
+			Obj("PrefabManager", null, typeof(PrefabManager));
+			Pritevo.Ingame.IngameScene battle = GameObject.Find("IngameScene").GetComponent<Pritevo.Ingame.IngameScene>();
+			RunUntil(() => Get<bool>(battle, "isInit"), 60f);
+
+			battle.dbGotoOutgameWithWin();
+			SceneParameterArg_IngameToOutgame result = SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame;
+			Assert.True(result.is_clear);
+			Assert.Equal(1, result.quest_id);
+			Assert.Contains("\"is_clear\":true", FileController.Load<string>(GameManager.SD_SCENEPARAMETER_INGAME_TO_OUTGAME_DATA));
+			RunUntil(() => EngineScenes.GetActiveScene().name == "OutgameScene");
+		}
+
+		[Fact]
+		public void Job19_BattleResult_IsSentAndTheRewardsReachThePlayer()
+		{
+			int id = Home(beforeLogin: () =>
+			{
+				GameManager.mStoryMode = false;
+				GameManager.curQuestId = 1;
+				GameManager.selectedHelper = null;
+				SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1 };
+				outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, is_leader = true });
+				SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
+				SceneParameterArg_IngameToOutgame result = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 1, stage_id = 1, scorePoint = 1200 };
+				result.item_takarabako_id.Add(802);
+				result.item_senrihin_id.Add(1);
+				SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = result;
+				SceneParameter_SaveLoadArg.isReqSaveArg = true;
+				Obj("BGImageResult", null, typeof(SpriteRenderer));
+				GameObject gauge = Obj("ExpGauge", null);
+				gauge.SetActive(false);
+				Obj("Fill", gauge.transform, typeof(UISprite));
+				Obj("Percent", gauge.transform, typeof(UILabel));
+				Obj("Level", gauge.transform, typeof(UILabel));
+				gauge.AddComponent<ExpGauge>();
+				gauge.SetActive(true);
+			});
+			Player server = Server.GetPlayer(id);
+
+			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
+			Assert.Equal(MasterData.quest.forQuestId(1).exp, server.exp);
+			Assert.Equal(server.exp, GameManager.m_player.data.exp);
+			Assert.Equal(802, GameManager.m_player.treasure_box[0].treasureBoxGrade);
+			Assert.True(server.unit_data.Single(u => u.unit_id == 1).exp > 0);
+			Assert.Null(SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame);
+			Assert.False(string.IsNullOrEmpty(FileController.Load<string>(GameManager.SD_SCENEPARAMETER_SERERRESPONCE_SEQ_QUEST_CLEAR)));
+			Assert.Equal(GameManager.m_player.lv.ToString(), GameObject.Find("ExpGauge").transform.GetChild(2).GetComponent<UILabel>().text);
+		}
+
+		[Fact]
+		public void Job20_ChallengeMode_StartsTheChallengeBattleWithoutOwnWeaponsAndRanksTheScore()
+		{
+			int id = Home(arrange: p => p.challenge.score = 5000);
+			OutgameRoot();
+			GameObject menuObj = Obj("OtherMenu", null);
+			menuObj.SetActive(false);
+			OtherMenu menu = menuObj.AddComponent<OtherMenu>();
+			Set(menu, "window", WindowPrefab());
+			menu.m_quest = MasterData.quest.forQuestId(GameManager.m_player.data.challenge.id);
+			menuObj.SetActive(true);
+			Set(gm, "otherMenu", menu);
+			EngineLoop.Step();
+
+			menu.AskForStartChallengeMode();
+			RunUntil(() => ConfirmWindow.current != null);
+			ConfirmWindow.current.Accept();
+			RunUntil(() => EngineScenes.GetActiveScene().name == "IngameScene");
+			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
+			Assert.Equal(401, arg.quest_id);
+			Assert.True(arg.is_challenge);
+			Assert.All(arg.character, c => Assert.Equal(0, c.buki_id));
+			Assert.DoesNotContain(arg.character, c => c.is_helper);
+
+			OtherMenu.ranking.Clear();
+			menu.StartCoroutine("GetChallengeRanking");
+			RunUntil(() => OtherMenu.ranking.Any(r => r.id == id && r.score == 5000));
+		}
+
+		[Fact]
+		public void Job21_War_GoesIntoTheWarBattleWithTheDeck()
+		{
+			Home();
+			OutgameRoot();
+			GameManager.mStoryMode = false;
+			GameManager.selectedHelper = new CorrespondenceManager.StFriend { player_id = 99, leader_unit_id = 3 };
+
+			gm.StartCoroutine(gm.GotoIngameWar());
+			RunUntil(() => EngineScenes.GetActiveScene().name == "IngameScene");
+			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
+			Assert.Equal(0, arg.quest_id);
+			Assert.Equal(GameManager.m_player.decks[0].generalCount + 1, arg.character.Count);
+		}
+	}
+}
