@@ -40,7 +40,7 @@ namespace Pritevo.Host
 			GameObject prefab = new GameObject("SceneManager");
 			prefab.SetActive(false);
 			prefab.AddComponent<Config>().configObject_Release = config;
-			prefab.AddComponent<DebugLog>();
+			prefab.AddComponent<Pritevo.Common.DebugLog>();
 			prefab.AddComponent<Pritevo.Common.SceneManager>();
 			prefab.AddComponent<Store.StoreManager>();
 			prefab.AddComponent<GetPlayerID>();

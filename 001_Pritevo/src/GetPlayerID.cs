@@ -73,11 +73,14 @@ public class GetPlayerID : SingletonMonoBehaviour<GetPlayerID>
 		}
 		else
 		{
-			// 800 メンテナンス / 902 他の端末へ移行済み：id 0 のままタイトルで知らせる
+			// 902 他の端末へ移行済み：id 0 でタイトルが知らせる。800 メンテナンス：保存した id のまま（タイトルはメンテナンスを知らせる）
 			NotEditor.Debug.LogWarningFormat("GetPlayerID : err_no = {0} {1}", result.err_no, result.err_msg);
-			id = 0;
-			add = 0;
-			fake_id = 0;
+			if (result.err_no != 800)
+			{
+				id = 0;
+				add = 0;
+				fake_id = 0;
+			}
 		}
 
 		status = isNewPlayer ? kStatus.NewPlayer : kStatus.ExistPlayer;

@@ -27,7 +27,7 @@ namespace Pritevo.Tests
 			TestsA.RegisterDownloadUi();
 			TestsA.RegisterTitleUi();
 			GetPlayerID player = TestsA.Boot();
-			RunUntil(() => ActiveScene == "TitleScene" && GameObject.Find("TitleScene") != null, 60f);
+			RunUntil(() => ActiveScene == "TitleScene" && GameObject.Find("TitleScene") != null && GameObject.Find("TitleScene").GetComponent<Pritevo.Ingame.TitleScene>().isReady, 60f);
 			return player;
 		}
 

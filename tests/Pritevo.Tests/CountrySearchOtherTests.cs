@@ -23,6 +23,7 @@ namespace Pritevo.Tests
 			GameObject countryMenu = new GameObject("CountryMenu");
 			Child(countryMenu, "Root");
 			countryMenu.AddComponent<CountryMenu>();
+			EngineLoop.Step();
 			RunUntil(() => !CountryMenu.loadingCountryData);
 
 			// defection: two confirms, one piece, no country

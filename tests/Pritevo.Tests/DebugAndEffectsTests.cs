@@ -25,6 +25,7 @@ namespace Pritevo.Tests
 			Assert.True(log.openButton.activeSelf);
 
 			Debug.LogWarning("testsA-marker-41");
+			log.scrollPos = 1f;	// the console's scroll bar at its end (scrollMove), where the newest lines are
 			EngineLoop.RunFrames(1);
 			Assert.Contains("WRN:testsA-marker-41", log.uiLabel.text);
 			Assert.Contains("UID = " + id, log.uidText.GetComponent<UILabel>().text);

@@ -57,7 +57,7 @@ namespace Pritevo.Tests
 			try
 			{
 				TestsA.Relaunch(config, () => { TestsA.RegisterDownloadUi(); TestsA.RegisterTitleUi(); });
-				RunUntil(() => ActiveScene == "TitleScene" && GameObject.Find("TitleScene") != null, 60f);
+				RunUntil(() => ActiveScene == "TitleScene" && GameObject.Find("TitleScene") != null && GameObject.Find("TitleScene").GetComponent<Pritevo.Ingame.TitleScene>().isReady, 60f);
 
 				Assert.True(GameManager.maintenanceMode);
 				Assert.False(SingletonMonoBehaviourOf<DebugLog>().isErrorAndQuit);

@@ -16,6 +16,7 @@ namespace Pritevo.Tests
 			GameObject menu = new GameObject("CountryMenu");
 			Child(menu, "Root");
 			menu.AddComponent<CountryMenu>();
+			EngineLoop.Step();
 			RunUntil(() => !CountryMenu.loadingCountryData);
 
 			Assert.Contains("/rank/get_kokudaka_ranking", Server.RequestPaths);
@@ -45,8 +46,9 @@ namespace Pritevo.Tests
 			req.id = id;
 			req.kuni_id = 7;
 			bool done = false;
-			Run(cm, cm.GetKousekiRanking(req, res => { try { view.ReceiveResult_GetAchievementRanking(res); } finally { done = true; } }));
-			Assert.True(done);
+			// the reply fills the ranking, then the view hangs its (unbuilt) ranking list under the centre node
+			cm.StartCoroutine(cm.GetKousekiRanking(req, res => { try { view.ReceiveResult_GetAchievementRanking(res); } finally { done = true; } }));
+			RunUntil(() => done);
 
 			Assert.Equal(new[] { 1, 1, 3 }, CountryMenu.ranking.Take(3).Select(r => r.rank).ToArray());
 			Assert.All(CountryMenu.ranking, r => Assert.Equal(7, r.playerData.shozoku_koku));

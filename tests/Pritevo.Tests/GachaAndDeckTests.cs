@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameServerStub;
+using Pritevo.MasterDataManager;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -101,6 +102,45 @@ namespace Pritevo.Tests
 			gm.SetGeneralToDeck(second);
 			RunUntil(() => server.leader_unit_id == 2);
 			Assert.Equal(2, GameManager.m_player.data.leader_unit_id);
+		}
+
+		[Theory]
+		[InlineData(1, 4, true)]
+		[InlineData(1, 21, false)]
+		[InlineData(0, 21, true)]
+		public void DeckCost_AGeneralGoesInOnlyWhileTheDeckStaysWithinTheLevelsCost(int slot, int cost, bool placed)
+		{
+			Home(arrange: p => p.unit_data.Add(new Unit { id = 9100001, player_id = p.id, unit_id = 2, get_order = 2, butai_no = "00000", butai_slot = "00000" }));
+			Pritevo.MasterDataManager.MdCharacter chara = MasterData.character.data.Find(c => c.id == 2);
+			int before = chara.cost;
+			chara.cost = cost;
+			try
+			{
+				GameManager.m_player.curDeckIndex = 0;
+				GameManager.currentDeckSlotSelection = slot;
+				General candidate = GameManager.m_player.general_box.Find(g => g.unit_data.id == 9100001);
+				GameObject cell = Obj("TableItem", null, typeof(UIButton));
+				cell.SetActive(false);
+				foreach (string name in new[] { "SelectFrame", "StatusIcon", "Favorite", "Unable", "OptionSprite", "Check", "NewLabel", "Select" })
+					Obj(name, cell.transform, typeof(UISprite));
+				foreach (string name in new[] { "StatusLabel", "TeamLabel", "Number", "TimerLabel", "AdjustVal" })
+					Obj(name, cell.transform, typeof(UILabel));
+				TableItem item = cell.AddComponent<TableItem>();
+				Set(item, "window", WindowPrefab().GetComponent<ConfirmWindow>());
+				Set(item, "_general", candidate);
+				Set(item, "_index", GameManager.m_player.general_box.IndexOf(candidate));
+				Set(item, "m_type", TableItem.Type.General_selectDeck);
+				cell.SetActive(true);
+
+				item.Press();
+				EngineLoop.RunFrames(3);
+				Assert.Equal(placed, GameManager.m_player.decks[0].generals[slot] == candidate);
+				Assert.Equal(!placed, ConfirmWindow.current != null && ConfirmWindow.current.transform.GetChild(1).GetChild(0).GetComponent<UILabel>().text == "コストが足りません。");
+			}
+			finally
+			{
+				chara.cost = before;
+			}
 		}
 
 		[Fact]

@@ -64,6 +64,7 @@ namespace Pritevo.Tests
 			// the window's accept calls the home's GameManager (found by Awake only in a scene named Outgame*)
 			Set(windowPrefab.GetComponent<ConfirmWindow>(), "gameManager", gm);
 			cam.SetActive(true);
+			EngineLoop.Step();
 			GameManager.m_player = new PlayerOutgame();
 			Run(gm, (IEnumerator)Call(gm, "GetPlayerId", GetPlayerID.Instance.uuid));
 			Assert.Equal(id, GameManager.m_player.data.id);

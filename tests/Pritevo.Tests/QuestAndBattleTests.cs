@@ -53,9 +53,9 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Job18_Battle_SetsUpTheStageAndReportsTheWinBackToOutgame()
+		public void Job18_Battle_ContinuesForAPieceAndReportsTheWinBackToOutgame()
 		{
-			StartPlayer();
+			int id = StartPlayer().id;
 			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3, mission_id1 = 1 };
 			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 1, buki_id = 1, bougu_id = 11, is_leader = true });
 			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
@@ -68,10 +68,20 @@ namespace Pritevo.Tests
 			Obj("GameSpeed", null, typeof(UISlider));
 			foreach (string name in new[] { "Gage_Blue", "Gage_Red", "Gage_Base_Red" })
 				Obj(name, null, typeof(UISprite));
-			Obj("UnitRoot", null, typeof(Pritevo.Ingame.UnitManager));
 			Obj("PrefabManager", null, typeof(PrefabManager));
-			Pritevo.Ingame.IngameScene battle = GameObject.Find("IngameScene").GetComponent<Pritevo.Ingame.IngameScene>();
+			Obj("UnitRoot", null, typeof(Pritevo.Ingame.UnitManager));
+			GameObject root = GameObject.Find("IngameScene");
+			root.GetComponent<Pritevo.Ingame.ChainNum>().prefab = Prefab(Obj("ChainNumber", null));
+			Pritevo.Ingame.IngameScene battle = root.GetComponent<Pritevo.Ingame.IngameScene>();
 			RunUntil(() => Get<bool>(battle, "isInit"), 60f);
+
+			Assert.True(battle.continueMenu());
+			RunUntil(() => GameObject.Find("ContinueRemainTimes").GetComponent<UILabel>().text == "10");
+			System.Threading.Thread.Sleep(300);
+			EngineLoop.RunFrames(5);
+			battle.continueMenuYes();
+			RunUntil(() => Server.GetPlayer(id).Pieces == 9);
+			RunUntil(() => outArg.ralmerex_num == 2);
 
 			battle.dbGotoOutgameWithWin();
 			SceneParameterArg_IngameToOutgame result = SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame;
@@ -119,7 +129,7 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Job20_ChallengeMode_StartsTheChallengeBattleWithoutOwnWeaponsAndRanksTheScore()
+		public void Job20_ChallengeMode_RanksTheScoreAndStartsTheChallengeBattleWithoutOwnWeapons()
 		{
 			int id = Home(arrange: p => p.challenge.score = 5000);
 			OutgameRoot();
@@ -132,6 +142,10 @@ namespace Pritevo.Tests
 			Set(gm, "otherMenu", menu);
 			EngineLoop.Step();
 
+			OtherMenu.ranking.Clear();
+			menu.StartCoroutine("GetChallengeRanking");
+			RunUntil(() => OtherMenu.ranking.Any(r => r.id == id && r.score == 5000));
+
 			menu.AskForStartChallengeMode();
 			RunUntil(() => ConfirmWindow.current != null);
 			ConfirmWindow.current.Accept();
@@ -141,10 +155,6 @@ namespace Pritevo.Tests
 			Assert.True(arg.is_challenge);
 			Assert.All(arg.character, c => Assert.Equal(0, c.buki_id));
 			Assert.DoesNotContain(arg.character, c => c.is_helper);
-
-			OtherMenu.ranking.Clear();
-			menu.StartCoroutine("GetChallengeRanking");
-			RunUntil(() => OtherMenu.ranking.Any(r => r.id == id && r.score == 5000));
 		}
 
 		[Fact]

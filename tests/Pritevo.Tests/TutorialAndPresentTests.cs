@@ -40,6 +40,24 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
+		public void TutorialGacha_TakesFivePiecesAndShowsTheStarterWithoutAServerDraw()
+		{
+			int id = Home();
+			FileController.Save<bool>(GameManager.SD_TUTORIAL_COMPLETE, false);
+			GameObject menu = Obj("GachaMenu", null);
+			menu.SetActive(false);
+			Set(gm, "gachaMenu", menu.AddComponent<GachaMenu>());
+			int draws = Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item");
+
+			gm.TryGacha(new CorrespondenceManager.StGacha { id = 1, need_qty = 5 });
+			EngineLoop.RunFrames(10);
+			Assert.Equal(5, GameManager.m_player.ralmerexPieceFree);
+			Assert.Single(GameManager.m_player.general_box);
+			Assert.Equal(draws, Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item"));
+			Assert.Equal(10, Server.GetPlayer(id).ralmerex_free);
+		}
+
+		[Fact]
 		public void TutorialBattle_FieldsQuest602sTestTeamInsteadOfTheDeck()
 		{
 			StartPlayer();

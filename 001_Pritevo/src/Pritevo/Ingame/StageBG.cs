@@ -141,7 +141,7 @@ namespace Pritevo.Ingame
 
 	        if (dbKillUnit != 0)
 		    {
-		       foreach (var u in UnitManager.Instance.EnumAllUnit())
+		       foreach (UnitOne u in UnitManager.Instance.EnumAllUnit())
 		       {
 		           if (u.character_id == dbKillUnit)
 		           {
