@@ -523,7 +523,7 @@ public partial class GameManager : MonoBehaviour
      * 前の送信が返ってきてから次を送る */
     IEnumerator PurchaseRestoreAsync(List<StorePurchase> purchaseList)
     {
-        foreach (StorePurchase purchase in purchaseList)
+        foreach (StorePurchase purchase in purchaseList.ToArray())
         {
             // 順に送る
             Debug.LogWarningFormat("課金処理: {0}",

@@ -161,7 +161,7 @@ namespace GameServerStub
 			On("/player/set_player_name", c =>
 			{
 				string name = (c.Str("name") ?? "").Trim();
-				if (name.Length == 0 || name.Length > 12) return Fail(902, "名前が正しくありません。");
+				if (name.Length == 0 || name.Length > 15) return Fail(902, "名前が正しくありません。");  // the client allows 15
 				c.P.name = name;
 				return new { };
 			});
@@ -271,9 +271,12 @@ namespace GameServerStub
 				bool power = c.Int("target") == 1;
 				int lv = Math.Max(1, power ? u.power_attack_lv : u.deathblow_lv);
 				var extra = new { u.power_attack_lv, u.deathblow_lv, c.P.tokusei_point };
-				if (lv >= 5) return Fail(978, "これ以上上げられません。", extra);
-				if (c.P.tokusei_point < lv) return Fail(904, "特性ポイントが足りません。", extra);
-				c.P.tokusei_point -= lv;
+				// the cost is the skill row's lvup_exp (the one the client shows); 0 there is the top level
+				var chara = Row("character", u.unit_id);
+				int cost = Int(Row("skill", Int(chara, power ? "skill_id" : "sp_skill_id") + lv - 1), "lvup_exp");
+				if (cost <= 0) return Fail(978, "これ以上上げられません。", extra);
+				if (c.P.tokusei_point < cost) return Fail(904, "特性ポイントが足りません。", extra);
+				c.P.tokusei_point -= cost;
 				if (power) u.power_attack_lv = lv + 1; else u.deathblow_lv = lv + 1;
 				return new { u.power_attack_lv, u.deathblow_lv, c.P.tokusei_point };
 			});

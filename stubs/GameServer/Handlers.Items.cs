@@ -37,7 +37,8 @@ namespace GameServerStub
 			On("/item/sell_item", c =>
 			{
 				var items = TakeItems(c);
-				int gain = items.Sum(i => Int(Row("item", i.item_id), "price") * Math.Max(1, i.item_num));
+				// an unappraised item fetches a tenth of its price, as the client's confirm shows
+				int gain = items.Sum(i => Int(Row("item", i.item_id), "price") / (i.is_unknown == "1" ? 10 : 1) * Math.Max(1, i.item_num));
 				c.P.zeni += gain;
 				return new { zeni = gain };
 			}, kCheck: 1);

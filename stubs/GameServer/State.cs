@@ -350,7 +350,8 @@ namespace GameServerStub
 		Unit NewUnit(Player p, int charaId, out OwnItem weapon, out OwnItem armor)
 		{
 			var md = Row("character", charaId);
-			var u = new Unit { id = nextUnit++, player_id = p.id, unit_id = charaId, get_order = p.unit_data.Count + 1 };
+			// special skills start at level 1 (the client reads skill_id + lv - 1)
+			var u = new Unit { id = nextUnit++, player_id = p.id, unit_id = charaId, get_order = p.unit_data.Count + 1, power_attack_lv = 1, deathblow_lv = 1 };
 			weapon = Int(md, "default_buki_id") > 0 ? NewItem(p, Int(md, "default_buki_id"), 1, true) : null;
 			armor = Int(md, "default_bougu_id") > 0 ? NewItem(p, Int(md, "default_bougu_id"), 1, true) : null;
 			u.weapon_own_item_id = weapon?.id ?? 0;

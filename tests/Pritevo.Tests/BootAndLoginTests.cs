@@ -214,8 +214,8 @@ namespace Pritevo.Tests
 			var present = Server.GetPlayer(id).ItemById(bonus.item_data.id);
 			Assert.NotNull(present);
 			Assert.Equal(present.item_id, bonus.item_data.item_id);
-			string name = MasterData.item.data.Find(m => m.id == present.item_id).name;
-			Assert.Contains(name, ConfirmWindow.current.transform.GetChild(12).GetComponent<UILabel>().text);
+			string shown = present.item_id == -1 ? present.item_num + "銭" : "「" + MasterData.item.data.Find(m => m.id == present.item_id).name + "」x" + present.item_num;
+			Assert.Equal(shown, ConfirmWindow.current.transform.GetChild(12).GetComponent<UILabel>().text);
 			Assert.False(GameManager.needVersionUp);
 		}
 
@@ -280,12 +280,15 @@ namespace Pritevo.Tests
 			banner.StayTime = 0.5f;
 
 			RunUntil(() => bannerBase.transform.childCount > 0, 10f);
+			EngineLoop.RunFrames(15);
+
 			int shown = bannerBase.transform.childCount;
-			Assert.True(Server.RequestPaths.Contains("/home/get_banner"));
-			Assert.NotNull(bannerBase.transform.GetChild(0).GetComponent<UITexture>().mainTexture);
+			Assert.Contains("/home/get_banner", Server.RequestPaths);
+			for (int i = 0; i < shown; i++) Assert.NotNull(bannerBase.transform.GetChild(i).GetComponent<UITexture>().mainTexture);
 			float start = bannerBase.transform.GetChild(0).localPosition.x;
 			EngineLoop.RunFrames(60);
-			Assert.True(shown == 1 ? bannerBase.transform.localPosition.x < 0 : bannerBase.transform.GetChild(0).localPosition.x != start);
+			// several banners page through one by one; a single one scrolls out with its base
+			Assert.True(shown > 1 ? bannerBase.transform.GetChild(0).localPosition.x < start : bannerBase.transform.localPosition.x < 0);
 		}
 	}
 }

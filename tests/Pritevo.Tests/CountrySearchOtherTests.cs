@@ -28,9 +28,9 @@ namespace Pritevo.Tests
 
 			// defection: two confirms, one piece, no country
 			gm.AskWithWindow(ConfirmWindow.Type.Defection);
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => WindowText() != null && WindowText().Contains("功績ポイント"));
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => me.data.shozoku_koku == 0);
 			Assert.Equal(pieces - 1, me.ralmerexPiece);
 
@@ -46,7 +46,7 @@ namespace Pritevo.Tests
 			new GameObject("DefectionWindow").AddComponent<DefectionWindow>().Press();
 			string name = CountryMenu.countries[2].countryName;
 			Assert.Contains("所属国を「" + name + "」にします。", WindowText());
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => WindowText() == "所属国を「" + name + "」にしました");
 
 			Assert.Equal(3, me.data.shozoku_koku);
@@ -64,8 +64,9 @@ namespace Pritevo.Tests
 			General general = me.general_box[0];
 			int tickets = me.data.sousaku_ticket, zeni = me.data.zeni, exp = general.unit_data.exp;
 			MdSousaku area = MasterData.sousaku.data.First(s => s.kuni_id == 1 && s.need_lv == 1);
+			SearchMenuObject();
 
-			StartAndWait(gm, gm.StartSearch(0, 1), () => me.searchInfoList.Count == 1);
+			StartAndWait(gm, gm.StartSearch(0, 1), () => me.searchInfoList.Count == 1 && !(bool)Get(gm, "isSearch"));
 			Assert.Equal(tickets - 1, me.data.sousaku_ticket);
 			Assert.Single(Server.GetPlayer(id).searches);
 
@@ -94,7 +95,8 @@ namespace Pritevo.Tests
 		{
 			PlayerOutgame me = Login(p => p.shozoku_koku = 1);
 			General general = me.general_box[0];
-			StartAndWait(gm, gm.StartSearch(0, 1), () => me.searchInfoList.Count == 1);
+			SearchMenuObject();
+			StartAndWait(gm, gm.StartSearch(0, 1), () => me.searchInfoList.Count == 1 && !(bool)Get(gm, "isSearch"));
 			int zeni = me.data.zeni;
 			Run(gm, gm.ReceiveSearchResult(general));
 			Assert.Single(me.searchInfoList);
@@ -118,8 +120,8 @@ namespace Pritevo.Tests
 			Assert.True(((GameObject)Get(chara, "loveEffect")).activeSelf);
 			MdOnedari onedari = CharaImageOutgame.m_onedari.NextOnedari();
 			Call(chara, "ShowConfirmOnedari");
-			Assert.Contains("おねだり", ((UILabel)Get(ConfirmWindow.current, "titleLabel")).text);
-			ConfirmWindow.current.Accept();
+			Assert.Contains("おねだり", ((UILabel)Get(OpenWindow(), "titleLabel")).text);
+			Accept();
 			RunUntil(() => me.data.ralmerex_free != free);
 
 			Assert.Equal(free + onedari.reward_num, me.data.ralmerex_free);
@@ -138,7 +140,7 @@ namespace Pritevo.Tests
 			Assert.False(Config.Instance.configObject.is_ios_omikuji);
 			Run(gm, gm.ExtendUnitSlot(1));
 			Assert.Contains("購入画面へ進みます", WindowText());
-			Assert.Equal(ConfirmWindow.Type.LeadToPurchase, Get(ConfirmWindow.current, "type"));
+			Assert.Equal(ConfirmWindow.Type.LeadToPurchase, Get(OpenWindow(), "type"));
 		}
 
 		// StartOmikuji as far as the code runs without its sheet: the draw is asked and its answer kept; a second draw
@@ -165,22 +167,33 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Job37_OtherMenu_NameSerialCodeAndInquiryMail()
+		public void Job37_OtherMenu_NameSerialCodePurchaseInfoAndInquiryMail()
 		{
-			PlayerOutgame me = Login();
-			Assert.True(EnterName("新しい名前"));
+			PlayerOutgame me = Login(p => p.ralmerex_pay = 4);
+			TabNode node = OtherMenuNode();
+
+			Assert.True(EnterName(node, "新しい名前"));
 			Assert.Equal("新しい名前", me.data.name);
 
-			Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
-			Assert.StartsWith("シリアルコードが認証されました", WindowText());
+			node.DisplaySerialCode();
+			OpenWindow().InputField.transform.GetChild(0).GetComponent<UILabel>().text = "PRITEVO-GIFT";
+			Accept();
+			RunUntil(() => WindowText() != null && WindowText().StartsWith("シリアルコードが認証されました"));
 			Item present = me.present_box.Last();
 			Assert.Equal(35, present.item_data.item_id);
 			Assert.Contains(Server.GetPlayer(id).item_data, i => i.id == present.item_data.id && i.item_id == 35);
 
+			node.DisplayPurchaseHistory();
+			Assert.Contains("購入分：4個\n無料配布分：10個", WindowText());
+
 			List<string> logs = new List<string>();
 			Application.LogCallback keep = (text, trace, type) => logs.Add(text);
 			Application.logMessageReceived += keep;
-			try { gm.OpenMailer(); }
+			try
+			{
+				node.OpenMailer();
+				Accept();
+			}
 			finally { Application.logMessageReceived -= keep; }
 			Assert.Contains(logs, l => l.Contains("mailto:support@mailer.example") && l.Contains(Uri.EscapeDataString("[ID:" + GameManager.fake_id + "]")));
 		}
@@ -198,32 +211,61 @@ namespace Pritevo.Tests
 			Assert.Equal(items, Server.GetPlayer(id).item_data.Count);
 		}
 
-		// The name rule of the input window: up to 15 characters, not only blanks.
+		// The name rule of the input window (its field holds at most 15 characters): 15 are taken, blanks only are not.
 		[Theory]
 		[InlineData("あいうえおかきくけこさしすせそ", true)]
-		[InlineData("あいうえおかきくけこさしすせそた", false)]
 		[InlineData("　 　", false)]
 		public void Job37_OtherMenu_NameRule(string name, bool accepted)
 		{
 			PlayerOutgame me = Login();
 			string before = Server.GetPlayer(id).name;
-			Assert.Equal(accepted, EnterName(name));
+			Assert.Equal(accepted, EnterName(OtherMenuNode(), name));
 			Assert.Equal(accepted ? name : before, Server.GetPlayer(id).name);
 			Assert.Equal(accepted ? name : before, me.data.name);
 		}
 
-		/// <summary>The name-change window: types the name and accepts; true when the name was sent.</summary>
-		bool EnterName(string name)
+		/// <summary>A node of the other menu's tab (its window prefab set; its own UI is not needed by the displays).</summary>
+		TabNode OtherMenuNode()
 		{
-			ConfirmWindow window = UnityEngine.Object.Instantiate(windowPrefab).GetComponent<ConfirmWindow>();
-			window.Init(0, 0, "変更する新しい名前を入力してください。", ConfirmWindow.Type.InputPlayerName, "名前変更");
-			window.InputField.GetComponent<UIInput>().value = name;
+			GameObject go = new GameObject("OtherNode");
+			go.SetActive(false);
+			TabNode node = go.AddComponent<TabNode>();
+			Set(node, "window", windowPrefab.GetComponent<ConfirmWindow>());
+			return node;
+		}
+
+		/// <summary>The name-change window of the node: types the name and accepts; true when the name was sent.</summary>
+		bool EnterName(TabNode node, string name)
+		{
+			node.DisplayNameChange();
+			OpenWindow().InputField.GetComponent<UIInput>().value = name;
 			EngineLoop.Step();
 			int calls = ServerCalls("/player/set_player_name");
-			window.Accept();
+			Accept();
 			if (WindowText() != null && WindowText().StartsWith("名前は全角15文字以内")) return false;
 			RunUntil(() => GameManager.m_player.data.name == name);
 			return ServerCalls("/player/set_player_name") > calls;
+		}
+
+		/// <summary>The search page with what its start expression touches: the detail window it closes, the status and page panels it slides away, its dark screen and effect.</summary>
+		void SearchMenuObject()
+		{
+			GameObject go = new GameObject("SearchMenu");
+			Child(go, "Root");
+			SearchMenu menu = go.AddComponent<SearchMenu>();
+			GameObject detail = new GameObject("GeneralDetailWindow");
+			detail.SetActive(false);
+			Set(menu, "generalDetailWindow", detail.AddComponent<GeneralDetailWindow>());
+			new GameObject("PlayerStatusWindow").AddComponent<PlayerStatusWindow>();
+			GameObject page = new GameObject("PageInfo");
+			Child(page, "Title").AddComponent<UILabel>();
+			Child(Child(page, "Help"), "Label").AddComponent<UILabel>();
+			page.AddComponent<PageInfo>();
+			new GameObject("SS5_View");
+			Set(menu, "darkScreenPrefab", darkScreenPrefab);
+			Set(menu, "darkScreenLayer", GameObject.Find("DarkScreenLayer").transform);
+			Set(menu, "effect_searchStartPrefab", Prefab("test/SearchStart"));
+			Set(gm, "searchMenu", menu);
 		}
 
 		/// <summary>The home character: its label, image base, speech, button, rarity grid and love meter (text, effect).</summary>

@@ -36,6 +36,26 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
+		public void Job41_DebugFunctions_FiveGeneralsAndGoldForTheTester()
+		{
+			int id = TestsA.Boot().id;
+			FileController.Save(GameManager.SD_TUTORIAL_COMPLETE, true);
+			TestsA.Relaunch(config, TestsA.RegisterOutgameUi);
+			UnityEngine.SceneManagement.SceneManager.LoadScene("OutgameScene");
+			RunUntil(() => GameManager.m_player != null && GameManager.m_player.data != null && GameManager.m_player.data.id == id && !GameManager.corresponding);
+			int zeni = GameManager.m_player.data.zeni;
+			TabNode node = new GameObject("DebFiveGeneral").AddComponent<TabNode>();
+
+			node.DebFiveGeneral();
+			node.GetGold();
+			RunUntil(() => GameManager.m_player.general_box.Count == 5 && !GameManager.corresponding);
+
+			Assert.Equal(5, Server.GetPlayer(id).unit_data.Count);
+			Assert.Contains("/home/add_player_unit", Server.RequestPaths);
+			Assert.Equal(zeni + 100000, GameManager.m_player.data.zeni);
+		}
+
+		[Fact]
 		public void Job41_ViewerBuild_BootsIntoTheSS5Viewer()
 		{
 			config.is_viewer = true;

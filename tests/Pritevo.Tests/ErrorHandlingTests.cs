@@ -74,6 +74,22 @@ namespace Pritevo.Tests
 			}
 		}
 
+		[Fact]
+		public void Job40_NoServerAtBoot_SystemErrorDialogThenQuit()
+		{
+			config.url_root = "http://127.0.0.1:1/";
+			TestsA.RegisterDownloadUi();
+			UnityEngine.SceneManagement.SceneManager.LoadScene("BootScene");
+			UILabel message = null;
+			RunUntil(() => (message = GameObject.Find("DownloadSceneBeta/ErrorDialog/Msg")?.GetComponent<UILabel>()) != null && message.text.Contains("999"), 30f);
+
+			Assert.StartsWith("[000000]999 : 通信エラーです。", message.text);
+			Assert.Equal(GetPlayerID.kStatus.NONE, GetPlayerID.Instance.status);
+			Assert.False(Application.isQuitRequested);
+			GameObject.Find("DownloadSceneBeta").GetComponent<DownloadSceneBeta>().btnOK();
+			RunUntil(() => Application.isQuitRequested);
+		}
+
 		static T SingletonMonoBehaviourOf<T>() where T : MonoBehaviour
 		{
 			return Pritevo.Utility.SingletonMonoBehaviour<T>.Instance;
@@ -127,11 +143,13 @@ namespace Pritevo.Tests
 		}
 
 		[Theory]
-		[InlineData(500, "Internal Server Error", 200, "{\"err_no\":0,\"err_msg\":\"\",\"appli_version\":\"1.0.0\"}", 2, true, 0)]
-		[InlineData(500, "Internal Server Error", 503, "Service Unavailable", 2, false, 999)]
-		[InlineData(200, "{\"err_no\":800,\"err_msg\":\"メンテナンス中\",\"appli_version\":\"\"}", 200, "", 1, true, 800)]
-		public void SendUrlWithRetry_TriesTwiceWithAPause_AndRegistersFailuresAndErrorCodes(int status1, string body1, int status2, string body2, int attempts, bool answered, int registered)
+		[InlineData(500, "Internal Server Error", 200, "{\"err_no\":0,\"err_msg\":\"\",\"appli_version\":\"1.0.0\"}", false, 2, true, 0)]
+		[InlineData(500, "Internal Server Error", 503, "Service Unavailable", false, 2, false, 999)]
+		[InlineData(200, "{\"err_no\":800,\"err_msg\":\"メンテナンス中\",\"appli_version\":\"\"}", 200, "", false, 1, true, 800)]
+		[InlineData(200, "{\"err_no\":800,\"err_msg\":\"メンテナンス中\",\"appli_version\":\"\"}", 200, "", true, 1, true, 0)]
+		public void SendUrlWithRetry_TriesTwiceWithAPause_AndRegistersFailuresAndErrorCodes(int status1, string body1, int status2, string body2, bool bundlesDone, int attempts, bool answered, int registered)
 		{
+			FileController.Save("abLoadComplete0630___", bundlesDone);
 			GameManager gm = Singletons();
 			string url = TestsA.Serve((status1, body1), (status2, body2));
 			config.url_root = url;

@@ -12,7 +12,7 @@ namespace Pritevo.Tests
 		[Fact]
 		public void Job22_Rankings_CountryMenuStartLoadsCropRankingInCountryOrder()
 		{
-			Login(p => { p.shozoku_koku = 5; p.kouseki_point = 50000000; });
+			Login(p => { p.shozoku_koku = 5; p.kouseki_point = 500000000; });
 			GameObject menu = new GameObject("CountryMenu");
 			Child(menu, "Root");
 			menu.AddComponent<CountryMenu>();
@@ -23,7 +23,7 @@ namespace Pritevo.Tests
 			Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, CountryMenu.countries.Select(c => c.id).ToArray());
 			Country mine = CountryMenu.countries[4];
 			Assert.Equal(1, mine.cropRanking);
-			Assert.True(mine.cropPoint >= 50000000);
+			Assert.True(mine.cropPoint >= 500000000);
 			Assert.True(mine.population >= 1);
 		}
 
@@ -69,7 +69,7 @@ namespace Pritevo.Tests
 
 			// search: the found player is shown in the result window, and its node sends the request
 			Run(menu, menu.StartFriendSearch(found));
-			FriendNode node = ConfirmWindow.current.GetComponentInChildren<FriendNode>();
+			FriendNode node = OpenWindow().GetComponentInChildren<FriendNode>();
 			Assert.NotNull(node);
 			Assert.Equal("検索相手", node.transform.GetChild(4).GetComponent<UILabel>().text);
 			node.SendRequest();

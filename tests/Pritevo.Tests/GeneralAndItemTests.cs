@@ -12,7 +12,7 @@ namespace Pritevo.Tests
 	/// </summary>
 	public class GeneralAndItemTests : HomeJobTest
 	{
-		const int ExpScroll = 35, Tachi = 1, BreakCurseScroll = 701;
+		const int ExpScroll = 35, Tachi = 1, Yari = 2, BreakCurseScroll = 701;
 
 		[Fact]
 		public void Job24_GeneralDetail_PowerAttackLevelUpSpendsThePointsItShows()
@@ -24,8 +24,9 @@ namespace Pritevo.Tests
 
 			Call(detail, "OnPowerAttack");
 			Assert.Contains("特性Pを[ff0000]" + cost, WindowText());
-			ConfirmWindow.current.Accept();
-			RunUntil(() => WindowText() != null && WindowText().Contains("にレベルアップしました。"));
+			Accept();
+			// (the window's status page that UpdateStatus redraws next is not built here)
+			RunUntil(() => general.power_attack_lv == 2);
 
 			Assert.Equal(2, general.power_attack_lv);
 			Assert.Equal(150 - cost, me.data.tokusei_point);
@@ -47,12 +48,32 @@ namespace Pritevo.Tests
 			Assert.Equal(0, me.data.tokusei_point);
 		}
 
+		// Equipment: the chosen weapon goes on the general and the whole unit is saved (POST update_player_unit).
+		[Fact]
+		public void Job24_GeneralDetail_EquippedWeaponIsSaved()
+		{
+			int spear = 0;
+			PlayerOutgame me = Login(p => spear = Give(p, Yari).id);
+			General general = me.general_box[0];
+			GeneralDetailWindow detail = DetailWindow(general);
+			Set(detail, "weapon", Child(detail.gameObject, "Weapon").AddComponent<UILabel>());
+			Item item = me.item_box.Single(i => i.item_data.id == spear);
+			int updates = ServerCalls("/home/update_player_unit");
+
+			detail.SetEquip(item, Item.ItemType.Weapon);
+			RunUntil(() => ServerCalls("/home/update_player_unit") > updates);
+
+			Assert.Same(item, general.weapon);
+			RunUntil(() => Server.GetPlayer(id).UnitById(general.unit_data.id).weapon_own_item_id == spear);
+		}
+
 		[Fact]
 		public void Job25_UseItems_ExpScrollsRaiseTheGeneralAndLeaveTheBox()
 		{
 			List<int> own = new List<int>();
 			PlayerOutgame me = Login(p => { own.Add(Give(p, ExpScroll).id); own.Add(Give(p, ExpScroll).id); });
 			General general = me.general_box[0];
+			ViewGeneral(0);
 			List<int> indexes = own.Select(o => me.item_box.FindIndex(i => i.item_data.id == o)).ToList();
 			int perScroll = me.item_box[indexes[0]].mdItem.paper_exp;
 
@@ -72,6 +93,7 @@ namespace Pritevo.Tests
 			int scroll = 0;
 			PlayerOutgame me = Login(p => { scroll = Give(p, ExpScroll).id; p.unit_data[0].exp = 99999999; });
 			General general = me.general_box[0];
+			ViewGeneral(0);
 			long exp = general.unit_data.exp;
 			Item item = me.item_box.Single(i => i.item_data.id == scroll);
 			Run(gm, gm.UseSupply(item));
@@ -95,9 +117,9 @@ namespace Pritevo.Tests
 			BreakCurseWindow window = BreakCurseWindowObject(general);
 
 			window.AskForExecuteBreakCurse();
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => WindowText() == "解呪を行うと、装備していた武器・防具が外れます。よろしいですか？");
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => Server.RequestPaths.Contains("/unit/break_curse") && me.item_box.All(i => i.item_data.id != scroll));
 
 			Player server = Server.GetPlayer(id);
@@ -112,13 +134,7 @@ namespace Pritevo.Tests
 			int own = 0;
 			PlayerOutgame me = Login(p => own = Give(p, Tachi, unknown: "1").id);
 			int zeni = me.data.zeni;
-			GameObject go = new GameObject("AuthenticationWindow");
-			Child(Child(go, "Money"), "Label").AddComponent<UILabel>();
-			AuthenticationWindow window = go.AddComponent<AuthenticationWindow>();
-			GameObject table = new GameObject("TableView");
-			table.SetActive(false);
-			Set(window, "tableView", table.AddComponent<TableView>());
-			EngineLoop.Step();
+			AuthenticationWindow window = AppraiseWindow();
 			Assert.Single(AuthenticationWindow.treasures);
 			window.itemSelection.Add(own);
 
@@ -132,6 +148,20 @@ namespace Pritevo.Tests
 			Assert.Equal(me.data.zeni, server.zeni);
 		}
 
+		// err_no 904 (zeni short) from /item/judge: the item stays unknown and no zeni is taken.
+		[Fact]
+		public void Job27_Appraise_ShortOfZeniChangesNothing()
+		{
+			int own = 0;
+			PlayerOutgame me = Login(p => { own = Give(p, Tachi, unknown: "1").id; p.zeni = 0; });
+			AuthenticationWindow window = AppraiseWindow();
+			window.itemSelection.Add(own);
+			Run(window, window.ExecuteEstiamte());
+			Assert.True(me.item_box.Single(i => i.item_data.id == own).unknown);
+			Assert.Equal(0, me.data.zeni);
+			Assert.Equal("1", Server.GetPlayer(id).ItemById(own).is_unknown);
+		}
+
 		[Fact]
 		public void Job28_Sell_AfterTheConfirmTheZeniComesAndTheItemGoes()
 		{
@@ -143,7 +173,7 @@ namespace Pritevo.Tests
 
 			menu.ExecSellItem();
 			Assert.Contains(item.price + "銭", WindowText());
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => !me.item_box.Contains(item));
 
 			Assert.Equal(zeni + item.price, me.data.zeni);
@@ -165,7 +195,7 @@ namespace Pritevo.Tests
 
 			menu.ExecSellItem();
 			Assert.Contains("\n[ff0000]" + shown + "銭", WindowText());
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => !me.item_box.Contains(item));
 			Assert.Equal(zeni + shown, me.data.zeni);
 		}
@@ -180,15 +210,21 @@ namespace Pritevo.Tests
 
 			menu.ExecConvItem();
 			Assert.Contains("特性P " + item.tokusei_p + "ポイント", WindowText());
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => WindowText() != null && WindowText().Contains("本当によろしいですか？"));
-			ConfirmWindow.current.Accept();
+			Accept();
 			RunUntil(() => !me.item_box.Contains(item));
 
 			Assert.Equal(item.tokusei_p, me.data.tokusei_point);
 			Player server = Server.GetPlayer(id);
 			Assert.Equal(item.tokusei_p, server.tokusei_point);
 			Assert.Null(server.ItemById(own));
+		}
+
+		/// <summary>The general whose detail is open (the deck list's selection the item use reads).</summary>
+		static void ViewGeneral(int index)
+		{
+			typeof(DeckMenu).GetField("currentGeneralSelection", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, index);
 		}
 
 		/// <summary>The detail window for a general, on its power-attack page (its scene parts are not built: only the level-up is driven).</summary>
@@ -221,6 +257,19 @@ namespace Pritevo.Tests
 			Set(window, "scrollLabel", Child(go, "Scrolls").AddComponent<UILabel>());
 			go.SetActive(true);
 			window.selection.Add(0);
+			return window;
+		}
+
+		/// <summary>The appraisal window (its money label, an empty list) after its Start has gathered the unknown items.</summary>
+		AuthenticationWindow AppraiseWindow()
+		{
+			GameObject go = new GameObject("AuthenticationWindow");
+			Child(Child(go, "Money"), "Label").AddComponent<UILabel>();
+			AuthenticationWindow window = go.AddComponent<AuthenticationWindow>();
+			GameObject table = new GameObject("TableView");
+			table.SetActive(false);
+			Set(window, "tableView", table.AddComponent<TableView>());
+			EngineLoop.Step();
 			return window;
 		}
 

@@ -61,8 +61,6 @@ namespace Pritevo.Tests
 			Set(gm, "darkScreenPrefab", darkScreenPrefab.GetComponent<DarkScreen>());
 			Set(gm, "_tabBG", new GameObject("TabBG"));
 			Set(gm, "m_mask", new GameObject("Mask").AddComponent<BoxCollider>());
-			// the window's accept calls the home's GameManager (found by Awake only in a scene named Outgame*)
-			Set(windowPrefab.GetComponent<ConfirmWindow>(), "gameManager", gm);
 			cam.SetActive(true);
 			EngineLoop.Step();
 			GameManager.m_player = new PlayerOutgame();
@@ -129,10 +127,37 @@ namespace Pritevo.Tests
 			return card;
 		}
 
-		/// <summary>The text of the confirm window now open (null when none).</summary>
+		/// <summary>
+		/// The confirm window shown last: the newest under AnnounceLayer (ConfirmWindow.current is cleared when a window
+		/// that opened the next one closes, so it is not the one on screen then).
+		/// </summary>
+		protected static ConfirmWindow OpenWindow()
+		{
+			GameObject layer = GameObject.Find("AnnounceLayer");
+			ConfirmWindow last = null;
+			for (int i = 0; layer != null && i < layer.transform.childCount; i++)
+			{
+				ConfirmWindow w = layer.transform.GetChild(i).GetComponent<ConfirmWindow>();
+				if (w != null) last = w;
+			}
+			return last;
+		}
+
+		/// <summary>
+		/// Presses "yes" on the window shown last. Its GameManager is the home's one (its Awake finds it only in a
+		/// scene named Outgame*, which this passive home is not).
+		/// </summary>
+		protected void Accept()
+		{
+			ConfirmWindow w = OpenWindow();
+			Set(w, "gameManager", gm);
+			w.Accept();
+		}
+
+		/// <summary>The text of the confirm window shown last (null when none).</summary>
 		protected static string WindowText()
 		{
-			ConfirmWindow w = ConfirmWindow.current;
+			ConfirmWindow w = OpenWindow();
 			return w == null ? null : w.myText.text;
 		}
 

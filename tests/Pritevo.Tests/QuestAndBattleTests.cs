@@ -76,9 +76,8 @@ namespace Pritevo.Tests
 			RunUntil(() => Get<bool>(battle, "isInit"), 60f);
 
 			Assert.True(battle.continueMenu());
-			RunUntil(() => GameObject.Find("ContinueRemainTimes").GetComponent<UILabel>().text == "10");
-			System.Threading.Thread.Sleep(300);
-			EngineLoop.RunFrames(5);
+			RunUntil(() => GameObject.Find("ContinueMenu") != null);
+			Assert.Equal("10", GameObject.Find("ContinueRemainTimes").GetComponent<UILabel>().text);
 			battle.continueMenuYes();
 			RunUntil(() => Server.GetPlayer(id).Pieces == 9);
 			RunUntil(() => outArg.ralmerex_num == 2);
@@ -91,31 +90,37 @@ namespace Pritevo.Tests
 			RunUntil(() => EngineScenes.GetActiveScene().name == "OutgameScene");
 		}
 
+		/// <summary>
+		/// What the battle scene leaves for the home (a won quest 1 with one silver box, saved as IngameScene.gotoOutgame
+		/// saves it) and the objects the result reads before its ResultManager (the result background, the exp gauge).
+		/// </summary>
+		static void WonQuestOne()
+		{
+			GameManager.mStoryMode = false;
+			GameManager.curQuestId = 1;
+			GameManager.selectedHelper = null;
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1 };
+			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, is_leader = true });
+			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
+			SceneParameterArg_IngameToOutgame result = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 1, stage_id = 1, scorePoint = 1200 };
+			result.item_takarabako_id.Add(802);
+			result.item_senrihin_id.Add(1);
+			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = result;
+			SceneParameter_SaveLoadArg.isReqSaveArg = true;
+			Obj("BGImageResult", null, typeof(SpriteRenderer));
+			GameObject gauge = Obj("ExpGauge", null);
+			gauge.SetActive(false);
+			Obj("Fill", gauge.transform, typeof(UISprite));
+			Obj("Percent", gauge.transform, typeof(UILabel));
+			Obj("Level", gauge.transform, typeof(UILabel));
+			gauge.AddComponent<ExpGauge>();
+			gauge.SetActive(true);
+		}
+
 		[Fact]
 		public void Job19_BattleResult_IsSentAndTheRewardsReachThePlayer()
 		{
-			int id = Home(beforeLogin: () =>
-			{
-				GameManager.mStoryMode = false;
-				GameManager.curQuestId = 1;
-				GameManager.selectedHelper = null;
-				SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1 };
-				outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, is_leader = true });
-				SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
-				SceneParameterArg_IngameToOutgame result = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 1, stage_id = 1, scorePoint = 1200 };
-				result.item_takarabako_id.Add(802);
-				result.item_senrihin_id.Add(1);
-				SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = result;
-				SceneParameter_SaveLoadArg.isReqSaveArg = true;
-				Obj("BGImageResult", null, typeof(SpriteRenderer));
-				GameObject gauge = Obj("ExpGauge", null);
-				gauge.SetActive(false);
-				Obj("Fill", gauge.transform, typeof(UISprite));
-				Obj("Percent", gauge.transform, typeof(UILabel));
-				Obj("Level", gauge.transform, typeof(UILabel));
-				gauge.AddComponent<ExpGauge>();
-				gauge.SetActive(true);
-			});
+			int id = Home(beforeLogin: WonQuestOne);
 			Player server = Server.GetPlayer(id);
 
 			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
@@ -126,6 +131,30 @@ namespace Pritevo.Tests
 			Assert.Null(SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame);
 			Assert.False(string.IsNullOrEmpty(FileController.Load<string>(GameManager.SD_SCENEPARAMETER_SERERRESPONCE_SEQ_QUEST_CLEAR)));
 			Assert.Equal(GameManager.m_player.lv.ToString(), GameObject.Find("ExpGauge").transform.GetChild(2).GetComponent<UILabel>().text);
+		}
+
+		[Fact]
+		public void Job19_CrashRecovery_ReplaysTheSavedReplyWithoutSendingTheResultAgain()
+		{
+			int id = Home(beforeLogin: WonQuestOne);
+			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
+			long exp = Server.GetPlayer(id).exp;
+			int sent = Server.RequestPaths.Count(p => p == "/quest/set_quest_clear");
+
+			// the app dies before the result screen: the next start reads what was saved (as SceneParameter_IngameToOutgame does first)
+			GameManager.curQuestId = 0;
+			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = null;
+			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = (SceneParameterArg_IngameToOutgame)typeof(SceneParameter_SaveLoadArg)
+				.GetMethod("load", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+			Assert.True(SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame.is_fukki_now);
+			GameManager.m_player = new PlayerOutgame();
+			RunPrivate(gm, "GetPlayerId", GetPlayerID.Instance.uuid);
+
+			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
+			Assert.Equal(1, GameManager.curQuestId);
+			Assert.Equal(sent, Server.RequestPaths.Count(p => p == "/quest/set_quest_clear"));
+			Assert.Equal(exp, Server.GetPlayer(id).exp);
+			Assert.Equal(exp, GameManager.m_player.data.exp);
 		}
 
 		[Fact]
@@ -158,7 +187,7 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Job21_War_GoesIntoTheWarBattleWithTheDeck()
+		public void WarStart_GoesIntoTheBattleSceneWithTheDeck()
 		{
 			Home();
 			OutgameRoot();
@@ -170,6 +199,34 @@ namespace Pritevo.Tests
 			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
 			Assert.Equal(0, arg.quest_id);
 			Assert.Equal(GameManager.m_player.decks[0].generalCount + 1, arg.character.Count);
+		}
+
+		[Fact]
+		public void Job21_WarTickets_RefillForAPieceAndShowOnTheWarHome()
+		{
+			int id = Home(arrange: p => p.kassen_ticket = 1);
+			GameObject home = Obj("WarHomeWindow(Clone)", null);
+			home.SetActive(false);
+			GameObject panel = Obj("Panel", home.transform);
+			Obj("Title", panel.transform);
+			GameObject slots = Obj("Tickets", panel.transform);
+			UISprite[] tickets = Enumerable.Range(0, 3).Select(i => Obj("Ticket" + i, slots.transform, typeof(UISprite)).GetComponent<UISprite>()).ToArray();
+			UILabel point = Obj("Point", panel.transform, typeof(UILabel)).GetComponent<UILabel>();
+			UIButton charge = Obj("ChargeWarTicket", panel.transform, typeof(UIButton)).GetComponent<UIButton>();
+			home.AddComponent<WarHomeWindow>();
+			home.SetActive(true);
+			EngineLoop.RunFrames(2);
+			Assert.Equal(new[] { 1f, 0.25f, 0.25f }, tickets.Select(t => t.alpha));
+			Assert.Equal("0", point.text);
+			Assert.True(charge.isEnabled);
+
+			Run(gm, gm.ChargeWarTicket(1));
+			EngineLoop.RunFrames(2);
+			Assert.Equal(3, Server.GetPlayer(id).kassen_ticket);
+			Assert.Equal(9, Server.GetPlayer(id).Pieces);
+			Assert.Equal(9, GameManager.m_player.ralmerexPiece);
+			Assert.All(tickets, t => Assert.Equal(1f, t.alpha));
+			Assert.False(charge.isEnabled);
 		}
 	}
 }

@@ -42,13 +42,14 @@ namespace Pritevo.Tests
 		public void Job30_Purchase_UnpaidCreditsNothing()
 		{
 			PlayerOutgame me = Login();
+			int sent = ServerCalls("/monetize/buy_money_product");
 			PressFirstProduct();
 			Assert.Contains("120円で購入しますか？", WindowText());
-			ConfirmWindow.current.Accept();
+			Accept();
 			EngineLoop.RunFrames(10);
 
 			Assert.False(CorrespondenceDisplay.isForceDispSpin);
-			Assert.DoesNotContain("/monetize/buy_money_product", Server.RequestPaths);
+			Assert.Equal(sent, ServerCalls("/monetize/buy_money_product"));
 			Assert.Equal(0, me.ralmerexPiecePaid);
 			Assert.Equal(0, Server.GetPlayer(id).ralmerex_pay);
 			Assert.Empty(me.store_purchase);
@@ -64,7 +65,7 @@ namespace Pritevo.Tests
 				PlayerOutgame me = Login();
 				paid.SetValue(null, true);
 				PressFirstProduct();
-				ConfirmWindow.current.Accept();
+				Accept();
 				RunUntil(() => WindowText() == "榛名のかけらを10個購入しました。");
 
 				Player server = Server.GetPlayer(id);

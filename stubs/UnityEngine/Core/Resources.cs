@@ -9,17 +9,17 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
 		static string s_DataRoot;
-		static readonly string[] s_DataExtensions = { ".txt", ".json", ".bytes", ".csv" };
+		static readonly string[] s_DataExtensions = { ".txt", ".xml", ".json", ".bytes", ".csv" };
 
 		public static string dataRoot
 		{
 			get
 			{
-				if (s_DataRoot == null)
-					for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+				foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+					for (DirectoryInfo d = new DirectoryInfo(start); s_DataRoot == null && d != null; d = d.Parent)
 					{
 						string p = Path.Combine(d.FullName, "001_Pritevo", "Resources");
-						if (Directory.Exists(p)) { s_DataRoot = p; break; }
+						if (Directory.Exists(p)) s_DataRoot = p;
 					}
 				return s_DataRoot;
 			}
