@@ -12,11 +12,19 @@ using Xunit;
 namespace Pritevo.Tests
 {
 	/// <summary>The start of the program through login: boot, player id, master data, bundles, login, terms, bonus, web pages, banners.</summary>
-	public class BootAndLoginTests : GameTest
+	public class BootAndLoginTests : GameTest, IDisposable
 	{
 		public BootAndLoginTests()
 		{
 			TestsA.ResetStatics();
+		}
+
+		/// <summary>The flow statics back to a fresh start for the tests that follow, then the fixture's cleanup.</summary>
+		void IDisposable.Dispose()
+		{
+			TestsA.ResetStatics();
+			GUI.click = null;
+			Dispose();
 		}
 
 		static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
@@ -159,6 +167,21 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
+		public void AssetBundleCache_TheNextStartDownloadsNoBundleAgain()
+		{
+			BootToTitle();
+			int before = Server.RequestPaths.Count;
+
+			TestsA.Relaunch(config, () => { TestsA.RegisterDownloadUi(); TestsA.RegisterTitleUi(); });
+			RunUntil(() => ActiveScene == "TitleScene", 60f);
+
+			List<string> bundles = Server.RequestPaths.Skip(before).Where(p => p.StartsWith("/ab/")).ToList();
+			Assert.Equal(new[] { "/ab/android/list.tsv" }, bundles);
+			Assert.False(AssetBundleManager.DownloadInfo.isRequiredToDownload);
+			Assert.True(FileController.Load<bool>("abLoadComplete0630___"));
+		}
+
+		[Fact]
 		public void Job08_Login_LoadsPlayerStatus_AndResendsEveryPendingPurchase()
 		{
 			var pending = new List<StorePurchase>
@@ -167,7 +190,7 @@ namespace Pritevo.Tests
 				new StorePurchase { productId = "pritevo.piece.50", receipt = "receipt-b", signature = "s", restore = true },
 			};
 			int id = 0;
-			GameManager gm = LoginToHome(() =>
+			LoginToHome(() =>
 			{
 				id = GetPlayerID.Instance.id;
 				FileController.EncryptSave(GameManager.SD_STORE_PURCHASE, JsonConvert.SerializeObject(pending));
@@ -202,7 +225,7 @@ namespace Pritevo.Tests
 		[Fact]
 		public void Job10_LoginBonus_GoesToThePresentBoxAndIsAnnounced()
 		{
-			GameManager gm = LoginToHome(() =>
+			LoginToHome(() =>
 			{
 				FileController.Save<int>(GameManager.SD_OUTGAME_TUTORIAL, 1 << 1);
 				Server.GetPlayer(GetPlayerID.Instance.id).agree_contract = 1;

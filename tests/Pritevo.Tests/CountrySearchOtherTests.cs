@@ -11,7 +11,7 @@ namespace Pritevo.Tests
 {
 	/// <summary>
 	/// Jobs 33 (country: defection and a new country), 34 (search), 35 (onedari), 36 (omikuji, gated off) and 37 (other
-	/// menu: name, serial code, inquiry mail), and the rules they rest on (err_no 903 "already done" handled).
+	/// menu: name, serial code, purchase info, inquiry mail), and the rules they rest on (err_no 903 "already done" handled).
 	/// </summary>
 	public class CountrySearchOtherTests : HomeJobTest
 	{

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Pritevo.Common;
@@ -7,12 +8,20 @@ using Xunit;
 namespace Pritevo.Tests
 {
 	/// <summary>Job 41 (debug log console and its upload, the SS5 viewer start) and job 42 (the 002_part effects).</summary>
-	public class DebugAndEffectsTests : GameTest
+	public class DebugAndEffectsTests : GameTest, IDisposable
 	{
 		public DebugAndEffectsTests()
 		{
 			TestsA.ResetStatics();
 			GUI.click = null;
+		}
+
+		/// <summary>The flow statics back to a fresh start for the tests that follow, then the fixture's cleanup.</summary>
+		void IDisposable.Dispose()
+		{
+			TestsA.ResetStatics();
+			GUI.click = null;
+			Dispose();
 		}
 
 		[Fact]

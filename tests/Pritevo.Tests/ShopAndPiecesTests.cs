@@ -37,6 +37,25 @@ namespace Pritevo.Tests
 			Assert.Contains(server.item_data, i => i.item_id == entry.item_id);
 		}
 
+		// Too few coins: the list opens no exchange window and nothing is sent.
+		[Fact]
+		public void Job29_Exchange_TooFewCoinsAsksNothing()
+		{
+			Login(p => p.gold = 0);
+			GameObject shop = new GameObject("ShopMenu");
+			Child(shop, "Root");
+			ShopMenu menu = shop.AddComponent<ShopMenu>();
+			RunUntil(() => menu.OtoshidamaInfo != null);
+			OtoshidamaView view = OtoshidamaViewObject(menu);
+			RunUntil(() => ((UILabel)Get(view, "goldLabel")).text == "0");
+			int sent = ServerCalls("/item/exchange_item");
+
+			view.Ask(menu.OtoshidamaInfo.First(i => i.need_g > 0), true);
+			EngineLoop.RunFrames(5);
+			Assert.Null(CoinWindow(view));
+			Assert.Equal(sent, ServerCalls("/item/exchange_item"));
+		}
+
 		// The billing stand-in answers unpaid: the store's failure event ends the purchase, nothing is sent or credited.
 		[Fact]
 		public void Job30_Purchase_UnpaidCreditsNothing()
