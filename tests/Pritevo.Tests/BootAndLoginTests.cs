@@ -12,21 +12,8 @@ using Xunit;
 namespace Pritevo.Tests
 {
 	/// <summary>The start of the program through login: boot, player id, master data, bundles, login, terms, bonus, web pages, banners.</summary>
-	public class BootAndLoginTests : GameTest, IDisposable
+	public class BootAndLoginTests : GameTest
 	{
-		public BootAndLoginTests()
-		{
-			TestsA.ResetStatics();
-		}
-
-		/// <summary>The flow statics back to a fresh start for the tests that follow, then the fixture's cleanup.</summary>
-		void IDisposable.Dispose()
-		{
-			TestsA.ResetStatics();
-			GUI.click = null;
-			Dispose();
-		}
-
 		static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
 		/// <summary>From BootScene through DownloadSceneBeta to the title, with the UI that DownloadSceneBeta reads.</summary>

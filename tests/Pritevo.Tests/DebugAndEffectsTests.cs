@@ -8,22 +8,8 @@ using Xunit;
 namespace Pritevo.Tests
 {
 	/// <summary>Job 41 (debug log console and its upload, the SS5 viewer start) and job 42 (the 002_part effects).</summary>
-	public class DebugAndEffectsTests : GameTest, IDisposable
+	public class DebugAndEffectsTests : GameTest
 	{
-		public DebugAndEffectsTests()
-		{
-			TestsA.ResetStatics();
-			GUI.click = null;
-		}
-
-		/// <summary>The flow statics back to a fresh start for the tests that follow, then the fixture's cleanup.</summary>
-		void IDisposable.Dispose()
-		{
-			TestsA.ResetStatics();
-			GUI.click = null;
-			Dispose();
-		}
-
 		[Fact]
 		public void Job41_DebugLog_ShowsTheLogAndUploadsItToTheServer()
 		{

@@ -13,21 +13,8 @@ namespace Pritevo.Tests
 	/// Job 40 (maintenance and server errors) and the rules the server jobs rest on: the response signature check,
 	/// request signing, SendUrlWithRetry's retry and error registration, and DisplayErrorInfo's codes.
 	/// </summary>
-	public class ErrorHandlingTests : GameTest, IDisposable
+	public class ErrorHandlingTests : GameTest
 	{
-		public ErrorHandlingTests()
-		{
-			TestsA.ResetStatics();
-		}
-
-		/// <summary>The flow statics back to a fresh start for the tests that follow, then the fixture's cleanup.</summary>
-		void IDisposable.Dispose()
-		{
-			TestsA.ResetStatics();
-			GUI.click = null;
-			Dispose();
-		}
-
 		static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
 		/// <summary>The singletons these rules read without the whole start: Config, the game's SceneManager, DebugLog.</summary>

@@ -26,6 +26,8 @@ namespace Pritevo.Tests
 		{
 			EngineLoop.Reset();
 			GameManager.Reset();
+			TestsA.ResetStatics();
+			GUI.click = null;
 			folder = Path.Combine(Path.GetTempPath(), "pritevo-test-" + Guid.NewGuid().ToString("N"));
 			Application.persistentDataPath = Path.Combine(folder, "data");
 			Application.temporaryCachePath = Path.Combine(folder, "cache");
@@ -65,6 +67,8 @@ namespace Pritevo.Tests
 		public void Dispose()
 		{
 			EngineLoop.Reset();
+			TestsA.ResetStatics();
+			GUI.click = null;
 			try { Directory.Delete(folder, true); } catch (IOException) { }
 		}
 	}
