@@ -22,6 +22,9 @@ namespace Pritevo.Tests
 			GameManager.needVersionUp = false;
 			GameManager.serverErrorOccured = false;
 			GameManager.corresponding = false;
+			GameManager.resulting = true;
+			GameManager.inTutorial = GameManager.inOmikuji = GameManager.inUserPolicyWindow = false;
+			GameManager.loginBonusCheck = GameManager.subpageIsOpen = GameManager.mStoryMode = false;
 			GameManager.reviewServer = 0;
 			GameManager.m_error_no = 0;
 			GameManager.m_error_msg = new StringBuilder(string.Empty);
@@ -30,6 +33,8 @@ namespace Pritevo.Tests
 			MasterData.loadStatus = MasterData.kLoadStatus.None;
 			MasterData.errCou = 0;
 			ConfirmWindow.current = null;
+			Pritevo.SceneParameter.SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = null;
+			Pritevo.SceneParameter.SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = null;
 		}
 
 		/// <summary>The program's start up to a registered player: BootScene, the SceneManager prefab, GetPlayerID.</summary>
