@@ -33,11 +33,8 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
 	static Dictionary<string, BundleEntry> serverList = null;
 	/// <summary>キャッシュ済みのバンドル一覧</summary>
 	static Dictionary<string, BundleEntry> cacheList = null;
-	/// <summary>読み込み中のバンドル → 読み込んだアセット</summary>
-	static Dictionary<string, Dictionary<string, UnityEngine.Object>> loadedBundles = new Dictionary<string, Dictionary<string, UnityEngine.Object>>();
-
-	/// <summary>GameObject のアセットを置いておく（シーンに出さない）入れ物</summary>
-	GameObject assetHolder;
+	/// <summary>開いているバンドル</summary>
+	static Dictionary<string, AssetBundle> loadedBundles = new Dictionary<string, AssetBundle>();
 
 	static string baseUrl
 	{
@@ -51,9 +48,6 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
 	{
 		base.Awake();
 		DontDestroyOnLoad(gameObject);
-		assetHolder = new GameObject("AssetBundleAssets");
-		assetHolder.transform.SetParent(transform);
-		assetHolder.SetActive(false);
 	}
 
 	IEnumerator Start()
@@ -188,6 +182,10 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
 	public static void cleanCacheAndDeleteTSV()
 	{
 		NotEditor.Debug.Log("AssetBundleManager : キャッシュを消します。");
+		foreach (AssetBundle bundle in loadedBundles.Values)
+		{
+			bundle.Unload(false);
+		}
 		loadedBundles.Clear();
 		if (Directory.Exists(cacheFolder))
 		{
@@ -220,71 +218,27 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
 	/// <summary>バンドルを閉じる。unloadAllLoadedObjects なら読んだアセットも消す</summary>
 	public static void UnloadAssetBundle(string bundleName, bool unloadAllLoadedObjects)
 	{
-		Dictionary<string, UnityEngine.Object> assets;
-		if (loadedBundles.TryGetValue(bundleName, out assets) == false)
+		AssetBundle bundle;
+		if (loadedBundles.TryGetValue(bundleName, out bundle) == false)
 		{
 			return;
 		}
 		loadedBundles.Remove(bundleName);
-		if (unloadAllLoadedObjects)
-		{
-			foreach (UnityEngine.Object asset in assets.Values)
-			{
-				Destroy(asset);
-			}
-		}
+		bundle.Unload(unloadAllLoadedObjects);
 	}
 
-	/// <summary>AssetBundleLoadAssetOperation から。バンドルを開いて、アセット（中身の無い、頼まれた型のもの）を返す</summary>
+	/// <summary>AssetBundleLoadAssetOperation から。キャッシュのバンドルを開いて（開いていなければ）、アセットを読む</summary>
 	internal static UnityEngine.Object loadAsset(string bundleName, string assetName, Type type)
 	{
-		Dictionary<string, UnityEngine.Object> assets;
-		if (loadedBundles.TryGetValue(bundleName, out assets) == false)
+		AssetBundle bundle;
+		if (loadedBundles.TryGetValue(bundleName, out bundle) == false)
 		{
-			if (Instance == null || File.Exists(cachePath(bundleName)) == false)
+			if (Instance == null || (bundle = AssetBundle.LoadFromFile(cachePath(bundleName))) == null)
 			{
 				return null;
 			}
-			assets = new Dictionary<string, UnityEngine.Object>();
-			loadedBundles[bundleName] = assets;
+			loadedBundles[bundleName] = bundle;
 		}
-
-		UnityEngine.Object asset;
-		string key = assetName + ":" + type.Name;
-		if (assets.TryGetValue(key, out asset) == false || asset == null)
-		{
-			asset = Instance.makeAsset(assetName, type);
-			assets[key] = asset;
-		}
-		return asset;
-	}
-
-	/// <summary>絵・音・Prefab の中身は無いので、頼まれた型の空のものを作る（Object なら名前で決める）</summary>
-	UnityEngine.Object makeAsset(string assetName, Type type)
-	{
-		if (type == typeof(UnityEngine.Object))
-		{
-			type = assetName.EndsWith("_Control") ? typeof(GameObject) : assetName.EndsWith("_bgm") ? typeof(AudioClip) : typeof(Texture2D);
-		}
-		UnityEngine.Object asset = null;
-		if (type == typeof(GameObject))
-		{
-			GameObject obj = new GameObject();
-			obj.transform.SetParent(assetHolder.transform);
-			asset = obj;
-		}
-		else if (type == typeof(Texture2D) || type == typeof(Texture))
-		{
-			asset = new Texture2D(4, 4);
-		}
-		else if (type == typeof(AudioClip))
-		{
-			asset = new AudioClip();
-		}
-		if (asset != null)
-		{
-			asset.name = assetName;
-		}
-		return asset;
+		return bundle.LoadAsset(assetName, type);
 	}
 }

@@ -121,7 +121,7 @@ public class UnitOne : MonoBehaviour
 		this.unitPosYControl = this.GetComponent<UnitPosYControl>();
 		foreach( List<int> row in this.um.noTrapTbl )
 		{
-			if( row.Count > 0 && row[ 0 ] == this.character_id )
+			if( row.Count > 0 && row[ 0 ] == this.unitId )
 			{
 				this.noTrapTbl.AddRange( row.GetRange( 1, row.Count - 1 ) );
 			}
@@ -308,19 +308,37 @@ public class UnitOne : MonoBehaviour
 			}
 			return;
 		}
-		if( this.isDontMove || this.statusList.ContainsKey( UnitManager.kStatus_Ashidome ) )
+		if( this.isDontMove || this.statusList.ContainsKey( UnitManager.kStatus_Ashidome ) || ! this.um.isExistEnemy( this ) )
 		{
+			if( this.animeNow == "Walk" )
+			{
+				this.playAnime( "Idle" );
+			}
 			return;
 		}
 		float dir = this.isOwn ? 1.0f : -1.0f;
-		float x = this.handleObj.transform.localPosition.x + dir * this.walkSpeed() * dt;
+		Vector3 p = this.handleObj.transform.localPosition;
+		float x = p.x + dir * this.walkSpeed() * dt;
 		if( this.isOwn && this.um.isStayHere && x > this.um.isStayTargetPos )
 		{
-			x = Mathf.Max( this.handleObj.transform.localPosition.x, this.um.isStayTargetPos );
+			x = Mathf.Max( p.x, this.um.isStayTargetPos );
 		}
-		Vector3 p = this.handleObj.transform.localPosition;
-		this.handleObj.transform.localPosition = new Vector3( x, p.y, p.z );
+		// 相手の先頭と、自分の大将（敵は波の先頭）より前には出ない
+		float front = this.isOwn ? this.um.getEneLeftMax() : this.um.getOwnRightMax();
+		UnitOne leader = this.isOwn ? this.um.getLeaderUnit() : this.um.searchByUnitID( this.waveLeaderUnitId );
+		if( leader != null && leader != this && ! leader.isDeadMove )
+		{
+			front = this.isOwn ? Mathf.Min( front, leader.posx ) : Mathf.Max( front, leader.posx );
+		}
+		x = this.isOwn ? Mathf.Max( p.x, Mathf.Min( x, front ) ) : Mathf.Min( p.x, Mathf.Max( x, front ) );
 		this.posx = x;
+		// 馬防柵に触れたら、その端で止まる
+		float babousaku = this.um.isTouchBabousaku( this );
+		if( babousaku != 0.0f )
+		{
+			x = this.posx = babousaku;
+		}
+		this.handleObj.transform.localPosition = new Vector3( x, p.y, p.z );
 		this.playAnime( x != p.x ? "Walk" : "Idle" );
 	}
 
@@ -344,9 +362,13 @@ public class UnitOne : MonoBehaviour
 		return this.um.maaiTbl[ range ];
 	}
 
-	// 罠：近くの味方に一定間隔でダメージ
+	// 罠：近くの味方に一定間隔でダメージ（馬防柵は攻撃せず、触れたユニットを止める）
 	void thinkTrap( float dt )
 	{
+		if( ! this.isNoTgt || this.isNoAttack )
+		{
+			return;
+		}
 		this.atkWait -= dt;
 		if( this.atkWait > 0.0f )
 		{
@@ -464,6 +486,17 @@ public class UnitOne : MonoBehaviour
 		}
 		this.hp -= dmg;
 		this.dispDamage( dmg, criticalOrMiss, false );
+		if( IngameScene.Instance != null )
+		{
+			if( from.isOwn )
+			{
+				IngameScene.Instance.totalDamage += dmg;
+			}
+			if( this.isOwn && dmg > 0 )
+			{
+				IngameScene.Instance.isDamagedOwn = true;
+			}
+		}
 		if( this.hp <= 0.0f )
 		{
 			this.hp = 0.0f;
@@ -541,6 +574,7 @@ public class UnitOne : MonoBehaviour
 		{
 			return;
 		}
+		IngameScene.Instance.powerAttackCou++;
 		RalmerexOne r = IngameScene.Instance.ralmerexMove.ralmerexInSlot;
 		if( r != null && r.character_id == this.character_id && r.kouka_id != 0 )
 		{
@@ -549,8 +583,9 @@ public class UnitOne : MonoBehaviour
 			this.isGacchiRalmerex = true;
 			this.isSpecial = 2;
 			this.isIryokuUp = r.kouka_id == RalmerexKoukaID.kRalmerexKouka_Iryoku;
-			this.um.ralmerexShift( this.character_id );
 		}
+		// 必殺のたびに榛名は一枚進む（合わない札はその場で消える）
+		this.um.ralmerexShift( this.character_id );
 	}
 
 	/// <summary> 必殺の後：使った榛名の効果 </summary>
@@ -589,12 +624,17 @@ public class UnitOne : MonoBehaviour
 		}
 		this.isHitSpecial = true;
 		List<UnitOne> hitUnit = new List<UnitOne>();
-		foreach( KeyValuePair<float, UnitOne> pair in this.um.getNearestEnemyArray( this, 0.0f ) )
+		foreach( UnitOne u in this.enumUnits( this.um.EnumDistInUnit( this, this.maai() + 1.0f ) ) )
 		{
-			if( pair.Key <= this.maai() + 1.0f )
+			if( u.isOwn != this.isOwn )
 			{
-				hitUnit.Add( pair.Value );
+				hitUnit.Add( u );
 			}
+		}
+		hitUnit.Sort( ( a, b ) => Mathf.Abs( a.posx - this.posx ).CompareTo( Mathf.Abs( b.posx - this.posx ) ) );
+		if( IngameScene.Instance != null )
+		{
+			this.um.shakeCamera( this.isSpecial == 2 ? 2 : 1 );
 		}
 		int hanni = Mathf.Max( 1, skill.atk_max_hanni ) + ( this.ralmerexKoukaID == RalmerexKoukaID.kRalmerexKouka_Hanni ? 2 : 0 );
 		int tgt = skill.atk_max_hanni >= 99 ? 6 : 5;
@@ -966,12 +1006,31 @@ public class UnitOne : MonoBehaviour
 		else
 		{
 			this.um.killCou++;
+			this.dropTreasure();
+		}
+		if( IngameScene.Instance != null && ! this.isHelper && ! this.isNoTgt )
+		{
+			IngameScene.Instance.senkyokuPowerNow[ this.isOwn ? 0 : 1 ] -= this.character.cost;
 		}
 		if( this.unitButton != null )
 		{
 			this.unitButton.deathUnit();
 		}
 		this.StartCoroutine( this.deathMove() );
+	}
+
+	// ステージの行の宝箱（item_ratio の確率。装備の宝箱倍率アップで上がる）
+	void dropTreasure()
+	{
+		if( this.stage == null || this.stage.item_id == 0 || IngameScene.Instance == null )
+		{
+			return;
+		}
+		if( Random.value < this.stage.item_ratio * ( 1.0f + IngameScene.Instance.treagure_drop_up ) )
+		{
+			IngameScene.Instance.item_takarabako_id.Add( this.stage.treasurebox_id );
+			IngameScene.Instance.item_senrihin_id.Add( this.stage.item_id );
+		}
 	}
 
 	IEnumerator deathMove()

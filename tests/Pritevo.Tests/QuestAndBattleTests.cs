@@ -52,27 +52,117 @@ namespace Pritevo.Tests
 			Assert.NotNull(GameObject.Find("IngameScene"));
 		}
 
-		[Fact]
-		public void Job18_Battle_ContinuesForAPieceAndReportsTheWinBackToOutgame()
+		/// <summary>
+		/// What the ingame bundle holds that the battle code reads (the unit's shadow, its card button, a Haruna card),
+		/// registered as the build would have put it into the bundle; the rest of the bundle is blank art.
+		/// </summary>
+		static void IngameBundle()
 		{
-			int id = StartPlayer().id;
-			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3, mission_id1 = 1 };
-			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 1, buki_id = 1, bougu_id = 11, is_leader = true });
-			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
-			GameManager.curQuestId = 1;
-			EngineScenes.LoadScene("IngameScene");
+			GameObject kage = Obj("UnitKage", null);
+			kage.AddComponent<UnitKageMove>();
+			AssetBundle.RegisterAsset("ingame", "UnitKage", kage);
+
+			GameObject button = Obj("UnitButton", null);
+			button.SetActive(false);
+			UnitButton b = button.AddComponent<UnitButton>();
+			b.charaCardNormal = Obj("Card", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.charaCardNormal_Unity2DSprite = Obj("Card2D", button.transform, typeof(UI2DSprite)).GetComponent<UI2DSprite>();
+			b.charaCardDark = Obj("Dark", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.hpBarNow = Obj("HpNow", button.transform, typeof(UISprite_oya)).GetComponent<UISprite_oya>();
+			b.hpBarBase = Obj("HpBase", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.izaShutsujin = Obj("Iza", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.boxCollider = Obj("Collider", button.transform, typeof(BoxCollider)).GetComponent<BoxCollider>();
+			b.buttonSprite = Obj("Gauge", button.transform, typeof(UISprite_oya)).GetComponent<UISprite_oya>();
+			b.buttonSpriteText = Obj("GaugeText", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.buttonSpriteBright = Obj("GaugeBright", button.transform, typeof(UISprite), typeof(BoxCollider)).GetComponent<UISprite>();
+			b.slotBright = Obj("SlotBright", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.feaverLeft = Obj("FeverLeft", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.feaverRight = Obj("FeverRight", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.isLeaderMark = Obj("Leader", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			b.gaugeParalyzed = Obj("Paralyzed", button.transform, typeof(UISprite)).GetComponent<UISprite>();
+			AssetBundle.RegisterAsset("ingame", "UnitButton", button);
+
+			GameObject card = Obj("Ralmerex", null, typeof(Pritevo.Ingame.RalmerexOne));
+			Obj("Face", card.transform, typeof(UISprite)).GetComponent<UISprite>().spriteName = "ralmerex_001";
+			AssetBundle.RegisterAsset("ingame", "Ralmerex", card);
+		}
+
+		/// <summary>The battle scene's objects that IngameScene, UnitManager and the units look up, as the scene file holds them.</summary>
+		static Pritevo.Ingame.IngameScene BattleScene()
+		{
 			foreach (string name in new[] { "PauseMenu", "ContinueMenu", "TsuushinErrorMenu", "MenuRoot", "SliderOfs", "GageOfsY", "UnitButtonRoot",
-				"View_SS5", "Tutorial", "MenuButton", "ChainAbleTime", "ChainPlateOfs", "BossTelopSkipOfs", "FlashRalmerexRoot", "GotoIngame" })
+				"View_SS5", "Tutorial", "MenuButton", "ChainAbleTime", "ChainPlateOfs", "BossTelopSkipOfs", "FlashRalmerexRoot", "GotoIngame",
+				"RalmerexRoot", "ShakeControl", "Ryuusei", "View_Cutin", "DamageNumRoot", "StatusIconRoot", "ScreenEffectRoot" })
 				Obj(name, null);
 			Obj("ContinueRemainTimes", null, typeof(UILabel));
-			Obj("GameSpeed", null, typeof(UISlider));
+			Obj("GameSpeed", null, typeof(UISlider)).GetComponent<UISlider>().value = 1f;
 			foreach (string name in new[] { "Gage_Blue", "Gage_Red", "Gage_Base_Red" })
 				Obj(name, null, typeof(UISprite));
+			GameObject bg = Obj("StageBG", null, typeof(Pritevo.Ingame.StageBG));
+			bg.GetComponent<Pritevo.Ingame.StageBG>().bgScale = 1f;
+			bg.GetComponent<Pritevo.Ingame.StageBG>().bgConfigList = string.Empty;
+			foreach (string name in new[] { "bg0", "bg1", "bg2" })
+				Obj(name, bg.transform, typeof(SpriteRenderer));
 			Obj("PrefabManager", null, typeof(PrefabManager));
 			Obj("UnitRoot", null, typeof(Pritevo.Ingame.UnitManager));
 			GameObject root = GameObject.Find("IngameScene");
 			root.GetComponent<Pritevo.Ingame.ChainNum>().prefab = Prefab(Obj("ChainNumber", null));
 			Pritevo.Ingame.IngameScene battle = root.GetComponent<Pritevo.Ingame.IngameScene>();
+			battle.isDisableRespawn = false;
+			battle.hayaokuriSpr = Obj("Hayaokuri", null, typeof(UISprite)).GetComponent<UISprite>();
+			battle.flashButton = Obj("FlashButton", null);
+			battle.flashRalmerex = Obj("FlashRalmerex", null);
+			battle.bossTelopSkip = Obj("BossTelopSkip", null);
+			return battle;
+		}
+
+		[Fact]
+		public void Job18_Battle_UnitsOfBothSidesFightToTheEndThatDecidesTheResult()
+		{
+			GetPlayerID pid = StartPlayer();
+			RunUntil(() => AssetBundleManager.Instance.isReady);
+			Run(AssetBundleManager.Instance, AssetBundleManager.Instance.downloadAssetBundlesForCache(), 60f);
+			IngameBundle();
+			List<string> log = TestsA.CaptureLog();
+			GameManager.curQuestId = 1;
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3, mission_id1 = 1 };
+			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 20, power_attack_lv = 1, deathblow_lv = 1, is_leader = true });
+			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
+			EngineScenes.LoadScene("IngameScene");
+			Pritevo.Ingame.IngameScene battle = BattleScene();
+
+			Assert.True(EngineLoop.RunUntil(() => battle.isClear, 240f), "the fight did not end");
+			Assert.True(battle.isWin);
+			Assert.Equal(2, Pritevo.Ingame.UnitManager.Instance.killCou);
+			Assert.True(battle.totalDamage > 0);
+			Assert.Contains(log, l => l.Contains("■■武将配置■■"));
+			Assert.Contains(log, l => l.Contains("□□武将配置□□"));
+
+			RunUntil(() => EngineScenes.GetActiveScene().name == "OutgameScene", 30f);
+			SceneParameterArg_IngameToOutgame result = SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame;
+			Assert.True(result.is_clear);
+			Assert.Equal(battle.totalDamage, result.scorePoint);
+
+			// the home takes the result up at its login, as after Job 19's battle
+			Server.GetPlayer(pid.id).agree_contract = 1;
+			FileController.Save<bool>(GameManager.SD_TUTORIAL_COMPLETE, true);
+			Camera();
+			ResultScreen();
+			int sent = Server.RequestPaths.Count(p => p == "/quest/set_quest_clear");
+			RunPrivate(gm, "GetPlayerId", pid.uuid);
+			RunUntil(() => Server.RequestPaths.Count(p => p == "/quest/set_quest_clear") == sent + 1);
+			Assert.Equal(MasterData.quest.forQuestId(1).exp, Server.GetPlayer(pid.id).exp);
+		}
+
+		[Fact]
+		public void Battle_ContinueAfterDefeatTakesAPieceOnTheServer()
+		{
+			int id = StartPlayer().id;
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3 };
+			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 1, is_leader = true });
+			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
+			EngineScenes.LoadScene("IngameScene");
+			Pritevo.Ingame.IngameScene battle = BattleScene();
 			RunUntil(() => Get<bool>(battle, "isInit"), 60f);
 
 			Assert.True(battle.continueMenu());
@@ -81,13 +171,6 @@ namespace Pritevo.Tests
 			battle.continueMenuYes();
 			RunUntil(() => Server.GetPlayer(id).Pieces == 9);
 			RunUntil(() => outArg.ralmerex_num == 2);
-
-			battle.dbGotoOutgameWithWin();
-			SceneParameterArg_IngameToOutgame result = SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame;
-			Assert.True(result.is_clear);
-			Assert.Equal(1, result.quest_id);
-			Assert.Contains("\"is_clear\":true", FileController.Load<string>(GameManager.SD_SCENEPARAMETER_INGAME_TO_OUTGAME_DATA));
-			RunUntil(() => EngineScenes.GetActiveScene().name == "OutgameScene");
 		}
 
 		/// <summary>
@@ -107,6 +190,12 @@ namespace Pritevo.Tests
 			result.item_senrihin_id.Add(1);
 			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = result;
 			SceneParameter_SaveLoadArg.isReqSaveArg = true;
+			ResultScreen();
+		}
+
+		/// <summary>The objects the result reads before its ResultManager (the result background, the exp gauge).</summary>
+		static void ResultScreen()
+		{
 			Obj("BGImageResult", null, typeof(SpriteRenderer));
 			GameObject gauge = Obj("ExpGauge", null);
 			gauge.SetActive(false);
@@ -158,7 +247,7 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Job20_ChallengeMode_RanksTheScoreAndStartsTheChallengeBattleWithoutOwnWeapons()
+		public void Job20_ChallengeMode_RanksTheScoreAndStartsTheChallengeBattleWithTheLimitGear()
 		{
 			int id = Home(arrange: p => p.challenge.score = 5000);
 			OutgameRoot();
@@ -182,7 +271,8 @@ namespace Pritevo.Tests
 			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
 			Assert.Equal(401, arg.quest_id);
 			Assert.True(arg.is_challenge);
-			Assert.All(arg.character, c => Assert.Equal(0, c.buki_id));
+			Assert.All(arg.character, c => Assert.Equal((MasterData.character[c.character_id].seigen_buki_id, MasterData.character[c.character_id].seigen_bougu_id), (c.buki_id, c.bougu_id)));
+			Assert.Contains(arg.character, c => c.buki_id != 0);
 			Assert.DoesNotContain(arg.character, c => c.is_helper);
 		}
 

@@ -85,6 +85,7 @@ namespace UnityEngine
 			s_TimedDestroy.Clear();
 			Time.Reset();
 			Resources.ResetRegistry();
+			AssetBundle.ResetRegistry();
 			UnityEngine.SceneManagement.SceneManager.ResetRegistry();
 			Application.isQuitRequested = false;
 		}

@@ -44,8 +44,13 @@ namespace Pritevo.SceneParameter
 				c.level = g.lv;
 				c.power_attack_lv = g.power_attack_lv;
 				c.deathblow_lv = g.deathblow_lv;
-				// 武器制限ありなら装備は持ち込まない（インゲームで既定の武器防具になる）
-				if (!isWeaponLimit)
+				// 武器制限ありなら装備は持ち込まず、制限用の武器防具にする（無ければインゲームで既定の武器防具になる）
+				if (isWeaponLimit)
+				{
+					c.buki_id = MasterData.character[c.character_id].seigen_buki_id;
+					c.bougu_id = MasterData.character[c.character_id].seigen_bougu_id;
+				}
+				else
 				{
 					c.buki_id = g.weapon_id;
 					c.buki_hosei = g.weapon != null ? g.weapon.item_data.hosei : 0;
