@@ -2059,7 +2059,7 @@ public class CorrespondenceManager : MonoBehaviour
         NotEditor.Debug.Log ("result -> " + errStr);
         var obj = JsonConvert.DeserializeObject<ScenarioStatus> (errStr);
         if (obj.err_no == 0) {
-          if (obj.story_enable != null) StoryEnableList = obj.story_enable;
+          StoryEnableList = obj.story_enable;
           callback (obj);
         } else {
           NotEditor.Debug.Log ("error " + obj.err_no + " : " + obj.err_msg);

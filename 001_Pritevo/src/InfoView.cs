@@ -5,28 +5,10 @@
 using UnityEngine;
 using Pritevo.MasterDataManager;
 
-public class InfoView : ScrollView
+public class InfoView : InitScrollView
 {
 	[SerializeField]
 	private float nodeInterval = 120f;
-	private bool initialized;
-
-	protected override void Awake()
-	{
-		base.Awake();
-		m_awake = true;
-	}
-
-	public void Init()
-	{
-		initialized = true;
-		m_awake = false;
-	}
-
-	protected override bool CheckDisplayFlag()
-	{
-		return initialized;
-	}
 
 	protected override void CreateNodes()
 	{

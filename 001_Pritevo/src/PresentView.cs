@@ -7,28 +7,10 @@
 using UnityEngine;
 using Pritevo.Audio;
 
-public class PresentView : ScrollView
+public class PresentView : InitScrollView
 {
 	[SerializeField]
 	private float nodeInterval = 90f;
-	private bool initialized;
-
-	protected override void Awake()
-	{
-		base.Awake();
-		m_awake = true;
-	}
-
-	public void Init()
-	{
-		initialized = true;
-		m_awake = false;
-	}
-
-	protected override bool CheckDisplayFlag()
-	{
-		return initialized;
-	}
 
 	protected override void CreateNodes()
 	{

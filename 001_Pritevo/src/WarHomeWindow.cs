@@ -2,8 +2,8 @@
  * Side panel of the war (合戦) home shown after a war result, made like SearchHomeWindow. Awake
  * gathers the war ticket sprites (the children of the first child's second child) and the rank,
  * title and point labels. Update calls UpdateStatus while updateFlag is set (NeedUpdate sets it
- * again, e.g. after tickets were bought), keeps the charge button enabled while a ticket is
- * missing, and destroys the window once MoveAndDestroy's tweens have removed every child.
+ * again, e.g. after tickets were bought), and keeps the charge button enabled while a ticket is
+ * missing. MoveAndDestroy is the base's: the window slides out by offset and is removed.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,31 +68,6 @@ public class WarHomeWindow : TweeningObject
 
 		if (chargeButton != null)
 			chargeButton.isEnabled = GameManager.m_player.data.kassen_ticket < tickets.Count;
-
-		// Once MoveAndDestroy's tweens have destroyed every child, the window removes itself.
-		if (transform.childCount == 0)
-			Destroy(gameObject);
-	}
-
-	public void MoveAndDestroy()
-	{
-		MoveAndDestroy(0.1f);
-	}
-
-	public override void MoveAndDestroy(float delay)
-	{
-		if (DOTween.IsTweening(transform))
-			return;
-
-		for (int i = 0; i < transform.childCount; i++)
-		{
-			Transform target = transform.GetChild(i);
-			// Child i leaves delay × i after the first.
-			target.DOLocalMoveX(target.localPosition.x + offset.x, moveDuration)
-						.SetDelay(delay * i)
-						.SetEase(myEase2)
-						.OnComplete(() => Destroy(target.gameObject));
-		}
 	}
 
 	public override void MoveAndFit(float delay = 0.1f)

@@ -8,7 +8,7 @@ namespace Pritevo.Utility
 	/// </summary>
 	public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
 	{
-		static T instance;
+		protected static T instance;
 
 		public static T Instance
 		{

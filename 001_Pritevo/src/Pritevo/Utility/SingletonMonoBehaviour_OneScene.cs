@@ -5,23 +5,9 @@ namespace Pritevo.Utility
 	/// <summary>
 	/// シーン中に一つだけのコンポーネント。シーンが変われば新しいシーンのオブジェクトが Instance になる
 	/// </summary>
-	public class SingletonMonoBehaviour_OneScene<T> : MonoBehaviour where T : MonoBehaviour
+	public class SingletonMonoBehaviour_OneScene<T> : SingletonMonoBehaviour<T> where T : MonoBehaviour
 	{
-		static T instance;
-
-		public static T Instance
-		{
-			get
-			{
-				if (instance == null)
-				{
-					instance = FindObjectOfType<T>();
-				}
-				return instance;
-			}
-		}
-
-		public virtual void Awake()
+		public override void Awake()
 		{
 			instance = this as T;
 		}
