@@ -74,10 +74,11 @@ namespace GameServerStub
 					else if (Int(md, "item_category") == 4) { p.ralmerex_free += it.item_num; p.item_data.Remove(it); }
 					else if (Int(md, "sub_category") == 7 && Int(md, "item_category") != 5)
 					{
-						// a general in a present: param0 names the character
+						// a general in a present: param0 names the character; its gear comes in own_item and own_item_armor, own_items holds what
+						// comes with it besides (nothing here)
 						p.item_data.Remove(it);
 						var u = NewUnit(p, Int(md, "param0"), out var w, out var a);
-						units.Add(new { own_unit = u, own_item = w, own_item_armor = a, own_items = new[] { w, a }.Where(x => x != null) });
+						units.Add(new { own_unit = u, own_item = w, own_item_armor = a, own_items = new OwnItem[0] });
 					}
 				}
 				if (items.Count == 0) return Fail(903, "受け取り済みです。", new { own_items = items, own_units = units });
@@ -181,7 +182,7 @@ namespace GameServerStub
 			On("/player/ext_unit_search_slot", c =>
 			{
 				if (c.P.unit_search_max >= SearchSlotMax) return Fail(905, "これ以上増やせません。", new { slot = 0 });
-				return c.P.SpendPieces(1) ? new { slot = ++c.P.unit_search_max } : Fail(904, "榛名のかけらが足りません。", new { slot = 0 });
+				return c.P.SpendPieces(5) ? new { slot = ++c.P.unit_search_max } : Fail(904, "榛名のかけらが足りません。", new { slot = 0 });
 			});
 			On("/player/fill_hyourou", c =>
 			{

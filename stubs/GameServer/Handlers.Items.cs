@@ -20,6 +20,8 @@ namespace GameServerStub
 		{
 			{ "PRITEVO-START", (601, 10) }, { "PRITEVO-GIFT", (35, 1) },
 		};
+		// Wrong serial codes in a row that lock the input, and for how long (on the server's clock).
+		public const int SerialTries = 5, SerialLockMinutes = 30;
 
 		void RegisterItems()
 		{
@@ -115,10 +117,15 @@ namespace GameServerStub
 			On("/serial/check_serial", c =>
 			{
 				var none = new { own_item_id = 0, msg_id = 0, item_id = 0, item_num = 0 };
-				if (c.P.serialFailures >= 10) return Fail(911, "しばらく入力できません。", none);
-				if (c.P.serialFailures >= 5) return Fail(910, "入力に続けて失敗したため、しばらく入力できません。", none);
+				if (c.P.serialLockedUntil > c.Now) return Fail(911, "しばらく入力できません。", none);
 				string code = (c.Str("serial") ?? "").Trim().ToUpperInvariant();
-				if (!Serials.TryGetValue(code, out var gift)) { c.P.serialFailures++; return Fail(902, "シリアルコードが正しくありません。", none); }
+				if (!Serials.TryGetValue(code, out var gift))
+				{
+					if (++c.P.serialFailures < SerialTries) return Fail(902, "シリアルコードが正しくありません。", none);
+					c.P.serialFailures = 0;
+					c.P.serialLockedUntil = c.Now.AddMinutes(SerialLockMinutes);
+					return Fail(910, "入力に続けて失敗したため、しばらく入力できません。", none);
+				}
 				if (!c.P.serials.Add(code)) return Fail(903, "このシリアルコードは使用済みです。", none);
 				c.P.serialFailures = 0;
 				var present = NewItem(c.P, gift.item, gift.num, false, 4);

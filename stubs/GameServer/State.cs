@@ -57,7 +57,7 @@ namespace GameServerStub
 		[JsonIgnore] public string uuid, key;
 		[JsonIgnore] public int add, os = 1, gold, silver, serialFailures, loginDays, kouseki_week;
 		[JsonIgnore] public bool tutorialDone;
-		[JsonIgnore] public DateTime hyourouAt, ticketAt, lastLogin, lastOmikuji, created;
+		[JsonIgnore] public DateTime hyourouAt, ticketAt, lastLogin, lastOmikuji, created, serialLockedUntil;
 		[JsonIgnore] public string weekKey = "";
 		[JsonIgnore] public List<Search> searches = new List<Search>();
 		[JsonIgnore] public SortedDictionary<int, string> quests = new SortedDictionary<int, string>(), stories = new SortedDictionary<int, string>();
@@ -176,7 +176,7 @@ namespace GameServerStub
 			return new Failure { Code = code, Message = message, Extra = extra };
 		}
 
-		/// <summary>Computes the reply body for a path; key is the signing key for the SET-COOKIE header (null = no header).</summary>
+		/// <summary>Computes the reply body for a path (null = a path the server doesn't serve); key is the signing key for the SET-COOKIE header (null = no header).</summary>
 		public string Answer(string path, string p, string k, string idQuery, out string key)
 		{
 			key = null;
@@ -205,7 +205,7 @@ namespace GameServerStub
 			{
 				Logs.Add("unknown path " + path + " p=" + p);
 				Console.Error.WriteLine("GameServer: unknown path " + path);
-				return Reply(new { });
+				return null;
 			}
 			if (Maintenance && path != "/log/add_log")
 				return Reply(Fail(800, "ただいまメンテナンス中です。"));
@@ -326,10 +326,11 @@ namespace GameServerStub
 			p.leader_unit_id = unit.unit_id;
 			p.armor_item_id = armor?.item_id ?? 0;
 			NewItem(p, Rows("item").Where(r => Int(r, "item_category") == 3).Select(r => Int(r, "id")).FirstOrDefault(), 1, true);
-			// the first scenario, conquer and temple quests are open; unexplored ones are found by searches, the challenge comes with player_data
+			// the first scenario, conquer and temple quests are open; unexplored ones are found by searches, the challenge comes with player_data;
+			// the war (0) and the tutorial battle (602) are entered through their own starts, not the quest list
 			foreach (int type in new[] { 0, 1, 3 })
 			{
-				var q = Rows("quest").FirstOrDefault(x => Int(x, "type") == type && Int(x, "id") != 602);
+				var q = Rows("quest").FirstOrDefault(x => Int(x, "type") == type && Int(x, "id") != 0 && Int(x, "id") != 602);
 				if (q != null) p.quests[Int(q, "id")] = "";
 			}
 			var story = Rows("story").FirstOrDefault();

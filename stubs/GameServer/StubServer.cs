@@ -53,7 +53,7 @@ namespace GameServerStub
 		public string HttpUrlRoot { get { return "http://127.0.0.1:" + HttpPort + "/"; } }
 		/// <summary>When set, every API call answers err_no 800 (maintenance).</summary>
 		public bool Maintenance { get { return world.Maintenance; } set { world.Maintenance = value; } }
-		/// <summary>Moves the server's clock (stamina, searches, daily bonuses) for tests.</summary>
+		/// <summary>Moves the server's clock (stamina, searches, daily bonuses, the serial-code lock) for tests.</summary>
 		public TimeSpan ClockOffset { get { return world.ClockOffset; } set { world.ClockOffset = value; } }
 
 		StubServer(int port, string appVersion, int httpPort)
@@ -158,6 +158,11 @@ namespace GameServerStub
 
 			string body, key;
 			lock (world) body = world.Answer(path, p, k, ctx.Request.Query["id"], out key);
+			if (body == null)
+			{
+				ctx.Response.StatusCode = 404;
+				return;
+			}
 
 			var bytes = new UTF8Encoding(false).GetBytes(body);
 			ctx.Response.StatusCode = 200;

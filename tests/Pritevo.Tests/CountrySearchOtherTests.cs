@@ -211,6 +211,38 @@ namespace Pritevo.Tests
 			Assert.Equal(items, Server.GetPlayer(id).item_data.Count);
 		}
 
+		// err_no 910 and 911: the fifth wrong code in a row locks the input, a right code is refused while it lasts, and the lock
+		// lifts after a while on the server's clock.
+		[Fact]
+		public void Job37_OtherMenu_SerialCodeLockLiftsAfterAWhile()
+		{
+			const string locked = "規定回数入力に失敗したため\nシリアルコード入力をロックしました。";
+			PlayerOutgame me = Login();
+			int presents = me.present_box.Count;
+			for (int i = 1; i < World.SerialTries; i++)
+			{
+				Run(gm, gm.CheckSerialCode("PRITEVO-WRONG"));
+				Assert.Equal("無効なシリアルコードです。", WindowText());
+			}
+			Run(gm, gm.CheckSerialCode("PRITEVO-WRONG"));
+			Assert.Equal(locked, WindowText());
+			Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+			Assert.Equal(locked, WindowText());
+			Assert.Equal(presents, me.present_box.Count);
+
+			try
+			{
+				Server.ClockOffset = TimeSpan.FromMinutes(World.SerialLockMinutes + 1);
+				Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+			}
+			finally
+			{
+				Server.ClockOffset = TimeSpan.Zero;
+			}
+			Assert.StartsWith("シリアルコードが認証されました", WindowText());
+			Assert.Equal(35, me.present_box.Last().item_data.item_id);
+		}
+
 		// The name rule of the input window (its field holds at most 15 characters): 15 are taken, blanks only are not.
 		[Theory]
 		[InlineData("あいうえおかきくけこさしすせそ", true)]

@@ -28,27 +28,46 @@ namespace Pritevo.Tests
 			return root.GetComponent<OutgameScene>();
 		}
 
+		/// <summary>The character image the start of a quest shows (its label, image base, speech, button and rarity grid, as its Awake reads them).</summary>
+		static GameObject CharaImagePrefab()
+		{
+			GameObject chara = Obj("CharaImage", null);
+			chara.SetActive(false);
+			Obj("Label", chara.transform, typeof(UILabel));
+			Obj("ImageBase", chara.transform);
+			Obj("SayingFree", chara.transform, typeof(UILabel));
+			Obj("Button", chara.transform);
+			Obj("Rarity", chara.transform, typeof(UIGrid));
+			chara.AddComponent<CharaImageOutgame>();
+			return Prefab(chara);
+		}
+
 		[Fact]
-		public void Job17_QuestStart_HandsTheDeckAndHelperToTheBattleScene()
+		public void Job17_QuestStart_TheQuestOpenToANewPlayerGoesIntoTheBattleWithTheDeckAndHelper()
 		{
 			Home();
+			OutgameRoot();
+			CorrespondenceManager.ScenarioStatus status = null;
+			Run(gm, gm.GetComponent<CorrespondenceManager>().GetScenarioStatus(res => status = res));
+			MdQuest quest = status.quest_enable.Select(q => MasterData.quest.forQuestId(q.quest_id)).Single(q => q.type == (int)Quest.Type.Scenario);
+			Assert.Equal(1, quest.id);
+			Set(gm, "charaImagePrefab", CharaImagePrefab());
 			GameManager.mStoryMode = false;
-			GameManager.curQuestId = 1;
 			GameManager.selectedHelper = new CorrespondenceManager.StFriend { player_id = 99, leader_unit_id = 3 };
 			General leader = GameManager.m_player.decks[0].generals[0];
 			GameManager.m_player.curDeckIndex = 0;
 
-			OutgameRoot().gotoIngame();
+			gm.StartCoroutine(gm.StartQuest(quest.id, quest.hyourou));
+			RunUntil(() => EngineScenes.GetActiveScene().name == "IngameScene");
 
 			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
 			Assert.Equal(1, arg.quest_id);
-			Assert.Equal(MasterData.quest.forQuestId(1).stage_id, arg.stage_id);
+			Assert.Equal(quest.stage_id, arg.stage_id);
 			Assert.Equal(new[] { leader.unit_data.unit_id, 3 }, arg.character.Select(c => c.character_id));
 			Assert.True(arg.character[0].is_leader);
 			Assert.Equal(leader.weapon_id, arg.character[0].buki_id);
 			Assert.True(arg.character[1].is_helper);
 			Assert.Equal(GameManager.m_player.ralmerexPiece, arg.ralmerex_num);
-			RunUntil(() => EngineScenes.GetActiveScene().name == "IngameScene");
 			Assert.NotNull(GameObject.Find("IngameScene"));
 		}
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameServerStub;
@@ -134,13 +135,42 @@ namespace Pritevo.Tests
 				new[] { me.data.hyourou, me.data.sousaku_ticket, me.data.unit_search_max, me.data.unit_max, me.data.item_max });
 		}
 
-		// err_no 905: the search slots are at their top; no piece is taken and no window claims a widening.
+		// Widening the search slots takes the five pieces the game asks for (TabNode offers it for 5), on the server as in the game.
+		[Fact]
+		public void Job31_SpendPieces_SearchSlotWidenedForFivePieces()
+		{
+			PlayerOutgame me = Login();
+			int pieces = me.ralmerexPiece, slots = me.data.unit_search_max;
+			GameObject home = new GameObject("SearchHomeWindow(Clone)");
+			home.SetActive(false);
+			GameObject panel = Child(home, "Panel");
+			Child(panel, "Title");
+			Child(panel, "Bills");
+			Child(home, "Holiday").AddComponent<UISprite>();
+			home.AddComponent<SearchHomeWindow>();
+			home.SetActive(true);
+
+			Run(gm, gm.ExtendSearchSlot(5));
+
+			Assert.Equal("同時に捜索できる武将の数が", WindowText());
+			Assert.Equal((slots + 1).ToString(), OpenWindow().transform.GetChild(7).GetComponent<UILabel>().text);
+			Assert.Equal(pieces - 5, me.ralmerexPiece);
+			Player server = Server.GetPlayer(id);
+			Assert.Equal(slots + 1, server.unit_search_max);
+			Assert.Equal(me.ralmerexPiece, server.Pieces);
+		}
+
+		// err_no 905: the search slots are at their top; the game takes the answer as "at the top" (its log), takes no piece
+		// and shows no window claiming a widening.
 		[Fact]
 		public void Job31_SpendPieces_SearchSlotsAtTheTopTakeNoPiece()
 		{
 			PlayerOutgame me = Login(p => p.unit_search_max = World.SearchSlotMax);
 			int pieces = me.ralmerexPiece;
-			Run(gm, gm.ExtendSearchSlot(1));
+			List<string> log = TestsA.CaptureLog();
+			Run(gm, gm.ExtendSearchSlot(5));
+			lock (log) Assert.Contains("捜索枠が最大", log);
+			Assert.False(GameManager.serverErrorOccured);
 			Assert.Null(WindowText());
 			Assert.Equal(pieces, me.ralmerexPiece);
 			Assert.Equal(World.SearchSlotMax, me.data.unit_search_max);

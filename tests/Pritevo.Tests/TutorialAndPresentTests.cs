@@ -83,6 +83,36 @@ namespace Pritevo.Tests
 			Assert.Single(GameManager.m_player.present_box);
 			int before = GameManager.m_player.ralmerexPieceFree;
 
+			GameObject viewObj = ReceiveTheOnePresent();
+
+			RunUntil(() => GameManager.m_player.present_box.Count == 0);
+			Assert.Equal(before + 5, GameManager.m_player.ralmerexPieceFree);
+			Assert.Equal(15, Server.GetPlayer(id).ralmerex_free);
+			Assert.DoesNotContain(Server.GetPlayer(id).item_data, i => i.id == 9000001);
+			Assert.Contains("榛名のかけらを\n5個受け取りました。", WindowText());
+			RunUntil(() => viewObj.GetComponentsInChildren<UILabel>().Any(l => l.text == "プレゼントはありません。"));
+		}
+
+		// A general in a present (item 44: character 2) comes with its weapon and armor once each: the box holds what the server holds.
+		[Fact]
+		public void Job12_PresentBox_AGeneralComesWithItsGearOnce()
+		{
+			int id = Home(arrange: p => p.item_data.Add(new OwnItem { id = 9000002, item_id = 44, item_num = 1 }));
+			int items = GameManager.m_player.item_box.Count;
+
+			ReceiveTheOnePresent();
+
+			RunUntil(() => GameManager.m_player.present_box.Count == 0);
+			General general = GameManager.m_player.general_box.Single(g => g.unit_data.unit_id == 2);
+			Assert.Equal(items + 2, GameManager.m_player.item_box.Count);
+			Assert.Equal(Server.GetPlayer(id).item_data.Select(i => i.id).OrderBy(i => i), GameManager.m_player.item_box.Select(i => i.item_data.id).OrderBy(i => i));
+			Assert.Contains(GameManager.m_player.item_box, i => i.item_data.id == general.unit_data.weapon_own_item_id);
+			Assert.Contains(GameManager.m_player.item_box, i => i.item_data.id == general.unit_data.armor_own_item_id);
+		}
+
+		/// <summary>The present box (PresentView) with a node per present; presses "receive" on the one present there.</summary>
+		GameObject ReceiveTheOnePresent()
+		{
 			GameObject node = Obj("PresentNode", null);
 			node.SetActive(false);
 			Obj("Name", node.transform, typeof(UILabel));
@@ -95,13 +125,7 @@ namespace Pritevo.Tests
 			view.Init();
 			RunUntil(() => viewObj.transform.childCount == 1);
 			viewObj.transform.GetChild(0).Find("ReceiveButton").GetComponent<UIButton>().OnClick();
-
-			RunUntil(() => GameManager.m_player.present_box.Count == 0);
-			Assert.Equal(before + 5, GameManager.m_player.ralmerexPieceFree);
-			Assert.Equal(15, Server.GetPlayer(id).ralmerex_free);
-			Assert.DoesNotContain(Server.GetPlayer(id).item_data, i => i.id == 9000001);
-			Assert.Contains("榛名のかけらを\n5個受け取りました。", WindowText());
-			RunUntil(() => viewObj.GetComponentsInChildren<UILabel>().Any(l => l.text == "プレゼントはありません。"));
+			return viewObj;
 		}
 	}
 }
