@@ -135,20 +135,26 @@ namespace Pritevo.Tests
 			return battle;
 		}
 
-		[Fact]
-		public void Job18_Battle_UnitsOfBothSidesFightToTheEndThatDecidesTheResult()
+		/// <summary>A registered player with the bundles downloaded, in the battle of quest 1 with a level-20 general.</summary>
+		static Pritevo.Ingame.IngameScene StartBattle(out GetPlayerID pid)
 		{
-			GetPlayerID pid = StartPlayer();
+			pid = StartPlayer();
 			RunUntil(() => AssetBundleManager.Instance.isReady);
 			Run(AssetBundleManager.Instance, AssetBundleManager.Instance.downloadAssetBundlesForCache(), 60f);
 			IngameBundle();
-			List<string> log = TestsA.CaptureLog();
-			GameManager.curQuestId = 1;
-			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3, mission_id1 = 1 };
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1 };
 			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 20, power_attack_lv = 1, deathblow_lv = 1, is_leader = true });
 			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
 			EngineScenes.LoadScene("IngameScene");
-			Pritevo.Ingame.IngameScene battle = BattleScene();
+			return BattleScene();
+		}
+
+		[Fact]
+		public void Job18_Battle_UnitsOfBothSidesFightToTheEndThatDecidesTheResult()
+		{
+			List<string> log = TestsA.CaptureLog();
+			GameManager.curQuestId = 1;
+			Pritevo.Ingame.IngameScene battle = StartBattle(out GetPlayerID pid);
 
 			Assert.True(EngineLoop.RunUntil(() => battle.isClear, 240f), "the fight did not end");
 			Assert.True(battle.isWin);
@@ -171,6 +177,47 @@ namespace Pritevo.Tests
 			RunPrivate(gm, "GetPlayerId", pid.uuid);
 			RunUntil(() => Server.RequestPaths.Count(p => p == "/quest/set_quest_clear") == sent + 1);
 			Assert.Equal(MasterData.quest.forQuestId(1).exp, Server.GetPlayer(pid.id).exp);
+		}
+
+		[Fact]
+		public void Battle_AFenceStopsTheUnitsThatTouchItUntilItIsBroken()
+		{
+			Pritevo.Ingame.IngameScene battle = StartBattle(out _);
+			Assert.True(EngineLoop.RunUntil(() => Get<bool>(battle, "isInit")));
+			Pritevo.Ingame.UnitManager units = Pritevo.Ingame.UnitManager.Instance;
+			UnitOne fence = null;
+			int fenceId = battle.putTrapUnit(6, battle.scrollPos);
+			Assert.True(EngineLoop.RunUntil(() => (fence = units.searchByUnitID(fenceId)) != null));
+
+			// the enemies come up to the fence's far edge and wait there; the own general breaks it, then the fight goes on
+			float nearestEnemy = float.MaxValue;
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				foreach (UnitOne u in units.EnumBySide(false))
+					if (u != fence) nearestEnemy = Mathf.Min(nearestEnemy, u.posx);
+				return fence.isDead;
+			}, 120f), "the fence was not broken");
+			Assert.True(nearestEnemy >= fence.posx + 3f - 0.01f, "an enemy passed the fence: " + nearestEnemy);
+			Assert.True(nearestEnemy < fence.posx + 3.5f, "no enemy came up to the fence");
+			Assert.True(EngineLoop.RunUntil(() => battle.isClear, 120f));
+			Assert.True(battle.isWin);
+		}
+
+		[Fact]
+		public void Battle_EveryOwnSpecialMovesTheHarunaQueueOn()
+		{
+			Pritevo.Ingame.IngameScene battle = StartBattle(out _);
+			UnitButton button = null;
+			Assert.True(EngineLoop.RunUntil(() => (button = Object.FindObjectOfType<UnitButton>()) != null && button.unitOne != null
+				&& battle.ralmerexMove.ralmerexInSlot != null && !battle.ralmerexMove.isReload, 60f));
+			Pritevo.Ingame.RalmerexOne front = battle.ralmerexMove.ralmerexInSlot;
+			Assert.NotEqual(button.unitPutInfo.character_id, front.character_id);
+
+			button.unitOne.powChargeLvl = 1f;
+			button.onClickButton();
+			Assert.True(EngineLoop.RunUntil(() => battle.powerAttackCou == 1, 30f));
+			Assert.True(EngineLoop.RunUntil(() => front.stat >= Pritevo.Ingame.RalmerexOne.Stat.Jump, 10f), "the queue did not move on");
+			Assert.False(button.unitOne.isGacchiRalmerex);
 		}
 
 		[Fact]
