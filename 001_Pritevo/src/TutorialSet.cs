@@ -78,6 +78,8 @@ public class TutorialSet : MonoBehaviour
 				break;
 			case "#SelectCountry":
 				GameObject.Find("TabView").GetComponent<TabView>().ExecuteNodeAction("Defection", true);
+				// AssignNewCountry takes a choice made with the tab bar hidden for the tutorial's one.
+				GameObject.Find("Main Camera").GetComponent<GameManager>().tabBg.SetActive(false);
 				break;
 		}
 	}

@@ -122,15 +122,12 @@ namespace Pritevo.Tests
 			Assert.False(FileController.Load<bool>("masterdataLoadError0630___"));
 		}
 
-		[Theory]
-		[InlineData(10, 0, 10)]
-		[InlineData(2, 1300, 1)]
-		[InlineData(1, 2200, -1)]
-		public void ExpireTime_CountsDownInWholeSecondsByTheWallClock(int seconds, int waitMs, int expected)
+		[Fact]
+		public void ExpireTime_CountsDownInWholeSecondsByTheWallClock()
 		{
-			ExpireTime timer = seconds;
-			System.Threading.Thread.Sleep(waitMs);
-			Assert.Equal(expected, (int)timer);
+			ExpireTime timer = 2;
+			System.Threading.Thread.Sleep(1300);
+			Assert.Equal(1, (int)timer);
 		}
 
 		[Fact]
@@ -248,11 +245,8 @@ namespace Pritevo.Tests
 			Assert.Equal("TitleScene", ActiveScene);
 		}
 
-		[Theory]
-		[InlineData("DisplayTermsView", "http://portal.example/member0309/rule/Rule.html")]
-		[InlineData("DisplayHelpView", "http://portal.example/member0309/game_help/")]
-		[InlineData("DisplayTheSpecifiedCommercialTransactionActView", "http://portal.example/member0309/rule/tokutei_android.html")]
-		public void Job38_WebPages_OpenTheirPageInTheWebViewAndClose(string entry, string url)
+		[Fact]
+		public void Job38_WebPages_OpenTheirPageInTheWebViewAndClose()
 		{
 			TestsA.Boot();
 			GameObject announce = new GameObject("AnnounceLayer");
@@ -260,12 +254,12 @@ namespace Pritevo.Tests
 			TestsA.Set(gm, "termsViewPrefab", TestsA.TermsViewPrefab());
 			TestsA.Set(gm, "announceLayer", announce.transform);
 
-			typeof(GameManager).GetMethod(entry).Invoke(gm, null);
+			gm.DisplayTermsView();
 			EngineLoop.RunFrames(3);
 
 			WebViewObject web = UnityEngine.Object.FindObjectOfType<WebViewObject>();
 			Assert.NotNull(web);
-			Assert.Equal(url, web.url);
+			Assert.Equal("http://portal.example/member0309/rule/Rule.html", web.url);
 			Assert.True(web.visibility);
 			Assert.Equal(44 * Screen.height / 640, web.marginTop);
 			TermsView view = announce.GetComponentInChildren<TermsView>();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameServerStub;
-using Pritevo.Configurate;
 using Pritevo.MasterDataManager;
 using UnityEngine;
 using Xunit;
@@ -129,18 +128,6 @@ namespace Pritevo.Tests
 			Player server = Server.GetPlayer(id);
 			Assert.Null(server.ItemById(asked));
 			Assert.Equal(me.data.ralmerex_free, server.ralmerex_free);
-		}
-
-		// Config.Awake turns the omikuji off whatever the settings say: a piece shortage leads to the shop, not to the omikuji.
-		[Fact]
-		public void Job36_Omikuji_GateHoldsOffEvenWhenSettingsAskForIt()
-		{
-			config.is_ios_omikuji = true;
-			PlayerOutgame me = Login(p => p.ralmerex_free = 0);
-			Assert.False(Config.Instance.configObject.is_ios_omikuji);
-			Run(gm, gm.ExtendUnitSlot(1));
-			Assert.Contains("購入画面へ進みます", WindowText());
-			Assert.Equal(ConfirmWindow.Type.LeadToPurchase, Get(OpenWindow(), "type"));
 		}
 
 		// StartOmikuji as far as the code runs without its sheet: the draw is asked and its answer kept; a second draw

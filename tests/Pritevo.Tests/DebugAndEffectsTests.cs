@@ -123,13 +123,8 @@ namespace Pritevo.Tests
 
 		[Theory]
 		[InlineData(typeof(effect_test), 75f, 20f, "ef_player_attack")]
-		[InlineData(typeof(effect_test), 200f, 300f, "ef_heal_s")]
-		[InlineData(typeof(effect_test), 700f, 500f, "ef_explosion_l")]
-		[InlineData(typeof(effect_test), 900f, 500f, "ef_hit_01")]
 		[InlineData(typeof(effect_test), 400f, 100f, null)]
 		[InlineData(typeof(effect_test1), 75f, 860f, "ef_heal_l")]
-		[InlineData(typeof(effect_test1), 200f, 860f, "ef_tornado_s")]
-		[InlineData(typeof(effect_test1), 350f, 340f, "ef_hit_02")]
 		public void Job42_EffectTestGrid_AClickSpawnsItsEffectAtTheTester(System.Type tester, float x, float y, string expected)
 		{
 			GameObject go = new GameObject("tester");

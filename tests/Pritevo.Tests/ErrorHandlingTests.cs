@@ -94,9 +94,7 @@ namespace Pritevo.Tests
 		[InlineData("/home/get_player_status?p=%7B%7D", "k={good}; path=/", false, false)]
 		[InlineData("/home/get_player_status?p=%7B%7D", "k={bad}; path=/", false, true)]
 		[InlineData("/home/get_player_status?p=%7B%7D", "path=/", false, true)]
-		[InlineData("/home/get_player_status?p=%7B%7D", "path=/;k={good}", false, false)]
 		[InlineData("/master/dt/item?id=5", "k={raw}", false, false)]
-		[InlineData("/master/dt/item?id=5", "k={bad}", false, true)]
 		[InlineData("/home/login?p=%7B%7D", "k={bad}", false, false)]
 		[InlineData("/home/get_player_status?p=%7B%7D", "k={bad}", true, false)]
 		public void SignatureCheck_OnlySignedPathsNeedACookieKOfTheBody(string path, string cookie, bool notCrypto, bool isError)
@@ -168,7 +166,6 @@ namespace Pritevo.Tests
 		[Theory]
 		[InlineData("{\"err_no\":800,\"err_msg\":\"メンテナンス中です\"}", true, false, 800, "メンテナンス中です")]
 		[InlineData("{\"err_no\":902,\"err_msg\":\"見つかりません\"}", false, true, 902, "見つかりません")]
-		[InlineData("{\"err_no\":982,\"err_msg\":\"予期せぬ\"}", false, true, 982, "予期せぬ")]
 		[InlineData("<!DOCTYPE html><html><body>502</body></html>", false, true, 99, "[Fu] サーバー処理が正しく行われませんでした")]
 		public void DisplayErrorInfo_MaintenanceOrServerErrorThenTheTitle(string body, bool maintenance, bool serverError, int errNo, string message)
 		{

@@ -27,8 +27,9 @@ namespace Pritevo.Tests
 			Assert.True(mine.population >= 1);
 		}
 
-		// CountryView gives competition ranks to the server's list (equal points share a rank, the next one skips),
-		// stamps the asked country, and puts the player's own row last with the server's my_rank.
+		// The achievement carousel asks the ranking of its centre country as it builds its nodes; CountryView gives competition
+		// ranks to the server's list (equal points share a rank, the next one skips), stamps the asked country, puts the
+		// player's own row last with the server's my_rank, and hangs the list, one row a player, under the centre node.
 		[Fact]
 		public void Job22_Rankings_AchievementRankingSharesRanksAndAppendsOwnRow()
 		{
@@ -39,23 +40,32 @@ namespace Pritevo.Tests
 				other.kouseki_point = points;
 			}
 			Login(p => { p.shozoku_koku = 7; p.kouseki_point = 1; });
-			GameObject go = new GameObject("CountryView");
-			go.SetActive(false);
-			CountryView view = go.AddComponent<CountryView>();
-			CorrespondenceManager.KousekiRanking req = new CorrespondenceManager.KousekiRanking();
-			req.id = id;
-			req.kuni_id = 7;
-			bool done = false;
-			// the reply fills the ranking, then the view hangs its (unbuilt) ranking list under the centre node
-			cm.StartCoroutine(cm.GetKousekiRanking(req, res => { try { view.ReceiveResult_GetAchievementRanking(res); } finally { done = true; } }));
-			RunUntil(() => done);
+			GameObject menu = new GameObject("CountryMenu");
+			Child(menu, "Root");
+			menu.AddComponent<CountryMenu>();
+			EngineLoop.Step();
+			RunUntil(() => !CountryMenu.loadingCountryData);
+			GameObject prefab = TestsA.CountryViewPrefab();
+			Set(prefab.GetComponent<CountryView>(), "viewContainerPrefab", Prefab("test/ViewContainer").AddComponent<ViewContainer>().gameObject);
+			Set(prefab.GetComponent<CountryView>(), "rankingViewPrefab", RankingViewPrefab());
+			int asked = ServerCalls("/rank/get_kouseki_ranking");
 
+			CountryView view = Object.Instantiate(prefab).GetComponent<CountryView>();
+			view.Init("Achievement");
+			RunUntil(() => view.nodes.Count == 3 && view.nodes[1].rankingView != null);
+			Transform rows = view.nodes[1].rankingView.transform;
+			RunUntil(() => rows.childCount == CountryMenu.ranking.Count);
+
+			Assert.Equal(asked + 1, ServerCalls("/rank/get_kouseki_ranking"));
+			Assert.Equal(7, view.nodes[1].country.id);
 			Assert.Equal(new[] { 1, 1, 3 }, CountryMenu.ranking.Take(3).Select(r => r.rank).ToArray());
 			Assert.All(CountryMenu.ranking, r => Assert.Equal(7, r.playerData.shozoku_koku));
 			CountryMenu.RankingInfo own = CountryMenu.ranking.Last();
 			Assert.Equal(id, own.playerData.id);
 			Assert.Equal(CountryMenu.my_rank, own.rank);
 			Assert.True(own.rank > 3);
+			Assert.Equal(CountryMenu.ranking.Select(r => r.playerData.name), Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).Find("PlayerName").GetComponent<UILabel>().text));
+			Assert.True(rows.GetChild(rows.childCount - 1).Find("Line").GetComponent<UISprite>().enabled);
 		}
 
 		[Fact]
@@ -117,6 +127,35 @@ namespace Pritevo.Tests
 		{
 			JObject info = Ask("home/get_friend_info", "{\"id\":" + player + "}");
 			return info[list].Select(f => (int)f["player_id"]).ToArray();
+		}
+
+		/// <summary>
+		/// The ranking list CountryView hangs under its centre node: its scroll view and grid, the arrow panel it puts beside
+		/// itself and the row it copies (background, rank digits, card, name, war point, record, points, border, parts, country, round).
+		/// </summary>
+		GameObject RankingViewPrefab()
+		{
+			GameObject indicator = Prefab("test/RankingIndicator");
+			Child(indicator, "ArrowButtonTop").AddComponent<UIButton>();
+			Child(indicator, "ArrowButtonBottom").AddComponent<UIButton>();
+			GameObject row = Prefab("test/RankingNode");
+			Child(row, "BG").AddComponent<UISprite>();
+			GameObject rank = Child(row, "Rank");
+			for (int i = 0; i < 4; i++) Child(rank, "Digit" + i).AddComponent<UISprite>();
+			Child(rank, "Number").AddComponent<UILabel>();
+			CardImagePart(Child(row, "CardImage"));
+			foreach (string label in new[] { "PlayerName", "WarPoint", "Record", "AchievementPoint" })
+				Child(row, label).AddComponent<UILabel>();
+			foreach (string sprite in new[] { "Line", "Score_parts", "Time_parts", "Country", "Round" })
+				Child(row, sprite).AddComponent<UISprite>();
+			row.AddComponent<RankingNode>();
+			GameObject go = Prefab("test/RankingView");
+			go.AddComponent<UIScrollView>();
+			go.AddComponent<UIGrid>();
+			RankingView view = go.AddComponent<RankingView>();
+			Set(view, "rankingIndicator", indicator);
+			Set(view, "m_node", row.transform);
+			return go;
 		}
 
 		/// <summary>"FriendMenu" with its root, the confirm window and the friend node (icon, country, level, name, yes, no, friend mark, release).</summary>

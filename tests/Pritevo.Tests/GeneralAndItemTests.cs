@@ -35,7 +35,7 @@ namespace Pritevo.Tests
 			Assert.Equal(150 - cost, server.tokusei_point);
 		}
 
-		// err_no 904 (points short) from /unit/add_lv leaves the general and the points as they were.
+		// err_no 904 (points short) from /unit/add_lv reaches the window, which leaves the general and the points as they were.
 		[Fact]
 		public void Job24_GeneralDetail_ShortOfPointsChangesNothing()
 		{
@@ -43,7 +43,13 @@ namespace Pritevo.Tests
 			General general = me.general_box[0];
 			GeneralDetailWindow detail = DetailWindow(general);
 			int before = general.power_attack_lv;
+			List<string> log = TestsA.CaptureLog();
 			Run(detail, (System.Collections.IEnumerator)Call(detail, "AddLevel", general, 1));
+			lock (log)
+			{
+				Assert.Contains(log, l => l.StartsWith("result -> ") && l.Contains("\"err_no\":904"));
+				Assert.Contains(log, l => l.StartsWith("特性レベルアップできません。"));
+			}
 			Assert.Equal(before, general.power_attack_lv);
 			Assert.Equal(0, me.data.tokusei_point);
 		}
@@ -156,7 +162,9 @@ namespace Pritevo.Tests
 			PlayerOutgame me = Login(p => { own = Give(p, Tachi, unknown: "1").id; p.zeni = 0; });
 			AuthenticationWindow window = AppraiseWindow();
 			window.itemSelection.Add(own);
+			List<string> log = TestsA.CaptureLog();
 			Run(window, window.ExecuteEstiamte());
+			lock (log) Assert.Contains("所持金が足りない", log);
 			Assert.True(me.item_box.Single(i => i.item_data.id == own).unknown);
 			Assert.Equal(0, me.data.zeni);
 			Assert.Equal("1", Server.GetPlayer(id).ItemById(own).is_unknown);

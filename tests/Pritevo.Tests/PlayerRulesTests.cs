@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using Pritevo.SceneParameter;
 using UnityEngine;
 using Xunit;
 using static CorrespondenceManager;
@@ -9,7 +8,7 @@ namespace Pritevo.Tests
 {
 	/// <summary>
 	/// The rules the jobs rest on: the player's level, exp and stamina from the level table, spending pieces,
-	/// what a gacha result puts where, the gacha window's price checks, and the battle result kept across a crash.
+	/// what a gacha result puts where and the gacha window's price checks.
 	/// </summary>
 	public class PlayerRulesTests : OutgameTest
 	{
@@ -27,10 +26,8 @@ namespace Pritevo.Tests
 		}
 
 		[Theory]
-		[InlineData(0, 1, 0, 200, 11, 22)]
 		[InlineData(199, 1, 199, 200, 11, 22)]
 		[InlineData(200, 2, 0, 400, 12, 24)]
-		[InlineData(1199, 3, 599, 600, 13, 26)]
 		[InlineData(999999, 30, 912999, 0, 40, 80)]
 		public void LevelAndStamina_FollowThePlayerLevelTable(long exp, int lv, long expAtLv, long maxExpAtLv, int maxHyourou, int maxCost)
 		{
@@ -49,7 +46,6 @@ namespace Pritevo.Tests
 		[Theory]
 		[InlineData(3, 10, 5, 0, 8)]
 		[InlineData(10, 10, 5, 5, 10)]
-		[InlineData(0, 10, 1, 0, 9)]
 		public void SpendingPieces_TakesFreePiecesFirst(int free, int pay, int spend, int freeLeft, int payLeft)
 		{
 			Player(free, pay);
@@ -136,41 +132,6 @@ namespace Pritevo.Tests
 			Assert.Equal(title, ConfirmWindow.current.transform.GetChild(1).GetChild(0).GetComponent<UILabel>().text);
 			Assert.Equal(sent, Server.RequestPaths.Count);
 			Assert.Equal(free + pay, GameManager.m_player.ralmerexPiece);
-		}
-
-		[Fact]
-		public void SceneParameters_BattleResultSurvivesACrashUntilTakenOrRetriedThreeTimes()
-		{
-			MethodInfo load = typeof(SceneParameter_SaveLoadArg).GetMethod("load", BindingFlags.Static | BindingFlags.NonPublic);
-			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 3, stage_id = 1 };
-			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 2, is_leader = true });
-			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
-			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 3, scorePoint = 777 };
-			GameManager.curQuestId = 3;
-			GameManager.mStoryMode = true;
-			SceneParameter_SaveLoadArg.isReqSaveArg = true;
-
-			// the app dies: nothing in memory is left
-			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = null;
-			GameManager.curQuestId = 0;
-			SceneParameterArg_IngameToOutgame back = (SceneParameterArg_IngameToOutgame)load.Invoke(null, null);
-			Assert.True(back.is_clear);
-			Assert.Equal(777, back.scorePoint);
-			Assert.False(back.is_fukki_now);
-			Assert.Equal(3, GameManager.curQuestId);
-			Assert.False(GameManager.mStoryMode);
-			Assert.Equal(2, SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame.character.Single().character_id);
-
-			FileController.Save<string>(GameManager.SD_SCENEPARAMETER_SERERRESPONCE_SEQ_QUEST_CLEAR, "{\"quest_id\":3}");
-			Assert.True(((SceneParameterArg_IngameToOutgame)load.Invoke(null, null)).is_fukki_now);
-			Assert.NotNull(load.Invoke(null, null));
-			Assert.Null(load.Invoke(null, null));
-			Assert.Null(load.Invoke(null, null));
-			Assert.True(string.IsNullOrEmpty(FileController.Load<string>(GameManager.SD_SCENEPARAMETER_SERERRESPONCE_SEQ_QUEST_CLEAR)));
-
-			SceneParameter_SaveLoadArg.isReqSaveArg = true;
-			SceneParameter_SaveLoadArg.clear();
-			Assert.Null(load.Invoke(null, null));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameServerStub;
@@ -64,9 +65,11 @@ namespace Pritevo.Tests
 			int sent = ServerCalls("/monetize/buy_money_product");
 			PressFirstProduct();
 			Assert.Contains("120円で購入しますか？", WindowText());
+			List<string> log = TestsA.CaptureLog();
 			Accept();
 			EngineLoop.RunFrames(10);
 
+			lock (log) Assert.Contains("課金エラーorキャンセル: billing unavailable (3)", log);
 			Assert.False(CorrespondenceDisplay.isForceDispSpin);
 			Assert.Equal(sent, ServerCalls("/monetize/buy_money_product"));
 			Assert.Equal(0, me.ralmerexPiecePaid);

@@ -209,6 +209,43 @@ namespace Pritevo.Tests
 			});
 		}
 
+		/// <summary>
+		/// The country carousel prefab as CountryMenu and ShopMenu instantiate it: its panel, spring and scroll view, the
+		/// arrows it hangs beside itself and the country node it copies (the base's eight parts and rank holder, the event info).
+		/// </summary>
+		public static GameObject CountryViewPrefab()
+		{
+			GameObject arrows = Prefab("CountryArrows", go =>
+			{
+				Child(go, "ArrowL", typeof(UISprite), typeof(UIButton));
+				Child(go, "ArrowR", typeof(UISprite), typeof(UIButton));
+			});
+			GameObject node = Prefab("CountryNode", go =>
+			{
+				GameObject nodeBase = Child(go, "Base");
+				Child(nodeBase, "BG", typeof(UISprite));
+				Child(nodeBase, "Belong");
+				Child(nodeBase, "Icon", typeof(UISprite));
+				Child(nodeBase, "Name", typeof(UILabel));
+				Child(nodeBase, "DefectionIcon");
+				Child(nodeBase, "CropRanking", typeof(UILabel));
+				Child(nodeBase, "CropPoint", typeof(UILabel));
+				Child(nodeBase, "Population", typeof(UILabel));
+				Child(nodeBase, "Rank");
+				Child(go, "EventInfo", typeof(OutgameEventInfo));
+				go.AddComponent<CountryNode>();
+			});
+			return Prefab("CountryView", go =>
+			{
+				go.AddComponent<UIPanel>();
+				go.AddComponent<SpringPanel>().enabled = false;
+				go.AddComponent<UIScrollView>();
+				CountryView view = go.AddComponent<CountryView>();
+				Set(view, "m_node", node.transform);
+				Set(view, "arrowsPrefab", arrows);
+			});
+		}
+
 		/// <summary>TermsView with its WebViewSample prefab and close button.</summary>
 		public static GameObject TermsViewPrefab()
 		{

@@ -1,15 +1,16 @@
 using System.Linq;
 using GameServerStub;
+using Pritevo.SceneParameter;
 using UnityEngine;
 using Xunit;
 
 namespace Pritevo.Tests
 {
-	/// <summary>Jobs 11-12: the new player's tutorial (name step) and receiving a present.</summary>
+	/// <summary>Jobs 11-12: the new player's tutorial (name, first gacha, first battle, country) and receiving a present.</summary>
 	public class TutorialAndPresentTests : OutgameTest
 	{
 		[Fact]
-		public void Job11_Tutorial_NewPlayerNamesThemselvesAndTheSheetMovesOnToTheGacha()
+		public void Job11_Tutorial_NewPlayerNamesThemselvesAndAfterTheBattleChoosesTheirCountry()
 		{
 			GetPlayerID pid = StartPlayer();
 			Assert.Equal(GetPlayerID.kStatus.NewPlayer, pid.status);
@@ -22,11 +23,12 @@ namespace Pritevo.Tests
 			Set(tutorial, "messageField", message);
 			Set(tutorial, "confirmWindowPrefab", WindowPrefab());
 			Set(gm, "tutorialSetPrefab", Prefab(sheet));
+			ShopMenu shop = TutorialScene();
 
 			Run(gm, gm.RegisterNewPlayer());
 			Assert.Equal(GetPlayerID.kStatus.ExistPlayer, pid.status);
 			UIButton tap = GameObject.Find("Notification").GetComponentInChildren<UIButton>();
-			EngineLoop.Step();
+			RunUntil(() => !GameManager.corresponding);
 			tap.OnClick();
 			RunUntil(() => ConfirmWindow.current != null && ConfirmWindow.current.InputField != null);
 			ConfirmWindow.current.InputField.GetComponent<UIInput>().value = "ミツ";
@@ -37,6 +39,88 @@ namespace Pritevo.Tests
 			RunUntil(() => GameManager.m_player.data.name == "ミツ");
 			UILabel shown = GameObject.Find("Notification").GetComponentInChildren<UILabel>();
 			Assert.StartsWith("まずは「榛名のかけら」でガチャを引き", shown.text);
+			Assert.Equal("Gacha", GameManager.curDirectoryName.ToString());
+
+			// The first gacha and battle (the two tests below) end in the battle scene, whose load takes this sheet away.
+			// Back home with quest 602 won, the login makes a new sheet at its after-battle line; a tap leads to the country step.
+			Object.Destroy(tap.gameObject);
+			GameManager.curQuestId = 602;
+			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 602 };
+			GameManager.m_player = new PlayerOutgame();
+			RunPrivate(gm, "GetPlayerId", pid.uuid);
+			TutorialSet again = GameObject.Find("AnnounceLayer").GetComponentInChildren<TutorialSet>();
+			UILabel line = again.transform.Find("Message").GetComponent<UILabel>();
+			Assert.StartsWith("見事な初陣でした！", line.text);
+			RunUntil(() => !GameManager.corresponding);
+			again.GetComponent<UIButton>().OnClick();
+			Assert.Equal("最後に、あなたが所属する国を選びましょう。", line.text);
+			Assert.Equal("Defection", GameManager.curDirectoryName.ToString());
+
+			// the shop's page for that directory (GameManager.Update's page for it): the carousel, moved one country on, and its choice
+			GameManager.cur_page = GameManager.PAGE.SHOP;
+			shop.MyUpdate();
+			CountryView view = null;
+			RunUntil(() => (view = Get<CountryView>(shop, "countryView")) != null && view.nodes.Count == 3);
+			Get<GameObject>(view, "arrows").transform.GetChild(1).GetComponent<UIButton>().OnClick();
+			Get<DefectionWindow>(shop, "defectionWindow").Press();
+			Assert.Contains("所属国を「" + CountryMenu.countries[1].countryName + "」にします。", ConfirmWindow.current.myText.text);
+			ConfirmWindow.current.Accept();
+
+			RunUntil(() => !GameManager.inTutorial);
+			Player server = Server.GetPlayer(pid.id);
+			Assert.Equal(2, server.shozoku_koku);
+			Assert.True(server.tutorialDone);
+			Assert.Equal(10, server.Pieces);
+			Assert.True(FileController.Load<bool>(GameManager.SD_TUTORIAL_COMPLETE));
+			Assert.True(gm.tabBg.activeSelf);
+			EngineLoop.Step();
+			Assert.True(again == null);
+		}
+
+		/// <summary>
+		/// What the tutorial's steps look up: the tab bar (its TabView with the node it copies, the arrows beside it) and the
+		/// quest and shop pages TabView finds, the shop's country choice (window, dark screen, defection button, view container,
+		/// carousel), the status panel whose "Country" badge the steps switch, and the layer the after-battle sheet goes under.
+		/// </summary>
+		ShopMenu TutorialScene()
+		{
+			GameObject node = TestsA.Prefab("TabNode", go =>
+			{
+				go.AddComponent<UIButton>();
+				Obj("Image", go.transform, typeof(UISprite));
+				Obj("Label", go.transform, typeof(UILabel));
+				Obj("Icon", go.transform, typeof(UISprite));
+				Obj("Text", Obj("Date", go.transform).transform, typeof(UILabel));
+				go.AddComponent<TabNode>();
+			});
+			GameObject questObj = Obj("QuestMenu", null);
+			Obj("Root", questObj.transform);
+			questObj.AddComponent<QuestMenu>();
+			GameObject shopObj = Obj("ShopMenu", null);
+			Obj("Root", shopObj.transform);
+			ShopMenu shop = shopObj.AddComponent<ShopMenu>();
+			Set(shop, "windowPrefab", WindowPrefab());
+			Set(shop, "darkScreenPrefab", TestsA.Prefab("DarkScreen", go => { go.AddComponent<UITexture>(); go.AddComponent<DarkScreen>(); }));
+			Set(shop, "defectionWindowPrefab", TestsA.Prefab("DefectionWindow", go => go.AddComponent<DefectionWindow>()));
+			Set(shop, "viewContainerPrefab", TestsA.Prefab("ViewContainer", go => go.AddComponent<ViewContainer>()));
+			Set(shop, "countryViewPrefab", TestsA.CountryViewPrefab());
+
+			GameObject tabBg = Obj("TabBG", null);
+			tabBg.SetActive(false);
+			GameObject tabs = Obj("TabView", tabBg.transform, typeof(UIScrollView));
+			Obj("TabBack", tabBg.transform);
+			GameObject arrows = Obj("Arrows", tabBg.transform);
+			Obj("ArrowL", arrows.transform, typeof(UISprite), typeof(Arrow));
+			Obj("ArrowR", arrows.transform, typeof(UISprite), typeof(Arrow));
+			TabView tabView = tabs.AddComponent<TabView>();
+			Set(tabView, "m_node", node.transform);
+			Set(gm, "_tabBG", tabBg);
+			Set(gm, "m_tabView", tabView);
+			GameObject status = Obj("PlayerStatusWindow", null);
+			Obj("Country", status.transform);
+			Set(gm, "playerStatusWindow", status.AddComponent<PlayerStatusWindow>());
+			Set(gm, "announceLayer", GameObject.Find("AnnounceLayer").transform);
+			return shop;
 		}
 
 		[Fact]
