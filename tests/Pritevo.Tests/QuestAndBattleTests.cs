@@ -221,7 +221,7 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
-		public void Battle_ContinueAfterDefeatTakesAPieceOnTheServer()
+		public void Battle_ContinueTakesAPieceOnTheServerAndOneFromTheBattle()
 		{
 			int id = StartPlayer().id;
 			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1, ralmerex_num = 3 };
