@@ -19,11 +19,7 @@ namespace Pritevo.Tests
 		{
 			PlayerOutgame me = Login(p => { p.shozoku_koku = 2; p.kouseki_point = 300; });
 			int pieces = me.ralmerexPiece;
-			GameObject countryMenu = new GameObject("CountryMenu");
-			Child(countryMenu, "Root");
-			countryMenu.AddComponent<CountryMenu>();
-			EngineLoop.Step();
-			RunUntil(() => !CountryMenu.loadingCountryData);
+			OpenCountryMenu();
 
 			// defection: two confirms, one piece, no country
 			gm.AskWithWindow(ConfirmWindow.Type.Defection);

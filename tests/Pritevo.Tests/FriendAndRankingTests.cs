@@ -13,11 +13,7 @@ namespace Pritevo.Tests
 		public void Job22_Rankings_CountryMenuStartLoadsCropRankingInCountryOrder()
 		{
 			Login(p => { p.shozoku_koku = 5; p.kouseki_point = 500000000; });
-			GameObject menu = new GameObject("CountryMenu");
-			Child(menu, "Root");
-			menu.AddComponent<CountryMenu>();
-			EngineLoop.Step();
-			RunUntil(() => !CountryMenu.loadingCountryData);
+			OpenCountryMenu();
 
 			Assert.Contains("/rank/get_kokudaka_ranking", Server.RequestPaths);
 			Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, CountryMenu.countries.Select(c => c.id).ToArray());
@@ -40,11 +36,7 @@ namespace Pritevo.Tests
 				other.kouseki_point = points;
 			}
 			Login(p => { p.shozoku_koku = 7; p.kouseki_point = 1; });
-			GameObject menu = new GameObject("CountryMenu");
-			Child(menu, "Root");
-			menu.AddComponent<CountryMenu>();
-			EngineLoop.Step();
-			RunUntil(() => !CountryMenu.loadingCountryData);
+			OpenCountryMenu();
 			GameObject prefab = TestsA.CountryViewPrefab();
 			Set(prefab.GetComponent<CountryView>(), "viewContainerPrefab", Prefab("test/ViewContainer").AddComponent<ViewContainer>().gameObject);
 			Set(prefab.GetComponent<CountryView>(), "rankingViewPrefab", RankingViewPrefab());

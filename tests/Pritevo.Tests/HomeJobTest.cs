@@ -229,6 +229,16 @@ namespace Pritevo.Tests
 			return other;
 		}
 
+		/// <summary>The country menu as the home opens it, after its country data has come in.</summary>
+		protected static void OpenCountryMenu()
+		{
+			GameObject menu = new GameObject("CountryMenu");
+			Child(menu, "Root");
+			menu.AddComponent<CountryMenu>();
+			EngineLoop.Step();
+			RunUntil(() => !CountryMenu.loadingCountryData);
+		}
+
 		protected static int ServerCalls(string path)
 		{
 			return Server.RequestPaths.Count(x => x == path);

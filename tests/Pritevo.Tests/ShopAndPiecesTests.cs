@@ -18,11 +18,7 @@ namespace Pritevo.Tests
 		public void Job29_Exchange_GoldCoinBuysTheItem()
 		{
 			PlayerOutgame me = Login(p => p.gold = 3);
-			GameObject shop = new GameObject("ShopMenu");
-			Child(shop, "Root");
-			ShopMenu menu = shop.AddComponent<ShopMenu>();
-			RunUntil(() => menu.OtoshidamaInfo != null);
-			OtoshidamaView view = OtoshidamaViewObject(menu);
+			OtoshidamaView view = OtoshidamaViewObject(out ShopMenu menu);
 			RunUntil(() => ((UILabel)Get(view, "goldLabel")).text == "3");
 
 			CorrespondenceManager.OtoshidamaInfo entry = menu.OtoshidamaInfo.First(i => i.need_g > 0);
@@ -43,11 +39,7 @@ namespace Pritevo.Tests
 		public void Job29_Exchange_TooFewCoinsAsksNothing()
 		{
 			Login(p => p.gold = 0);
-			GameObject shop = new GameObject("ShopMenu");
-			Child(shop, "Root");
-			ShopMenu menu = shop.AddComponent<ShopMenu>();
-			RunUntil(() => menu.OtoshidamaInfo != null);
-			OtoshidamaView view = OtoshidamaViewObject(menu);
+			OtoshidamaView view = OtoshidamaViewObject(out ShopMenu menu);
 			RunUntil(() => ((UILabel)Get(view, "goldLabel")).text == "0");
 			int sent = ServerCalls("/item/exchange_item");
 
@@ -197,9 +189,13 @@ namespace Pritevo.Tests
 			go.transform.GetChild(0).GetComponent<UIButton>().OnClick();
 		}
 
-		/// <summary>The exchange list with its coin labels and its window (texts, card, title, buttons).</summary>
-		OtoshidamaView OtoshidamaViewObject(ShopMenu menu)
+		/// <summary>The shop menu once its exchange list has come in, and the exchange view with its coin labels and its window (texts, card, title, buttons).</summary>
+		OtoshidamaView OtoshidamaViewObject(out ShopMenu menu)
 		{
+			GameObject shop = new GameObject("ShopMenu");
+			Child(shop, "Root");
+			ShopMenu shopMenu = menu = shop.AddComponent<ShopMenu>();
+			RunUntil(() => shopMenu.OtoshidamaInfo != null);
 			GameObject win = Prefab("test/OtoshidamaConfirmWindow");
 			foreach (string label in new[] { "Text", "NumText", "ItemText", "KoText", "GetText", "ConfirmText" })
 				Child(win, label).AddComponent<UILabel>();

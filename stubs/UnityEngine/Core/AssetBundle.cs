@@ -51,18 +51,11 @@ namespace UnityEngine
 		static Object Placeholder(string name, Type type)
 		{
 			if (type == typeof(Object)) type = name.EndsWith("_Control") ? typeof(GameObject) : name.EndsWith("_bgm") ? typeof(AudioClip) : typeof(Texture2D);
-			Object o = null;
-			if (type == typeof(GameObject))
-			{
-				GameObject go = new GameObject(name);
-				go.SetActive(false);
-				go.m_IsTemplate = true;
-				o = go;
-			}
-			else if (type == typeof(Texture2D) || type == typeof(Texture)) o = new Texture2D(4, 4);
-			else if (type == typeof(AudioClip)) o = new AudioClip();
-			if (o != null) o.name = name;
-			return o;
+			if (type != typeof(GameObject)) return Resources.BlankArt(type, name);
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			go.m_IsTemplate = true;
+			return go;
 		}
 
 		// the registered assets are the build's and stay; the placeholders this bundle made go with unloadAllLoadedObjects

@@ -58,17 +58,23 @@ namespace UnityEngine
 
 		static Object Placeholder(string path, Type type)
 		{
-			Object o = null;
 			if (type == typeof(Object))
 			{
 				if (path.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) return null;
 				type = path.StartsWith("Font/", StringComparison.OrdinalIgnoreCase) ? typeof(Font) : typeof(Texture2D);
 			}
+			return BlankArt(type, Path.GetFileName(path));
+		}
+
+		// art nobody gave: blank, of the asked type (null for what is not art)
+		internal static Object BlankArt(Type type, string name)
+		{
+			Object o = null;
 			if (type == typeof(Texture) || type == typeof(Texture2D)) o = new Texture2D(4, 4);
 			else if (type == typeof(Sprite)) o = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
 			else if (type == typeof(AudioClip)) o = new AudioClip();
 			else if (type == typeof(Font)) o = new Font();
-			if (o != null) o.name = Path.GetFileName(path);
+			if (o != null) o.name = name;
 			return o;
 		}
 
