@@ -140,7 +140,7 @@ namespace Pritevo.Tests
 			EngineLoop.RunFrames(1);
 
 			GUI.click = new Vector2(x, y);
-			tester.GetMethod("OnGUI").Invoke(grid, null);
+			EngineLoop.Step();
 			GUI.click = null;
 
 			var spawned = new List<string>();

@@ -46,6 +46,8 @@ namespace UnityEngine
 				RunInvokes();
 				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 					if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "LateUpdate");
+				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+					if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "OnGUI");
 				foreach (Coroutine c in s_Coroutines.ToArray())
 					if (!c.m_Done && c.m_EndOfFrame) { c.m_EndOfFrame = false; if (c.Ready()) c.Advance(); }
 				EndOfFrame();
