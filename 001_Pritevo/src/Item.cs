@@ -353,6 +353,7 @@ public class Item
 			case ItemType.Armor:
 			case ItemType.Ralmerex:
 			case ItemType.Supply:
+			case ItemType.Treasure:
 				if (string.IsNullOrEmpty(mdItem.name))
 				{
 					Debug.LogError("アイテム名が見つかりません。: " + this);

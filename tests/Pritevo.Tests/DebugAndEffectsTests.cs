@@ -30,6 +30,26 @@ namespace Pritevo.Tests
 			Assert.Contains("/log/add_log", Server.RequestPaths);
 		}
 
+		// The console keeps a ring of logLineMax lines: once it has wrapped, the upload carries the whole ring, oldest first.
+		[Fact]
+		public void Job41_DebugLog_AfterTheRingWrapsTheUploadCarriesItsLinesOldestFirst()
+		{
+			int id = TestsA.Boot().id;
+			DebugLog log = DebugLog.Instance;
+			for (int i = 0; i < log.logLineMax + 100; i++)
+			{
+				Debug.LogWarning("wrap-" + i);
+			}
+
+			log.send();
+			RunUntil(() => Server.GetPlayer(id).logs.Count > 0);
+			string[] entries = Server.GetPlayer(id).logs[0].Split('|');
+			Assert.Equal(log.logLineMax, entries.Length - 1);
+			Assert.Contains(entries, e => e.EndsWith(" : WRN:wrap-" + (log.logLineMax + 99)));
+			int oldest = int.Parse(entries[0].Substring(entries[0].IndexOf(']') + 1).Split(':')[0]);
+			Assert.Equal(oldest + log.logLineMax - 1, int.Parse(entries[log.logLineMax - 1].Split(':')[0]));
+		}
+
 		[Fact]
 		public void Job41_DebugFunctions_FiveGeneralsAndGoldForTheTester()
 		{

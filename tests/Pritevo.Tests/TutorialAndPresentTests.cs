@@ -194,6 +194,18 @@ namespace Pritevo.Tests
 			Assert.Contains(GameManager.m_player.item_box, i => i.item_data.id == general.unit_data.armor_own_item_id);
 		}
 
+		// A treasure (item 42, category 6) is named by its master row, as the other items are.
+		[Fact]
+		public void Job12_PresentBox_ATreasureIsReceivedUnderItsName()
+		{
+			Home(arrange: p => p.item_data.Add(new OwnItem { id = 9000003, item_id = 42, item_num = 1 }));
+
+			ReceiveTheOnePresent();
+
+			RunUntil(() => GameManager.m_player.present_box.Count == 0);
+			Assert.Contains("銀の茶碗を\n1個受け取りました。", WindowText());
+		}
+
 		/// <summary>The present box (PresentView) with a node per present; presses "receive" on the one present there.</summary>
 		GameObject ReceiveTheOnePresent()
 		{

@@ -128,7 +128,7 @@ namespace Pritevo.Common
             int cou = 0;
             while (true)
             {
-                if (pos == this.bufEnd)
+                if (this.buffer[pos] == null)
                 {
                     break;
                 }
@@ -179,7 +179,7 @@ namespace Pritevo.Common
                 {
                     if (this.buffer[this.bufEnd] != null)
                     {
-                        this.bufStt = this.bufEnd;
+                        this.bufStt = (this.bufEnd + 1) % this.logLineMax;
                     }
                     this.buffer[this.bufEnd] = $"{this.lineId++, 5} : " + logString;
                     this.bufEnd = (this.bufEnd + 1) % this.logLineMax;
