@@ -129,7 +129,7 @@ namespace GameServerStub
 			int kuni = c.Int("kuni_id");
 			var list = Players.Values.Where(x => x.shozoku_koku == kuni).OrderByDescending(points).ThenBy(x => x.id).ToList();
 			var rows = list.Take(100).Select((x, i) => { var o = PublicData(x); o["kouseki_rank"] = i + 1; o["kouseki_point"] = points(x); return o; }).ToList();
-			return new { ranking = rows, my_rank = list.IndexOf(c.P) + 1, kuni_id = kuni };
+			return new { ranking = rows, my_rank = list.Contains(c.P) ? list.Count(x => points(x) > points(c.P)) + 1 : 0, kuni_id = kuni };
 		}
 
 		/// <summary>Back from a battle (or a story episode): stamina, exp, zeni, first-clear pieces, mission rewards, the next quest;

@@ -36,17 +36,10 @@ namespace Pritevo.Tests
 				other.kouseki_point = points;
 			}
 			Login(p => { p.shozoku_koku = 7; p.kouseki_point = 1; });
-			OpenCountryMenu();
-			GameObject prefab = TestsA.CountryViewPrefab();
-			Set(prefab.GetComponent<CountryView>(), "viewContainerPrefab", Prefab("test/ViewContainer").AddComponent<ViewContainer>().gameObject);
-			Set(prefab.GetComponent<CountryView>(), "rankingViewPrefab", RankingViewPrefab());
 			int asked = ServerCalls("/rank/get_kouseki_ranking");
 
-			CountryView view = Object.Instantiate(prefab).GetComponent<CountryView>();
-			view.Init("Achievement");
-			RunUntil(() => view.nodes.Count == 3 && view.nodes[1].rankingView != null);
+			CountryView view = OpenAchievementRanking();
 			Transform rows = view.nodes[1].rankingView.transform;
-			RunUntil(() => rows.childCount == CountryMenu.ranking.Count);
 
 			Assert.Equal(asked + 1, ServerCalls("/rank/get_kouseki_ranking"));
 			Assert.Equal(7, view.nodes[1].country.id);
@@ -58,6 +51,26 @@ namespace Pritevo.Tests
 			Assert.True(own.rank > 3);
 			Assert.Equal(CountryMenu.ranking.Select(r => r.playerData.name), Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).Find("PlayerName").GetComponent<UILabel>().text));
 			Assert.True(rows.GetChild(rows.childCount - 1).Find("Line").GetComponent<UISprite>().enabled);
+		}
+
+		// The player shares the rank of the players on the same points: the server's my_rank is the competition rank the list shows.
+		[Fact]
+		public void Job22_Rankings_AchievementRankingTheOwnRowSharesTheRankOfEqualPoints()
+		{
+			foreach (int points in new[] { 7000, 3000, 3000 })
+			{
+				Player other = Server.GetPlayer(NewServerPlayer("甲斐" + points));
+				other.shozoku_koku = 2;
+				other.kouseki_point = points;
+			}
+			Login(p => { p.shozoku_koku = 2; p.kouseki_point = 3000; });
+
+			Transform rows = OpenAchievementRanking().nodes[1].rankingView.transform;
+
+			Assert.Equal(2, CountryMenu.my_rank);
+			Transform own = rows.GetChild(rows.childCount - 1).Find("Rank/Digit3");
+			Assert.True(own.GetComponent<UISprite>().enabled);
+			Assert.Equal("020_442ranking_rank2nd", own.GetComponent<UISprite>().spriteName);
 		}
 
 		[Fact]
@@ -119,6 +132,20 @@ namespace Pritevo.Tests
 		{
 			JObject info = Ask("home/get_friend_info", "{\"id\":" + player + "}");
 			return info[list].Select(f => (int)f["player_id"]).ToArray();
+		}
+
+		/// <summary>The achievement carousel of the player's country, once its centre node shows the ranking rows.</summary>
+		CountryView OpenAchievementRanking()
+		{
+			OpenCountryMenu();
+			GameObject prefab = TestsA.CountryViewPrefab();
+			Set(prefab.GetComponent<CountryView>(), "viewContainerPrefab", Prefab("test/ViewContainer").AddComponent<ViewContainer>().gameObject);
+			Set(prefab.GetComponent<CountryView>(), "rankingViewPrefab", RankingViewPrefab());
+			CountryView view = Object.Instantiate(prefab).GetComponent<CountryView>();
+			view.Init("Achievement");
+			RunUntil(() => view.nodes.Count == 3 && view.nodes[1].rankingView != null);
+			RunUntil(() => view.nodes[1].rankingView.transform.childCount == CountryMenu.ranking.Count);
+			return view;
 		}
 
 		/// <summary>
