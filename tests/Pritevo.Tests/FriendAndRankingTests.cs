@@ -29,12 +29,7 @@ namespace Pritevo.Tests
 		[Fact]
 		public void Job22_Rankings_AchievementRankingSharesRanksAndAppendsOwnRow()
 		{
-			foreach (int points in new[] { 90000000, 90000000, 80000000 })
-			{
-				Player other = Server.GetPlayer(NewServerPlayer("上位" + points));
-				other.shozoku_koku = 7;
-				other.kouseki_point = points;
-			}
+			CountryPlayers(7, 90000000, 90000000, 80000000);
 			Login(p => { p.shozoku_koku = 7; p.kouseki_point = 1; });
 			int asked = ServerCalls("/rank/get_kouseki_ranking");
 
@@ -57,12 +52,7 @@ namespace Pritevo.Tests
 		[Fact]
 		public void Job22_Rankings_AchievementRankingTheOwnRowSharesTheRankOfEqualPoints()
 		{
-			foreach (int points in new[] { 7000, 3000, 3000 })
-			{
-				Player other = Server.GetPlayer(NewServerPlayer("甲斐" + points));
-				other.shozoku_koku = 2;
-				other.kouseki_point = points;
-			}
+			CountryPlayers(2, 7000, 3000, 3000);
 			Login(p => { p.shozoku_koku = 2; p.kouseki_point = 3000; });
 
 			Transform rows = OpenAchievementRanking().nodes[1].rankingView.transform;
@@ -132,6 +122,17 @@ namespace Pritevo.Tests
 		{
 			JObject info = Ask("home/get_friend_info", "{\"id\":" + player + "}");
 			return info[list].Select(f => (int)f["player_id"]).ToArray();
+		}
+
+		/// <summary>Other players of a country, one a number of achievement points.</summary>
+		static void CountryPlayers(int kuni, params int[] points)
+		{
+			foreach (int point in points)
+			{
+				Player other = Server.GetPlayer(NewServerPlayer("上位" + point));
+				other.shozoku_koku = kuni;
+				other.kouseki_point = point;
+			}
 		}
 
 		/// <summary>The achievement carousel of the player's country, once its centre node shows the ranking rows.</summary>
