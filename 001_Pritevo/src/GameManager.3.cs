@@ -635,7 +635,8 @@ public partial class GameManager : MonoBehaviour
 
     /// <summary>
     /// Marks the player as existing, copies the id from GetPlayerID, waits one frame, then loads
-    /// local player data and starts the tutorial.
+    /// the player's status from the server, which loads local player data and, for a player who
+    /// has not finished the tutorial, starts it.
     /// </summary>
     public IEnumerator RegisterNewPlayer()
     {
@@ -645,8 +646,7 @@ public partial class GameManager : MonoBehaviour
         CorrespondenceManager.GachaItem param = new CorrespondenceManager.GachaItem();
         param.id = m_player.data.id;
         param.gacha_id = 1;
-        LoadPlayerData();
-        StartTutorial();
+        yield return StartCoroutine(GetPlayerStatus(m_player.data.id));
     }
 
     /* プレイヤー名を設定する */

@@ -21,22 +21,6 @@ namespace Pritevo.Tests
 			return list;
 		}
 
-		/// <summary>The GachaWindow the gacha menu opens for one gacha: title bar, text and three info labels.</summary>
-		GachaWindow Window(CorrespondenceManager.StGacha gacha)
-		{
-			GameObject w = Obj("GachaWindow(Clone)", null);
-			w.SetActive(false);
-			Obj("BG", w.transform);
-			GameObject bar = Obj("Title", w.transform);
-			Obj("Label", bar.transform, typeof(UILabel));
-			for (int i = 0; i < 4; i++) Obj("Text" + i, w.transform, typeof(UILabel));
-			GachaWindow window = w.AddComponent<GachaWindow>();
-			Set(window, "confirmWindowPrefab", WindowPrefab());
-			w.SetActive(true);
-			window.Init(gacha, gacha.gacha_tit, gacha.gacha_info, "", "", "");
-			return window;
-		}
-
 		[Fact]
 		public void Job13_GachaList_ShowsTheServersGachasAndOnlyTheTutorialOneBeforeTheTutorialEnds()
 		{

@@ -13,21 +13,6 @@ namespace Pritevo.Tests
 	/// <summary>Jobs 17-21: from the quest choice into the battle scene, the battle, its result, the challenge mode and the war.</summary>
 	public class QuestAndBattleTests : OutgameTest
 	{
-		/// <summary>The home's scene root and what the start of a battle reads besides it (the mouse mask, the unit preview root).</summary>
-		OutgameScene OutgameRoot()
-		{
-			GameObject root = Obj("OutgameScene", null, typeof(OutgameScene));
-			Obj("DarkScreen", Obj("BG", root.transform).transform, typeof(SpriteRenderer));
-			Obj("UnitRoot", null);
-			Obj("DarkScreenLayer3", null);
-			Set(gm, "m_mask", Obj("Mask", null, typeof(BoxCollider)).GetComponent<BoxCollider>());
-			GameObject dark = Prefab(Obj("DarkScreen", null, typeof(UITexture)));
-			dark.AddComponent<DarkScreen>();
-			Set(gm, "darkScreenPrefab", dark.GetComponent<DarkScreen>());
-			RunUntil(() => !GameManager.corresponding);
-			return root.GetComponent<OutgameScene>();
-		}
-
 		/// <summary>The character image the start of a quest shows (its label, image base, speech, button and rarity grid, as its Awake reads them).</summary>
 		static GameObject CharaImagePrefab()
 		{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameServerStub;
 using Pritevo.SceneParameter;
@@ -10,23 +11,16 @@ namespace Pritevo.Tests
 	public class TutorialAndPresentTests : OutgameTest
 	{
 		[Fact]
-		public void Job11_Tutorial_NewPlayerNamesThemselvesAndAfterTheBattleChoosesTheirCountry()
+		public void Job11_Tutorial_NewPlayerNamesThemselvesDrawsTheServersGeneralFightsAndChoosesTheirCountry()
 		{
 			GetPlayerID pid = StartPlayer();
 			Assert.Equal(GetPlayerID.kStatus.NewPlayer, pid.status);
-			Camera();
-			GameObject sheet = Obj("TutorialSet", null);
-			sheet.SetActive(false);
-			UILabel message = Obj("Message", sheet.transform, typeof(UILabel)).GetComponent<UILabel>();
-			sheet.AddComponent<UIButton>();
-			TutorialSet tutorial = sheet.AddComponent<TutorialSet>();
-			Set(tutorial, "messageField", message);
-			Set(tutorial, "confirmWindowPrefab", WindowPrefab());
-			Set(gm, "tutorialSetPrefab", Prefab(sheet));
-			ShopMenu shop = TutorialScene();
+			TutorialScene();
+			Player server = Server.GetPlayer(pid.id);
 
 			Run(gm, gm.RegisterNewPlayer());
 			Assert.Equal(GetPlayerID.kStatus.ExistPlayer, pid.status);
+			Assert.Single(GameObject.Find("Notification").GetComponentsInChildren<TutorialSet>());
 			UIButton tap = GameObject.Find("Notification").GetComponentInChildren<UIButton>();
 			RunUntil(() => !GameManager.corresponding);
 			tap.OnClick();
@@ -41,12 +35,40 @@ namespace Pritevo.Tests
 			Assert.StartsWith("まずは「榛名のかけら」でガチャを引き", shown.text);
 			Assert.Equal("Gacha", GameManager.curDirectoryName.ToString());
 
-			// The first gacha and battle (the two tests below) end in the battle scene, whose load takes this sheet away.
-			// Back home with quest 602 won, the login makes a new sheet at its after-battle line; a tap leads to the country step.
-			Object.Destroy(tap.gameObject);
-			GameManager.curQuestId = 602;
+			// The tutorial's draw from the gacha the page lists: five of the pieces the server gave, no draw on the server,
+			// and the expression shows the general and the Haruna the server gave.
+			Obj("StatusLayer", null);
+			Obj("BGImageGacha", null, typeof(SpriteRenderer));
+			GachaMenu menu = Obj("GachaMenu", null, typeof(GachaMenu)).GetComponent<GachaMenu>();
+			Set(menu, "darkScreenPrefab", Get<DarkScreen>(gm, "darkScreenPrefab").gameObject);
+			Set(menu, "darkScreenLayer3", GameObject.Find("DarkScreenLayer3").transform);
+			Set(gm, "gachaMenu", menu);
+			RunUntil(() => Get<List<CorrespondenceManager.StGacha>>(menu, "m_gachas").Count > 0);
+			int draws = Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item");
+			Window(Get<List<CorrespondenceManager.StGacha>>(menu, "m_gachas").Single(g => g.id == 1)).Press();
+			RunUntil(() => menu.newGeneral != null);
+			Assert.Equal(server.unit_data.Single().unit_id, menu.newGeneral.unit_data.unit_id);
+			Assert.Equal(Item.ItemType.Ralmerex, menu.newItem.itemType);
+			Assert.Contains(server.item_data, i => i.id == menu.newItem.item_data.id);
+			Assert.Equal(server.ralmerex_free - 5, GameManager.m_player.ralmerexPieceFree);
+			Assert.Equal(draws, Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item"));
+
+			// Closing the new general's detail (GeneralDetailWindow.Remove) tells the sheet, which starts the first battle:
+			// quest 602 with its test team.
+			GameObject.Find("Notification").GetComponentInChildren<TutorialSet>().ReturnFromGacha();
+			RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "IngameScene");
+			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
+			Assert.Equal(602, arg.quest_id);
+			Assert.Equal(new[] { 1, 2, 3 }, arg.character.Select(c => c.character_id));
+			Assert.All(arg.character, c => Assert.Equal(5, c.level));
+			Assert.DoesNotContain(arg.character, c => c.is_helper);
+
+			// Back home with quest 602 won (the battle is job 18's), the login makes a new sheet at its after-battle line;
+			// a tap leads to the country step.
+			Object.Destroy(gm.gameObject);
+			EngineLoop.Step();
+			ShopMenu shop = TutorialScene();
 			SceneParameter_IngameToOutgame.sceneParameter_ingameToOutgame = new SceneParameterArg_IngameToOutgame { is_clear = true, quest_id = 602 };
-			GameManager.m_player = new PlayerOutgame();
 			RunPrivate(gm, "GetPlayerId", pid.uuid);
 			TutorialSet again = GameObject.Find("AnnounceLayer").GetComponentInChildren<TutorialSet>();
 			UILabel line = again.transform.Find("Message").GetComponent<UILabel>();
@@ -67,7 +89,6 @@ namespace Pritevo.Tests
 			ConfirmWindow.current.Accept();
 
 			RunUntil(() => !GameManager.inTutorial);
-			Player server = Server.GetPlayer(pid.id);
 			Assert.Equal(2, server.shozoku_koku);
 			Assert.True(server.tutorialDone);
 			Assert.Equal(10, server.Pieces);
@@ -78,12 +99,22 @@ namespace Pritevo.Tests
 		}
 
 		/// <summary>
-		/// What the tutorial's steps look up: the tab bar (its TabView with the node it copies, the arrows beside it) and the
+		/// The outgame the tutorial runs in (the camera, the scene root, the sheet's prefab) and what its steps look up: the tab bar (its TabView with the node it copies, the arrows beside it) and the
 		/// quest and shop pages TabView finds, the shop's country choice (window, dark screen, defection button, view container,
 		/// carousel), the status panel whose "Country" badge the steps switch, and the layer the after-battle sheet goes under.
 		/// </summary>
 		ShopMenu TutorialScene()
 		{
+			Camera();
+			OutgameRoot();
+			GameObject sheet = Obj("TutorialSet", null);
+			sheet.SetActive(false);
+			UILabel message = Obj("Message", sheet.transform, typeof(UILabel)).GetComponent<UILabel>();
+			sheet.AddComponent<UIButton>();
+			TutorialSet tutorial = sheet.AddComponent<TutorialSet>();
+			Set(tutorial, "messageField", message);
+			Set(tutorial, "confirmWindowPrefab", WindowPrefab());
+			Set(gm, "tutorialSetPrefab", Prefab(sheet));
 			GameObject node = TestsA.Prefab("TabNode", go =>
 			{
 				go.AddComponent<UIButton>();
@@ -121,43 +152,6 @@ namespace Pritevo.Tests
 			Set(gm, "playerStatusWindow", status.AddComponent<PlayerStatusWindow>());
 			Set(gm, "announceLayer", GameObject.Find("AnnounceLayer").transform);
 			return shop;
-		}
-
-		[Fact]
-		public void TutorialGacha_TakesFivePiecesAndShowsTheStarterWithoutAServerDraw()
-		{
-			int id = Home();
-			FileController.Save<bool>(GameManager.SD_TUTORIAL_COMPLETE, false);
-			GameObject menu = Obj("GachaMenu", null);
-			menu.SetActive(false);
-			Set(gm, "gachaMenu", menu.AddComponent<GachaMenu>());
-			int draws = Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item");
-
-			gm.TryGacha(new CorrespondenceManager.StGacha { id = 1, need_qty = 5 });
-			EngineLoop.RunFrames(10);
-			Assert.Equal(5, GameManager.m_player.ralmerexPieceFree);
-			Assert.Single(GameManager.m_player.general_box);
-			Assert.Equal(draws, Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item"));
-			Assert.Equal(10, Server.GetPlayer(id).ralmerex_free);
-		}
-
-		[Fact]
-		public void TutorialBattle_FieldsQuest602sTestTeamInsteadOfTheDeck()
-		{
-			StartPlayer();
-			Camera();
-			GameManager.m_player.data = new CorrespondenceManager.StPlayer { id = 1 };
-			GameManager.m_player.decks.Add(new Deck(0));
-			GameManager.corresponding = false;
-			GameManager.mStoryMode = false;
-			GameManager.curQuestId = 602;
-
-			gm.SetParameterForIngame();
-			Pritevo.SceneParameter.SceneParameterArg_OutgameToIngame arg = Pritevo.SceneParameter.SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
-			Assert.Equal(602, arg.quest_id);
-			Assert.Equal(new[] { 1, 2, 3 }, arg.character.Select(c => c.character_id));
-			Assert.All(arg.character, c => Assert.Equal(5, c.level));
-			Assert.DoesNotContain(arg.character, c => c.is_helper);
 		}
 
 		[Fact]
