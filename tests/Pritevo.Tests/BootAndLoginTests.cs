@@ -69,12 +69,12 @@ namespace Pritevo.Tests
 			Assert.Equal(record.key, CryptoForServer.prm_key);
 			Assert.Equal(player.id, CryptoForServer.player_id);
 
-			int registrations = Server.RequestPaths.Count(p => p == "/user/regist_new_user");
+			int registrations = ServerCalls("/user/regist_new_user");
 			GetPlayerID again = TestsA.Relaunch(config);
 			Assert.Equal(GetPlayerID.kStatus.ExistPlayer, again.status);
 			Assert.Equal(player.id, again.id);
 			Assert.Equal(player.uuid, again.uuid);
-			Assert.Equal(registrations, Server.RequestPaths.Count(p => p == "/user/regist_new_user"));
+			Assert.Equal(registrations, ServerCalls("/user/regist_new_user"));
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using GameServerStub;
 using Pritevo.Configurate;
 using Pritevo.Host;
@@ -48,6 +49,12 @@ namespace Pritevo.Tests
 		protected static void RunUntil(Func<bool> condition, float seconds = 30f)
 		{
 			Assert.True(EngineLoop.RunUntil(condition, seconds, 1f / 30f, true), "timed out");
+		}
+
+		/// <summary>How many requests of the path the server stand-in has had.</summary>
+		protected static int ServerCalls(string path)
+		{
+			return Server.RequestPaths.Count(x => x == path);
 		}
 
 		/// <summary>Runs a coroutine of the game on its MonoBehaviour until it ends.</summary>

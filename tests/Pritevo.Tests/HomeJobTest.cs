@@ -238,10 +238,5 @@ namespace Pritevo.Tests
 			EngineLoop.Step();
 			RunUntil(() => !CountryMenu.loadingCountryData);
 		}
-
-		protected static int ServerCalls(string path)
-		{
-			return Server.RequestPaths.Count(x => x == path);
-		}
 	}
 }

@@ -158,9 +158,9 @@ namespace Pritevo.Tests
 			FileController.Save<bool>(GameManager.SD_TUTORIAL_COMPLETE, true);
 			Camera();
 			ResultScreen();
-			int sent = Server.RequestPaths.Count(p => p == "/quest/set_quest_clear");
+			int sent = ServerCalls("/quest/set_quest_clear");
 			RunPrivate(gm, "GetPlayerId", pid.uuid);
-			RunUntil(() => Server.RequestPaths.Count(p => p == "/quest/set_quest_clear") == sent + 1);
+			RunUntil(() => ServerCalls("/quest/set_quest_clear") == sent + 1);
 			Assert.Equal(MasterData.quest.forQuestId(1).exp, Server.GetPlayer(pid.id).exp);
 		}
 
@@ -279,7 +279,7 @@ namespace Pritevo.Tests
 			int id = Home(beforeLogin: WonQuestOne);
 			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
 			long exp = Server.GetPlayer(id).exp;
-			int sent = Server.RequestPaths.Count(p => p == "/quest/set_quest_clear");
+			int sent = ServerCalls("/quest/set_quest_clear");
 
 			// the app dies before the result screen: the next start reads what was saved (as SceneParameter_IngameToOutgame does first)
 			GameManager.curQuestId = 0;
@@ -292,7 +292,7 @@ namespace Pritevo.Tests
 
 			RunUntil(() => GameManager.m_player.treasure_box.Count == 1);
 			Assert.Equal(1, GameManager.curQuestId);
-			Assert.Equal(sent, Server.RequestPaths.Count(p => p == "/quest/set_quest_clear"));
+			Assert.Equal(sent, ServerCalls("/quest/set_quest_clear"));
 			Assert.Equal(exp, Server.GetPlayer(id).exp);
 			Assert.Equal(exp, GameManager.m_player.data.exp);
 		}

@@ -44,14 +44,14 @@ namespace Pritevo.Tests
 			Set(menu, "darkScreenLayer3", GameObject.Find("DarkScreenLayer3").transform);
 			Set(gm, "gachaMenu", menu);
 			RunUntil(() => Get<List<CorrespondenceManager.StGacha>>(menu, "m_gachas").Count > 0);
-			int draws = Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item");
+			int draws = ServerCalls("/gacha/get_gacha_item");
 			Window(Get<List<CorrespondenceManager.StGacha>>(menu, "m_gachas").Single(g => g.id == 1)).Press();
 			RunUntil(() => menu.newGeneral != null);
 			Assert.Equal(server.unit_data.Single().unit_id, menu.newGeneral.unit_data.unit_id);
 			Assert.Equal(Item.ItemType.Ralmerex, menu.newItem.itemType);
 			Assert.Contains(server.item_data, i => i.id == menu.newItem.item_data.id);
 			Assert.Equal(server.ralmerex_free - 5, GameManager.m_player.ralmerexPieceFree);
-			Assert.Equal(draws, Server.RequestPaths.Count(p => p == "/gacha/get_gacha_item"));
+			Assert.Equal(draws, ServerCalls("/gacha/get_gacha_item"));
 
 			// Closing the new general's detail (GeneralDetailWindow.Remove) tells the sheet, which starts the first battle:
 			// quest 602 with its test team.
@@ -99,9 +99,10 @@ namespace Pritevo.Tests
 		}
 
 		/// <summary>
-		/// The outgame the tutorial runs in (the camera, the scene root, the sheet's prefab) and what its steps look up: the tab bar (its TabView with the node it copies, the arrows beside it) and the
-		/// quest and shop pages TabView finds, the shop's country choice (window, dark screen, defection button, view container,
-		/// carousel), the status panel whose "Country" badge the steps switch, and the layer the after-battle sheet goes under.
+		/// The outgame the tutorial runs in (the camera, the scene root, the sheet's prefab) and what its steps look up: the tab
+		/// bar (its TabView with the node it copies, the arrows beside it) and the quest and shop pages TabView finds, the shop's
+		/// country choice (window, dark screen, defection button, view container, carousel), the status panel whose "Country"
+		/// badge the steps switch, and the layer the after-battle sheet goes under.
 		/// </summary>
 		ShopMenu TutorialScene()
 		{
