@@ -381,6 +381,7 @@ public class Item
 			case ItemType.Ralmerex:
 			case ItemType.RalmerexPiece:
 			case ItemType.Supply:
+			case ItemType.Treasure:
 				if (mdItem == null || string.IsNullOrEmpty(mdItem.description))
 				{
 					Debug.LogError("説明が見つかりません。: " + this);

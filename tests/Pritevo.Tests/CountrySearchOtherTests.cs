@@ -115,7 +115,18 @@ namespace Pritevo.Tests
 			Assert.True(((GameObject)Get(chara, "loveEffect")).activeSelf);
 			MdOnedari onedari = CharaImageOutgame.m_onedari.NextOnedari();
 			Call(chara, "ShowConfirmOnedari");
-			Assert.Contains("おねだり", ((UILabel)Get(OpenWindow(), "titleLabel")).text);
+			ConfirmWindow window = OpenWindow();
+			Assert.Contains("おねだり", ((UILabel)Get(window, "titleLabel")).text);
+
+			// the asked item's card opens its detail: a treasure's name and description come from its master row
+			Set(window.GetComponent<OnedariItemDetail>(), "itemDetailWindowPrefab", ItemDetailWindowPrefab());
+			EngineLoop.Step();
+			UIButton.current = Child(window.transform.FindChild("Onedari/Item1").gameObject, "Button").AddComponent<UIButton>();
+			window.GetComponent<OnedariItemDetail>().ShowItemDetail();
+			UIButton.current = null;
+			UILabel[] info = GameObject.Find("ItemDetailWindow(Clone)").transform.FindChild("Info").GetComponentsInChildren<UILabel>();
+			Assert.Equal("銀の茶碗", info[0].text);
+			Assert.Equal("売ると銭になる。", info[1].text);
 			Accept();
 			RunUntil(() => me.data.ralmerex_free != free);
 
@@ -281,6 +292,40 @@ namespace Pritevo.Tests
 			Set(menu, "darkScreenLayer", GameObject.Find("DarkScreenLayer").transform);
 			Set(menu, "effect_searchStartPrefab", Prefab("test/SearchStart"));
 			Set(gm, "searchMenu", menu);
+		}
+
+		/// <summary>
+		/// The item detail window as its Awake reads it: four backgrounds, the info (name, card base, text, price), the
+		/// status view and the buttons (confirm with Yes, back), with the dark screen, card and scroll bar it makes.
+		/// </summary>
+		GameObject ItemDetailWindowPrefab()
+		{
+			new GameObject("DarkScreenLayer3");
+			new GameObject("MaskLayer");
+			GameObject w = Prefab("test/ItemDetailWindow");
+			GameObject bg = Child(w, "Bg");
+			for (int i = 0; i < 4; i++)
+				Child(bg, "Bg" + i);
+			GameObject info = Child(w, "Info");
+			Child(info, "Name").AddComponent<UILabel>();
+			Child(info, "CardImageBase");
+			Child(info, "Text").AddComponent<UILabel>();
+			GameObject price = Child(info, "Price");
+			price.AddComponent<UISprite>();
+			Child(price, "Value").AddComponent<UILabel>();
+			GameObject view = Child(Child(w, "StatusChange"), "View");
+			view.AddComponent<UIPanel>();
+			view.AddComponent<UIScrollView>();
+			GameObject buttons = Child(w, "Buttons");
+			Child(Child(buttons, "Confirm"), "Yes").AddComponent<UISprite>();
+			Child(buttons, "Back");
+			GameObject scrollBar = Prefab("test/ScrollBar");
+			scrollBar.AddComponent<UIPanel>();
+			ItemDetailWindow window = w.AddComponent<ItemDetailWindow>();
+			Set(window, "darkScreenPrefab", darkScreenPrefab);
+			Set(window, "cardImagePrefab", CardImagePart(Prefab("test/CardImage")));
+			Set(window, "scrollBar", scrollBar.AddComponent<UIScrollBar>());
+			return w;
 		}
 
 		/// <summary>The home character: its label, image base, speech, button, rarity grid and love meter (text, effect).</summary>

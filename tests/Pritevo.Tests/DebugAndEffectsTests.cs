@@ -19,10 +19,15 @@ namespace Pritevo.Tests
 			log.enable();
 			Assert.True(log.openButton.activeSelf);
 
+			log.buffer = new string[log.logLineMax];	// an emptied console: a log shorter than the view shows every line
+			log.bufStt = log.bufEnd = 0;
+			Debug.LogWarning("testsA-first-41");
+			Debug.LogWarning("testsA-second-41");
 			Debug.LogWarning("testsA-marker-41");
 			log.scrollPos = 1f;	// the console's scroll bar at its end (scrollMove), where the newest lines are
 			EngineLoop.RunFrames(1);
-			Assert.Contains("WRN:testsA-marker-41", log.uiLabel.text);
+			Assert.Contains("WRN:testsA-first-41", log.uiLabel.text);
+			Assert.Contains("WRN:testsA-marker-41\n[EOF]", log.uiLabel.text);
 			Assert.Contains("UID = " + id, log.uidText.GetComponent<UILabel>().text);
 
 			log.send();

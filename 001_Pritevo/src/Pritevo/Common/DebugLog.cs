@@ -255,7 +255,7 @@ namespace Pritevo.Common
                     this.isRefresh = false;
                     string text = string.Empty;
                     int num2 = this.bufStt;
-                    int lineCount = ((this.bufEnd - 1 - this.bufStt) + this.logLineMax) % this.logLineMax;
+                    int lineCount = ((this.bufEnd - this.bufStt) + this.logLineMax) % this.logLineMax;
                     if (lineCount == 0)
                     {
                         lineCount = this.logLineMax;
