@@ -119,10 +119,11 @@ namespace Pritevo.Tests
 			Assert.Contains("おねだり", ((UILabel)Get(window, "titleLabel")).text);
 
 			// the asked item's card opens its detail: a treasure's name and description come from its master row
-			Set(window.GetComponent<OnedariItemDetail>(), "itemDetailWindowPrefab", ItemDetailWindowPrefab());
+			OnedariItemDetail cards = window.GetComponent<OnedariItemDetail>();
+			Set(cards, "itemDetailWindowPrefab", ItemDetailWindowPrefab());
 			EngineLoop.Step();
 			UIButton.current = Child(window.transform.FindChild("Onedari/Item1").gameObject, "Button").AddComponent<UIButton>();
-			window.GetComponent<OnedariItemDetail>().ShowItemDetail();
+			cards.ShowItemDetail();
 			UIButton.current = null;
 			UILabel[] info = GameObject.Find("ItemDetailWindow(Clone)").transform.FindChild("Info").GetComponentsInChildren<UILabel>();
 			Assert.Equal("銀の茶碗", info[0].text);

@@ -35,8 +35,7 @@ namespace UnityEngine
 			{
 				Time.Advance(deltaTime);
 				RunStarts();
-				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-					if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "Update");
+				MessageStarted("Update");
 				foreach (Coroutine c in s_Coroutines.ToArray())
 				{
 					if (c.m_Done) continue;
@@ -44,10 +43,8 @@ namespace UnityEngine
 					else if (c.Ready()) c.Advance();
 				}
 				RunInvokes();
-				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-					if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "LateUpdate");
-				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-					if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "OnGUI");
+				MessageStarted("LateUpdate");
+				MessageStarted("OnGUI");
 				foreach (Coroutine c in s_Coroutines.ToArray())
 					if (!c.m_Done && c.m_EndOfFrame) { c.m_EndOfFrame = false; if (c.Ready()) c.Advance(); }
 				EndOfFrame();
@@ -257,6 +254,13 @@ namespace UnityEngine
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 			catch (Exception e) { Debug.LogException(e); }
 			return null;
+		}
+
+		/// <summary>Sends a per-frame message to every started, active and enabled behaviour.</summary>
+		static void MessageStarted(string name)
+		{
+			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+				if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, name);
 		}
 
 		internal static void Message(MonoBehaviour mb, string name)
