@@ -212,6 +212,10 @@ public class AreaIcon : CommandButton
             {
                 flag.enabled = false;
             }
+            else
+            {
+                flag.enabled = true;
+            }
         }
 
         get
