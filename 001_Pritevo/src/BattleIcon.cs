@@ -9,7 +9,7 @@ public class BattleIcon : MonoBehaviour
 
     public void Start()
     {
-        GameObject fx = Instantiate(effect, this.transform.localPosition, this.transform.rotation) as GameObject;
+        GameObject fx = Instantiate(effect, this.transform.position, this.transform.rotation) as GameObject;
         fx.transform.SetParent(this.transform);
         fx.GetComponent<UIWidget>().depth = this.GetComponent<UIWidget>().depth - 1;
     }
