@@ -17,7 +17,8 @@ public class BgEdgeMarker : MonoBehaviour
     {
         if (this.camera == null)
         {
-            this.camera = GameObject.Find("Camera_IngameBG").GetComponent<Camera>();
+            GameObject bgObject = GameObject.Find("Camera_IngameBG");
+            if (bgObject != null) this.camera = bgObject.GetComponent<Camera>();
         }
         if (this.camera != null)
         {
