@@ -22,6 +22,8 @@ public class BreakCurseWindow : MonoBehaviour {
     [SerializeField] private GameObject windowPrefab;
     private ConfirmWindow window;
 
+    private bool breakCurseSucceeded;
+
     public List<int> selection = new List<int>();
 
     public static List<General> cursedGenerals = new List<General>();
@@ -126,6 +128,8 @@ public class BreakCurseWindow : MonoBehaviour {
         else {
             yield return StartCoroutine(ExecuteBreakCurse());
 
+            if (!breakCurseSucceeded) yield break;
+
             window = Instantiate(windowPrefab).GetComponent<ConfirmWindow>();
             window.transform.SetParent(GameObject.Find("AnnounceLayer").transform);
             window.transform.localPosition = Vector3.zero;
@@ -166,6 +170,8 @@ public class BreakCurseWindow : MonoBehaviour {
     }
 
     private IEnumerator ExecuteBreakCurse() {
+        breakCurseSucceeded = false;
+
         List<TableItem> tableItems = tableView.GetTableItem();
 
         List<General> targetGenerals = new List<General>();
@@ -209,6 +215,8 @@ public class BreakCurseWindow : MonoBehaviour {
         }));
 
         if (units == null) yield break;
+
+        breakCurseSucceeded = true;
 
         foreach (General general in GameManager.m_player.general_box) {
             foreach (CorrespondenceManager.StUnit unit in units) {
