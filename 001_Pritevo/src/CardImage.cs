@@ -183,6 +183,7 @@ public class CardImage : MonoBehaviour {
         UIButton btn = m_bg.GetComponent<UIButton>();
         if (btn != null)
         {
+            btn.normalSprite = m_bg.spriteName;
             btn.hoverSprite = m_bg.spriteName;
         }
 
