@@ -18,6 +18,7 @@ public class CharaImageOutgame : TweeningObject
 
     GameObject imageBase;
     int m_depth;
+    int m_loadSerial;
     GameObject saying;
 
     UIGrid rarity_grid;
@@ -212,6 +213,7 @@ public class CharaImageOutgame : TweeningObject
 
     private IEnumerator _proc(int unit_id = 0, string fileName = null)
     {
+        int serial = ++m_loadSerial;
         //古いアイコンの削除
         var child = imageBase.GetComponentsInChildren<Transform>();
         foreach (var item in child)
@@ -237,6 +239,10 @@ public class CharaImageOutgame : TweeningObject
         //Textureのロード完了を待つ
         yield return StartCoroutine(imageLoadRequest);
         texture2D = imageLoadRequest.GetAsset<Texture2D>();
+        if (serial != m_loadSerial)
+        {
+            yield break;
+        }
 
         if (texture2D == null)
         {
