@@ -132,6 +132,8 @@ public class CharaImageViewer : TweeningObject
 	// fileName: 画像のファイル名(拡張子不要)
 	private System.Collections.IEnumerator _proc(int unit_id = 0, string fileName = null)
 	{
+		_loadError = false;
+
 		// 子要素を削除
 		Transform[] child = imageBase.GetComponentsInChildren<Transform>();
 		// GetComponentsInChildren includes ImageBase's own transform, so it is skipped to remove
