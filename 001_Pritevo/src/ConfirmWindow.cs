@@ -467,7 +467,10 @@ public class ConfirmWindow : TweeningObject {
 
     public override void MoveAndDestroy(float delay = 0)
     {
-        current = null;
+        if (current == this)
+        {
+            current = null;
+        }
         base.MoveAndDestroy(delay);
     }
 
@@ -692,7 +695,7 @@ public class ConfirmWindow : TweeningObject {
 			}
 			break;
 		case ConfirmWindow.Type.InputSerialCode:
-			var code = inputField.transform.GetChild(0).GetComponent<UILabel>().text;
+			var code = inputField.GetComponent<UIInput>().value;
 			destroy = false;
 			StartCoroutine(ExecuteFunctionAndDeleteWindow(gameManager.CheckSerialCode(code)));
 			break;

@@ -18,7 +18,7 @@ namespace GameServerStub
 		// Serial codes: code → (item, count).
 		static readonly Dictionary<string, (int item, int num)> Serials = new Dictionary<string, (int, int)>
 		{
-			{ "PRITEVO-START", (601, 10) }, { "PRITEVO-GIFT", (35, 1) },
+			{ "START-01", (601, 10) }, { "GIFT-001", (35, 1) },
 		};
 		// Wrong serial codes in a row that lock the input, and for how long (on the server's clock).
 		public const int SerialTries = 5, SerialLockMinutes = 30;

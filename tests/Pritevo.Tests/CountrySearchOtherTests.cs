@@ -171,7 +171,7 @@ namespace Pritevo.Tests
 			Assert.Equal("新しい名前", me.data.name);
 
 			node.DisplaySerialCode();
-			OpenWindow().InputField.transform.GetChild(0).GetComponent<UILabel>().text = "PRITEVO-GIFT";
+			OpenWindow().InputField.GetComponent<UIInput>().value = "GIFT-001";
 			Accept();
 			RunUntil(() => WindowText() != null && WindowText().StartsWith("シリアルコードが認証されました"));
 			Item present = me.present_box.Last();
@@ -198,9 +198,9 @@ namespace Pritevo.Tests
 		public void Job37_OtherMenu_UsedSerialCodeIsRefused()
 		{
 			PlayerOutgame me = Login();
-			Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+			Run(gm, gm.CheckSerialCode("GIFT-001"));
 			int presents = me.present_box.Count, items = Server.GetPlayer(id).item_data.Count;
-			Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+			Run(gm, gm.CheckSerialCode("GIFT-001"));
 			Assert.Equal("このシリアルコードは使用済みです。", WindowText());
 			Assert.Equal(presents, me.present_box.Count);
 			Assert.Equal(items, Server.GetPlayer(id).item_data.Count);
@@ -216,19 +216,19 @@ namespace Pritevo.Tests
 			int presents = me.present_box.Count;
 			for (int i = 1; i < World.SerialTries; i++)
 			{
-				Run(gm, gm.CheckSerialCode("PRITEVO-WRONG"));
+				Run(gm, gm.CheckSerialCode("WRONG-01"));
 				Assert.Equal("無効なシリアルコードです。", WindowText());
 			}
-			Run(gm, gm.CheckSerialCode("PRITEVO-WRONG"));
+			Run(gm, gm.CheckSerialCode("WRONG-01"));
 			Assert.Equal(locked, WindowText());
-			Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+			Run(gm, gm.CheckSerialCode("GIFT-001"));
 			Assert.Equal(locked, WindowText());
 			Assert.Equal(presents, me.present_box.Count);
 
 			try
 			{
 				Server.ClockOffset = TimeSpan.FromMinutes(World.SerialLockMinutes + 1);
-				Run(gm, gm.CheckSerialCode("PRITEVO-GIFT"));
+				Run(gm, gm.CheckSerialCode("GIFT-001"));
 			}
 			finally
 			{
