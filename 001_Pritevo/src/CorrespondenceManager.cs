@@ -742,7 +742,7 @@ public class CorrespondenceManager : MonoBehaviour
 
       public string clear {
         get {
-          var s = this._clear.PadRight (4, '0');
+          var s = (this._clear ?? string.Empty).PadRight (4, '0');
           return s;
         }
         set {
@@ -3443,6 +3443,9 @@ public class CorrespondenceManager : MonoBehaviour
         }
       } else {
         StartCoroutine (ManageServerError (www));
+        if (cb_failed != null) {
+          cb_failed ();
+        }
       }
 
       if (!is_admin) {
