@@ -92,6 +92,7 @@ public class CountryNode : MonoBehaviour
 		cropRanking.text = this.country.cropRanking.ToString () + "位";
 
 		if ( curMode == MODE.CROP ) {
+			rankParent.gameObject.SetActive (true);
 			CreateRankNumber (this.country.cropRanking);
 		} else {
 			rankParent.gameObject.SetActive (false);
