@@ -140,7 +140,7 @@ public class CountryView : ScrollView {
 		// Crop and Defection map to their own modes; any other string, WeeklyAchievement included,
 		// gives ACHIEVEMENT.
 		MODE mode = newModeStr == "Crop" ? MODE.CROP : newModeStr == "Defection" ? MODE.DEFECTION : MODE.ACHIEVEMENT; 
-		if( mode == curMode ){
+		if( mode == curMode && _weekly == ( newModeStr == "WeeklyAchievement" ) ){
 			return;
 		}
 
@@ -423,7 +423,7 @@ public class CountryView : ScrollView {
 
 	/// <summary>
 	/// The reply arrives in ReceiveResult_GetAchievementRanking, which attaches the view to
-	/// whichever node is nodes[1] at that moment.
+	/// nodes[1] only while that node still shows the requested country.
 	/// </summary>
 	void AddRankingView( CountryNode targetNode ){
 
@@ -463,6 +463,8 @@ public class CountryView : ScrollView {
 	/// </summary>
 	public void ReceiveResult_GetAchievementRanking( CorrespondenceManager.KousekiRanking_rv res ){
 
+		if( res.kuni_id != nodes[1].country.id ) return;
+
 		CountryMenu.ranking.Clear();
 		CountryMenu.my_rank = res.my_rank;
 		int skipNum = 1;
@@ -501,6 +503,9 @@ public class CountryView : ScrollView {
 
 		// The container sits 20 units above the centre node, matching the height Update keeps it
 		// at.
+		if( viewContainerForRanking != null ){
+			Destroy( viewContainerForRanking.gameObject);
+		}
 		viewContainerForRanking = Instantiate( viewContainerPrefab ).GetComponent<ViewContainer>();
 		GameManager.AdjustForUI(viewContainerForRanking.transform, nodes[1].transform, Vector2.up * rankingPos);
 		RankingView rv = Instantiate( rankingViewPrefab ).GetComponent<RankingView>();
