@@ -263,13 +263,13 @@ public class DeckMenu : PageHundler
 					return;
 				}
 				// ◆部下詳細が残っていたら削除予約
-				else if((viewContainerForGeneral.gameObject.activeInHierarchy) && (viewContainerForGeneral!=null))
+				else if((viewContainerForGeneral!=null) && (viewContainerForGeneral.gameObject.activeInHierarchy))
 				{
 					viewContainerForGeneral.MoveAndDestroy(true, null);
 					return;
 				}
 				// ◆部下詳細（ソートタイプ）が残っていたら削除予約（一時的に非表示）
-				else if((viewContainerForGeneral.gameObject.activeInHierarchy) && (viewContainerForSortGeneral!=null))
+				else if((viewContainerForGeneral!=null) && (viewContainerForGeneral.gameObject.activeInHierarchy) && (viewContainerForSortGeneral!=null))
 				{
 					sortingInGeneral = false;
 					viewContainerForSortGeneral.MoveAndDestroy(true, null);
@@ -332,7 +332,7 @@ public class DeckMenu : PageHundler
 			if(inSellingItem)
 			{
 				// ◆ボタン
-				if(executeSellItemButton==null) executeSellItemButton = GameObject.Find("ExecSellItem").GetComponent<TabNode>();
+				if(executeSellItemButton==null || executeSellItemButton.name!="ExecSellItem") executeSellItemButton = GameObject.Find("ExecSellItem").GetComponent<TabNode>();
 				if(allClearButton==null) allClearButton = GameObject.Find("ClearAll").GetComponent<TabNode>();
 				executeSellItemButton.enableButton = tempSelections.Count>0;
 				allClearButton.enableButton = tempSelections.Count>0;
@@ -365,7 +365,7 @@ public class DeckMenu : PageHundler
 			if(inConvertingItem)
 			{
 				// ◆ボタン
-				if(executeSellItemButton==null) executeSellItemButton = GameObject.Find("ExecConvItem").GetComponent<TabNode>();
+				if(executeSellItemButton==null || executeSellItemButton.name!="ExecConvItem") executeSellItemButton = GameObject.Find("ExecConvItem").GetComponent<TabNode>();
 				if(allClearButton==null) allClearButton = GameObject.Find("ClearAll").GetComponent<TabNode>();
 				executeSellItemButton.enableButton = tempSelections.Count>0;
 				allClearButton.enableButton = tempSelections.Count>0;
