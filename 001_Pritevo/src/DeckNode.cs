@@ -49,6 +49,8 @@ public class DeckNode : MonoBehaviour
 		myDeck = deck;
 		
 		deckNumber.text = "部隊" + (myDeck.deckIndex + 1);
+		leaderSkillName.text = "";
+		leaderSkillInst.text = "";
 		
 		// 武将を配置していく
 		float posX = nodeIntervalX * - 2;
