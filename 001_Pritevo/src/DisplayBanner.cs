@@ -107,19 +107,20 @@ public class DisplayBanner : MonoBehaviour {
 								//何か一つでも表示できていればfalseになる。
 		float bunnerx = 0;
 		if(bi.banners == null) {
+			gameObject.SetActive(false);
 			yield break;
 		}
 		foreach (var bannerName in bi.banners) {
 			var imageLoadRequest = AssetBundleManager.LoadAssetAsync("outgame", bannerName.banner_name, typeof(Texture2D), false);
 			if (imageLoadRequest == null) {
 				Debug.LogError(bannerName.banner_name + "(AssetBundleLoadAssetOperation) がロードできない");
-				yield break;
+				continue;
 			}
 			yield return StartCoroutine(imageLoadRequest);
 
 			var texture = imageLoadRequest.GetAsset<Texture2D>();
 			if(texture == null) {
-				yield break;
+				continue;
 			}
 			nothing = false;
 	
