@@ -273,7 +273,9 @@ public class GachaItemDisplay : MonoBehaviour
         this.m_timer = timeToResult;
         this.animSeed = wait;
 
-        Destroy(m_effect_gachaOpen.gameObject);
+        if (m_effect_gachaOpen != null) {
+            Destroy(m_effect_gachaOpen.gameObject);
+        }
 
         if (m_effect_gachaResult != null) {
             foreach (GameObject e_result in m_effect_gachaResult) {
