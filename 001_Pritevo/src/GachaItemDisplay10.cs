@@ -515,6 +515,10 @@ public class GachaItemDisplay10 : MonoBehaviour
 		{
 			Destroy(flash_effect.gameObject);
 		}
+		if (mirrorImage != null)
+		{
+			Destroy(mirrorImage.gameObject);
+		}
 		if (NewGenerals != null)
 		{
 			gacha_bg.sprite = bg_gachaHome;
