@@ -491,6 +491,7 @@ public class GachaMenu : PageHundler
 	{
 		if(detailWindow == null)
 		{
+			deleteDetailIsProccessing = false;
 			return;
 		}
 
@@ -1356,7 +1357,7 @@ public class GachaMenu : PageHundler
 			}
 		}
 
-		if(detailWindow == null)
+		if(detailWindow == null && newGeneral != null)
 		{
 			detailWindow = Instantiate(detailWindowPrefab).GetComponent<GeneralDetailWindow>();
 			GameManager.AdjustForUI(detailWindow.transform, darkScreenLayer2, default(Vector3), default(Vector3));
