@@ -419,16 +419,17 @@ public partial class GameManager : MonoBehaviour
         int is_tutorial = (tabBg.activeInHierarchy == true) ? 0 : 1;	// 0:通常, 1:チュートリアル
         NotEditor.Debug.LogWarningFormat("所属国変更: {0} -> {1}, is_tutorial={2}", m_player.data.shozoku_koku, newCountryId, is_tutorial);
 
-        m_player.data.shozoku_koku = newCountryId;
-        m_player.myCountry = new Country(m_player.data.shozoku_koku);
-        m_player.data.kouseki_point = 0;
-
         CorrespondenceManager.KuniParam param = new CorrespondenceManager.KuniParam();
         param.id = m_player.data.id;
         param.kuni_id = newCountryId;
         param.is_tutorial = is_tutorial;
 
-        yield return StartCoroutine(cm.SetShozokuKoku(param, DisplayNewCountry));
+        yield return StartCoroutine(cm.SetShozokuKoku(param, (CorrespondenceManager.ErrorInfo res) => {
+            m_player.data.shozoku_koku = newCountryId;
+            m_player.myCountry = new Country(m_player.data.shozoku_koku);
+            m_player.data.kouseki_point = 0;
+            DisplayNewCountry(res);
+        }));
     }
 
     private void DisplayNewCountry(CorrespondenceManager.ErrorInfo res)
