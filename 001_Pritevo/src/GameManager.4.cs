@@ -98,6 +98,7 @@ public partial class GameManager : MonoBehaviour {
 
 		m_player.data.ralmerex_free = res.ralmerex_free;
 		m_player.data.ralmerex_pay = res.ralmerex_pay;
+		m_player.data.zeni = res.zeni;
 
 		foreach (CorrespondenceManager.StGachaItem gachaItem in res.items) {
 			Item item = new Item (gachaItem.item);
