@@ -77,10 +77,9 @@ public partial class GameManager : MonoBehaviour {
 				totalhosei += _item.item_data.hosei;
 			}
 
-			if (totalhosei >= enforce_item.mdItem.hosei_max) {
-				var hosei = enforce_item.item_data.hosei;
+			if (enforce_item.item_data.hosei + totalhosei > enforce_item.mdItem.hosei_max) {
 				window = Instantiate(windowPrefab);
-				window.Init("この武器は補正値が最大(+" + hosei + ")です。", "NONE");
+				window.Init("武器補正値の最大値を超える為、使用できません", "NONE");
 				yield break;
 			}
 		}
@@ -98,10 +97,9 @@ public partial class GameManager : MonoBehaviour {
 				totalhosei += _item.item_data.hosei;
 			}
 
-			if (totalhosei >= enforce_item.mdItem.hosei_max) {
-				var hosei = enforce_item.item_data.hosei;
+			if (enforce_item.item_data.hosei + totalhosei > enforce_item.mdItem.hosei_max) {
 				window = Instantiate(windowPrefab);
-				window.Init("この防具は補正値が最大(+" + hosei + ")です。", "NONE");
+				window.Init("防具補正値の最大値を超える為、使用できません", "NONE");
 				yield break;
 			}
 		}
