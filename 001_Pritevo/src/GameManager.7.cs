@@ -592,7 +592,7 @@ public partial class GameManager : MonoBehaviour
                     break;
                 }
             }
-            for( int i = initial_pos; i < 5 || i < MasterData.test_team.count; ++i ) {
+            for( int i = initial_pos; i < initial_pos + 5 && i < MasterData.test_team.count; ++i ) {
                 var teamData = MasterData.test_team[i];
                 if( teamData.team_id != 0 && teamData.team_id != curQuestId){
                     break;
