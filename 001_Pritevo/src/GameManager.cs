@@ -516,7 +516,7 @@ public partial class GameManager : MonoBehaviour
 
 	private void DisplayOpenItem(Item item_inbox, CorrespondenceManager.OpenItem_rv res)
 	{
-		if (res == null || res.own_items == null || res.own_items.Length == 0)
+		if (res == null || ((res.own_items == null || res.own_items.Length == 0) && res.own_units == null))
 		{
 			return;
 		}
@@ -752,7 +752,7 @@ public partial class GameManager : MonoBehaviour
 		}
 
 		m_player.data.sousaku_ticket = ticket_after;
-		m_player.ralmerexPiece--;
+		m_player.ralmerexPiece -= val;
 		GameObject.Find("SearchHomeWindow(Clone)").GetComponent<SearchHomeWindow>().NeedUpdate();
 
 		// 捜索チケットボタンのコライダを非アクティブにする
@@ -918,6 +918,7 @@ public partial class GameManager : MonoBehaviour
 
 		if (stamina_after == 0)
 		{
+			isChargeStamina = false;
 			yield break;
 		}
 
@@ -925,6 +926,7 @@ public partial class GameManager : MonoBehaviour
 		m_player.data.hyourou = stamina_after;
 		window = (Instantiate(windowPrefab) as ConfirmWindow);
 		window.Init("兵糧が回復しました。", "NONE", true, 0);
+		isChargeStamina = false;
 	}
 
 

@@ -108,6 +108,12 @@ namespace Pritevo.Tests
 			Player server = Server.GetPlayer(id);
 			Assert.Equal(server.hyourou_max, server.hyourou);
 			Assert.Equal(me.ralmerexPiece, server.Pieces);
+
+			// a second refill in the same session goes through like the first
+			me.data.hyourou = server.hyourou = 0;
+			Run(gm, gm.ChargeStamina(1));
+			Assert.Equal(pieces - 2, me.ralmerexPiece);
+			Assert.Equal(server.hyourou_max, me.data.hyourou);
 		}
 
 		// err_no 904: every piece-spending entry says the pieces are short and changes nothing.
