@@ -842,8 +842,8 @@ public class GeneralDetailWindow : TweeningObject
 
         window.Init(text, ConfirmWindow.Type.ConfirmEquipmentChange, "NONE", true, cursed ? 1 : 0);
 
-        int weaponId = generals[0].weapon.mdItem.id;
-        int armorId = generals[0].armor.mdItem.id;
+        int weaponId = generals[0].weapon != null ? generals[0].weapon.mdItem.id : 0;
+        int armorId = generals[0].armor != null ? generals[0].armor.mdItem.id : 0;
         Debug.Log("weapon_id : " + weaponId.ToString() + ", armor_id : " + armorId.ToString());
         unitView.setBukiBougu(m_general.unit_data.unit_id, weaponId, armorId);
 
