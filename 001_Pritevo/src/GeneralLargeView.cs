@@ -122,6 +122,14 @@ public class GeneralLargeView : ScrollView
         }
 
         m_tableItems.Clear();
+
+        for (int i = m_nodes.Count - 1; i >= 0; i--)
+        {
+            Destroy(m_nodes[i].gameObject);
+        }
+        m_nodes.Clear();
+
+        numOfNode = GameManager.m_player.general_box.Count;
         CreateNodes();
 
         GetComponent<UIPanel>().clipOffset = scrollViewOffset;
