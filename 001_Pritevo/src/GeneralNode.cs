@@ -51,6 +51,7 @@ public class GeneralNode : MonoBehaviour
         this.atk.text = atk.ToString();
         this.def.text = def.ToString();
         this.cond.text = cond;
+        transform.GetChild(1).gameObject.SetActive(true);
         emptyIcon.SetActive(false);
         bg.SetActive(true);
     }
@@ -77,6 +78,7 @@ public class GeneralNode : MonoBehaviour
         atk.text = general.atk.ToString();
         def.text = general.def.ToString();
         cond.text = general.condition;
+        transform.GetChild(1).gameObject.SetActive(true);
         emptyIcon.SetActive(false);
         bg.SetActive(true);
     }
