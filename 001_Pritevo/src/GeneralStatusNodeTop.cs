@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class GeneralStatusNodeTop : MonoBehaviour
@@ -9,6 +10,8 @@ public class GeneralStatusNodeTop : MonoBehaviour
 
     [SerializeField]
     private UISprite star;
+
+    private readonly List<UISprite> stars = new List<UISprite>();
 
     // Use this for initialization
     private void Awake()
@@ -34,12 +37,21 @@ public class GeneralStatusNodeTop : MonoBehaviour
         }
 
         float offsetX = 2f;
+        foreach (UISprite oldStar in stars)
+        {
+            if (oldStar != null)
+            {
+                Destroy(oldStar.gameObject);
+            }
+        }
+        stars.Clear();
         for (int i = 0; i < rarity; i++)
         {
             UISprite star = Instantiate(this.star);
+            stars.Add(star);
             star.transform.SetParent(starBase);
             star.transform.localScale = Vector3.one;
-            star.transform.localPosition = new Vector2(starBase.transform.localPosition.x + (offsetX * i), starBase.transform.position.y);
+            star.transform.localPosition = new Vector2(offsetX * i, 0f);
         }
     }
 }
