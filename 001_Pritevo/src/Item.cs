@@ -203,7 +203,7 @@ public class Item
 	// 秘伝の中の武器種を調べるときに便利
 	public int sub_category
 	{
-		get {return mdItem.sub_category;}
+		get {return mdItem == null ? 1 : mdItem.sub_category;}
 	}
 	
 
