@@ -402,7 +402,7 @@ public class Map : TweeningObject
 		System.Collections.IEnumerator loadTex = loadStoryMapBG (scenario.map_asset_name);
 		yield return StartCoroutine (loadTex);
 
-		Texture2D tex = (Texture2D)loadTex.Current;
+		Texture2D tex = loadTex.Current as Texture2D;
 		_land.mainTexture = tex;
 	}
 
