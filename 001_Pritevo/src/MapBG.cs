@@ -24,7 +24,7 @@ public class MapBG : MonoBehaviour {
 
 	public void MoveAndFit(float delay = 0)
 	{
-		MoveAndFit (delay, transform.position);
+		MoveAndFit (delay, transform.localPosition);
 	}
 
 	public void MoveAndFit(float delay, Vector3 targetPos)
@@ -33,7 +33,7 @@ public class MapBG : MonoBehaviour {
 		float x = offsetX;
 		transform.localPosition = targetPos + new Vector3 (x, 0, 0);
 
-		transform.DOLocalMove(targetPos*0.5f, myDuration).SetDelay(delay)
+		transform.DOLocalMove(targetPos, myDuration).SetDelay(delay)
 			.SetEase(myEase)
 			 .OnComplete(() => {
 				moving = false;
