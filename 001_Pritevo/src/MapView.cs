@@ -106,7 +106,7 @@ public class MapView : TweeningObject {
             _scrollView = GetComponent<UIScrollView> ();
         }
 
-        bool _horizontal = _scrollView.movement == UIScrollView.Movement.Horizontal;
+        _horizontal = _scrollView.movement == UIScrollView.Movement.Horizontal;
 
         if (_map == null) {
             _map = GetComponentInChildren<Map> ();
