@@ -627,6 +627,7 @@ public class MyPageMenu : PageHundler
 		darkScreen = Instantiate(darkScreenPrefab).GetComponent<DarkScreen>();
 		darkScreen.transform.SetParent(darkScreenLayer);
 		darkScreen.FadeOutAndSet(null, 0.25f);
+		goingToDetail = true;
 		SetStatusDepth(69);
 		yield return new WaitForSeconds(0.25f);
         SetTabBG(false);
@@ -637,6 +638,7 @@ public class MyPageMenu : PageHundler
 
 		darkScreen.FadeInAndDelete();
 		darkScreen = null;
+		goingToDetail = false;
 
 	}
 	IEnumerator DarkOutAndGotoHome()
