@@ -362,6 +362,11 @@ public class OtherMenu : PageHundler {
 		Debug.LogWarning("チャレンジモード: " + challenge);
 
 		var curChallenge = MasterData.quest_challenge.data.Find(q => q.id == challenge.id);
+		if (curChallenge == null || m_quest == null) {
+			Debug.LogError("チャレンジモードが見つかりません。: " + challenge.id);
+			Destroy(cw.gameObject);
+			return;
+		}
 		string windowText = "[000000]チャレンジモードを開始します、\nよろしいですか？\n＜＜必要兵糧" + m_quest.hyourou.ToString() + "＞＞";
 
 		if (curChallenge.entry_info2 != string.Empty) {
@@ -440,7 +445,7 @@ public class OtherMenu : PageHundler {
 		}
 
 		if (viewContainerForRanking != null) {
-			Destroy (viewContainerForRanking);
+			Destroy (viewContainerForRanking.gameObject);
 		}
 
 		viewContainerForRanking = Instantiate (viewContainerPrefab).GetComponent<ViewContainer> ();
@@ -456,9 +461,9 @@ public class OtherMenu : PageHundler {
 
 		GameManager.AdjustForUI (rankingView.transform, viewContainerForRanking.transform, new Vector3 (0, utiwake));
 
-		var challengeQuestId = MasterData.quest_challenge.data.Find (tmp => tmp.id == m_quest.id );
-		if ((challengeQuestId.limit_btl_id == 2) ||
-			(challengeQuestId.limit_btl_id == 3) ) {
+		var challengeQuestId = m_quest == null ? null : MasterData.quest_challenge.data.Find (tmp => tmp.id == m_quest.id );
+		if (challengeQuestId != null && ((challengeQuestId.limit_btl_id == 2) ||
+			(challengeQuestId.limit_btl_id == 3)) ) {
 			rankingView.Init (RankingView.Mode.ChallengeTimeAttack);
 		} else {
 			rankingView.Init (RankingView.Mode.Challenge);
