@@ -203,6 +203,7 @@ public class PageInfo : TweeningObject {
 		GameObject go = titleLabel.gameObject;
 		if (withExpresssion) {
 			// Example: scale 0.5 becomes 1.5, then shrinks back to 0.5 over 1.5 seconds.
+			go.transform.DOKill(true);
 			go.transform.localScale *= 3;
 			go.transform.DOScale(Vector3.one * 0.5f, 1.5f);
 		}
