@@ -120,14 +120,14 @@ namespace Pritevo.Tests
 			return battle;
 		}
 
-		/// <summary>A registered player with the bundles downloaded, in the battle of quest 1 with a level-20 general.</summary>
-		static Pritevo.Ingame.IngameScene StartBattle(out GetPlayerID pid)
+		/// <summary>A registered player with the bundles downloaded, in the battle of the quest (1 unless given) with a level-20 general.</summary>
+		static Pritevo.Ingame.IngameScene StartBattle(out GetPlayerID pid, int quest = 1)
 		{
 			pid = StartPlayer();
 			RunUntil(() => AssetBundleManager.Instance.isReady);
 			Run(AssetBundleManager.Instance, AssetBundleManager.Instance.downloadAssetBundlesForCache(), 60f);
 			IngameBundle();
-			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = 1, stage_id = 1 };
+			SceneParameterArg_OutgameToIngame outArg = new SceneParameterArg_OutgameToIngame { quest_id = quest, stage_id = 1 };
 			outArg.character.Add(new SceneParameterArg_OutgameToIngame_Character { character_id = 1, level = 20, power_attack_lv = 1, deathblow_lv = 1, is_leader = true });
 			SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = outArg;
 			EngineScenes.LoadScene("IngameScene");
@@ -162,6 +162,17 @@ namespace Pritevo.Tests
 			RunPrivate(gm, "GetPlayerId", pid.uuid);
 			RunUntil(() => ServerCalls("/quest/set_quest_clear") == sent + 1);
 			Assert.Equal(MasterData.quest.forQuestId(1).exp, Server.GetPlayer(pid.id).exp);
+		}
+
+		// The tutorial's battle (quest 602) fights with its test team and keeps quest 602, which its result reports home.
+		[Fact]
+		public void Job11_TutorialBattle_KeepsItsQuestWithTheTestTeam()
+		{
+			Pritevo.Ingame.IngameScene battle = StartBattle(out _, 602);
+			Assert.True(EngineLoop.RunUntil(() => Get<bool>(battle, "isInit")));
+			SceneParameterArg_OutgameToIngame arg = SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame;
+			Assert.Equal(602, arg.quest_id);
+			Assert.Equal(new[] { 1, 2, 3 }, arg.character.Select(c => c.character_id));
 		}
 
 		[Fact]

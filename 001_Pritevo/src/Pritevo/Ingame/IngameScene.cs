@@ -643,7 +643,9 @@ namespace Pritevo.Ingame
         }
 
         void putTestTeam(int team_no) {
-            SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = new SceneParameterArg_OutgameToIngame();
+            if (SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame == null) {
+                SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame = new SceneParameterArg_OutgameToIngame();
+            }
             SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame.character = new List<SceneParameterArg_OutgameToIngame_Character>();
             SceneParameter_OutgameToIngame.sceneParameter_outgameToIngame.ralmerex_id = new List<int>();
 
@@ -1281,12 +1283,12 @@ namespace Pritevo.Ingame
 						int parentUnitID = 0;
                         int enemyPutCou = 0;
                         foreach(MasterDataManager.MdStage s in this.stageData) {
-                            if (s.start_condition != 0) {
-                                continue;
-                            }
                             if (s.wave_id != 0) {
                                 b = (s.wave_id == theRespawnCou);
                                 parentUnitID = 0;
+                            }
+                            if (s.start_condition != 0) {
+                                continue;
                             }
                             if (b) {
 								int buki_id = 0, buki_hosei = 0, bougu_id = 0, bougu_hosei = 0;
