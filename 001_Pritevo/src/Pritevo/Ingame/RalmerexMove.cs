@@ -108,8 +108,8 @@ namespace Pritevo.Ingame
             int nm = boxGachaMem[boxCou - 1];
             --boxCou;
             int character_id = nm<id.Count? MasterData.item[id[nm]].ralmerex_character_id:0;
-            int kouka_id = MasterData.item[id[nm]].ralmerex_kouka_id;
-            int rarity = MasterData.item[id[nm]].ralmerex_rarity;
+            int kouka_id = nm<id.Count? MasterData.item[id[nm]].ralmerex_kouka_id:0;
+            int rarity = nm<id.Count? MasterData.item[id[nm]].ralmerex_rarity:0;
 
             // 変更する所を変更
             UISprite[] uiSpriteArray = ralmerexObj.GetComponentsInChildren<UISprite>();
