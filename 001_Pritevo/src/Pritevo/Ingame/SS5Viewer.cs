@@ -487,6 +487,9 @@ namespace Pritevo.Ingame
             if (!SingletonMonoBehaviour_OneScene<UnitManager>.Instance.isInitEnd)
                 return;
 
+            if (ownUnit == null)
+                return;
+
             string line = UIPopupList.current.value;
             string[] busyoToken = line.Split(':');
             lastBukiID = int.Parse(busyoToken[0]);
@@ -502,6 +505,9 @@ namespace Pritevo.Ingame
         public void kisekaeBougu()
         {
             if (!SingletonMonoBehaviour_OneScene<UnitManager>.Instance.isInitEnd)
+                return;
+
+            if (ownUnit == null)
                 return;
 
             string line = UIPopupList.current.value;
@@ -522,7 +528,7 @@ namespace Pritevo.Ingame
             List<string> texOwn = new List<string>();
 
             if (SingletonMonoBehaviour_OneScene<UnitManager>.Instance.isViewerMode)
-                texOwn.Add(string.Format("armor_{0}_sotai_{1}{2}", u.bougu.file_name.Substring(0, 3), u.character.sotai_name, u.bougu.file_name.EndsWith("n") ? "_n" : string.Empty));
+                texOwn.Add(string.Format("armor_{0}_sotai_{1}{2}", u.bougu.file_name.Substring(0, Math.Min(3, u.bougu.file_name.Length)), u.character.sotai_name, u.bougu.file_name.EndsWith("n") ? "_n" : string.Empty));
 
             if (!u.isRight && u.character.is_exist_reverse_texture != string.Empty)
             {
@@ -759,7 +765,7 @@ namespace Pritevo.Ingame
                 && lastEffectName != string.Empty)
             {
                 string cn = checkSelectName;
-                if (cn == "Atk" && popupListDic["effectAtkSelect"].value == string.Empty)
+                if (cn == "Atk" && (!popupListDic.ContainsKey("effectAtkSelect") || popupListDic["effectAtkSelect"].value == string.Empty))
                 {
                     cn = "Atj";
                 }
@@ -883,7 +889,7 @@ namespace Pritevo.Ingame
 	    yield return new WaitForSeconds(delay);
 
             string cn = checkSelectName;
-            if (cn == "Atk" && popupListDic["effectAtkSelect"].value == string.Empty)
+            if (cn == "Atk" && (!popupListDic.ContainsKey("effectAtkSelect") || popupListDic["effectAtkSelect"].value == string.Empty))
             {
                 cn = "Atj";
             }
