@@ -77,7 +77,7 @@ namespace Pritevo.Ingame
             {
                 bgObj = GameObject.Find("bg2");
             }
-            if(bgObj!=null && scale3 !=scale3_bak)
+            if(bgObj!=null && (isUpdate || scale3 !=scale3_bak))
             {
                 scale3_bak = scale3;
                 var t = bgObj.transform;
@@ -368,7 +368,7 @@ namespace Pritevo.Ingame
 						}
 					}
 				}
-			foreach (var c in configList) 
+			foreach (var c in configList ?? new System.Collections.Generic.List<string>()) 
 		    {
 		        var c2 = c;
 			    if (c.IndexOf(bgName) != -1)
