@@ -956,11 +956,14 @@ namespace Pritevo.Ingame
 			int cou = 0;
 			foreach( UnitOne u in this.EnumAllUnit() )
 			{
-				if( u.character.id == character_id && cou == findCount )
+				if( u.character.id == character_id )
 				{
-					return u;
+					if( cou == findCount )
+					{
+						return u;
+					}
+					cou++;
 				}
-				cou++;
 			}
 			foreach( UnitOne u in this.EnumAllUnit() )
 			{
@@ -1014,7 +1017,7 @@ namespace Pritevo.Ingame
 		{
 			if( this.unitOne == null )
 			{
-				yield return null;
+				yield break;
 			}
 			else
 			{
@@ -1387,7 +1390,7 @@ namespace Pritevo.Ingame
 					// 敵（対象対象）前方“2”マス内
 					foreach( UnitOne u in hitUnit )
 					{
-						float dist = this.transform.localPosition.x - u.transform.localPosition.x;	// nearestと同じ、自分の最短から近い
+						float dist = own.transform.localPosition.x - u.transform.localPosition.x;	// nearestと同じ、自分の最短から近い
 						if( dist < 0 )
 						{
 							dist = -dist;
@@ -1406,7 +1409,7 @@ namespace Pritevo.Ingame
 					foreach( UnitOne u in this.EnumBySide( own.isOwn ) )
 					{
 						// 自分から前方“ｎ”マス内
-						float dist = this.transform.localPosition.x - u.transform.localPosition.x;	// nearestと同じ、自分の最短から近い
+						float dist = own.transform.localPosition.x - u.transform.localPosition.x;	// nearestと同じ、自分の最短から近い
 						if( dist < 0 )
 						{
 							dist = -dist;
