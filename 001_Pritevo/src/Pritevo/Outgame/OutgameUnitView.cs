@@ -198,9 +198,11 @@ namespace Pritevo.Outgame {
 				// 削除します
 				if (charactor_Id != -1 && unitViewOne.ContainsKey(charactor_Id)) {
 					NotEditor.Debug.Log("消します. character_id = " + charactor_Id + "(" + MasterData.character.data[charactor_Id].name + ")");
-					// deathProc is called on the unit before the entry and its OutgameUnitViewOne_
-					// object are dropped.
-					unitViewOne[charactor_Id].unitOne.deathProc();
+					// deathProc is called on the unit, if found, before the entry and its
+					// OutgameUnitViewOne_ object are dropped.
+					if (unitViewOne[charactor_Id].unitOne != null) {
+						unitViewOne[charactor_Id].unitOne.deathProc();
+					}
 					unitViewOne.Remove(charactor_Id);
 
 					GameObject _ob2 = GameObject.Find("OutgameUnitViewOne_" + charactor_Id);
