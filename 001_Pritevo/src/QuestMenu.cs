@@ -490,7 +490,12 @@ public class QuestMenu : PageHundler
 				}
 			
 				
-				var quest = regions[curQuestSelection.region].quests[curQuestSelection.quest];
+				var quest = curQuestSelection.region != -1 && curQuestSelection.quest >= 0 ?
+					regions[curQuestSelection.region].quests[curQuestSelection.quest] : m_quest;
+				if (quest == null)
+				{
+					break;
+				}
 
 				if (detail == null && curQuestSelection.region != -1)
 				{
@@ -1219,6 +1224,10 @@ public class QuestMenu : PageHundler
 				if(mdscenario.story_id <= totalNum)
 				{
                     last = foundRegions.FindIndex(tmp => tmp.quests[0].mdStory.id == (mdscenario.story_id - 1));
+                    if (last < 0)
+                    {
+                        last = totalNum - 1;
+                    }
                 }
                 else
                 {
