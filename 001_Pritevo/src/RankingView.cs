@@ -121,7 +121,17 @@ public class RankingView : ScrollView {
 			withBorder = (index == OtherMenu.ranking.Count-1 && OtherMenu.ranking.Count > 100);
 			if( withBorder ){
 				target.transform.localPosition = new Vector3(target.transform.localPosition.x, target.transform.localPosition.y-borderHeight);
-				playerData = GameManager.m_player.data;
+				var myData = GameManager.m_player.data;
+				playerData = new CorrespondenceManager.StPlayer();
+				playerData.id = myData.id;
+				playerData.name = myData.name;
+				playerData.leader_unit_id = myData.leader_unit_id;
+				playerData.armor_item_id = myData.armor_item_id;
+				playerData.shozoku_koku = myData.shozoku_koku;
+				playerData.kassen_point = myData.kassen_point;
+				playerData.kassen_count = myData.kassen_count;
+				playerData.win_count = myData.win_count;
+				playerData.lose_count = myData.lose_count;
 				if( curMode == Mode.ChallengeTimeAttack )
 				{
 					if( GameManager.m_player.data.challenge.time == -1 )
