@@ -352,7 +352,7 @@ public class ResultManager : MonoBehaviour {
 
 				//銭更新
 				if (popupText_zeni_label != null && m_info.zeni_add > 0) {
-					var val = m_info.zeni_add / zeniGainDur * Time.deltaTime;
+					var val = Mathf.Ceil(m_info.zeni_add / zeniGainDur * Time.deltaTime);
 					GameManager.m_player.data.zeni += (int)val;
 
 					zeniValForPopup -= (int)val;
@@ -1543,6 +1543,7 @@ public class ResultManager : MonoBehaviour {
 		}));
 
 		if (items == null) {
+			isChosenTreasure = false;
 			yield break;
 		}
 
