@@ -32,6 +32,8 @@ public class ScrollLabel : MonoBehaviour {
 		set{
 			infoLabel.text = value;
 			textLength = infoLabel.width;
+			infoLabel.transform.localPosition = labelStartPosition;
+			timer = wait;
 		}
 	}
 
