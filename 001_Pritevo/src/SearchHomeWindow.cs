@@ -19,6 +19,7 @@ public class SearchHomeWindow : TweeningObject
 	private List<UISprite> passBills = new List<UISprite>(3);
 	private UIButton chargeButton;
 	private bool updateFlag = true;
+	private bool destroying;
 
 	private UISprite holiday;
 
@@ -154,8 +155,9 @@ public class SearchHomeWindow : TweeningObject
 
 	public override void MoveAndDestroy(float delay)
 	{
-		if (DOTween.IsTweening(transform))
+		if (DOTween.IsTweening(transform) || destroying)
 			return;
+		destroying = true;
 
 		var pos = transform.localPosition;
 		var moveOfs = pos.x + offset.x;
@@ -177,16 +179,16 @@ public class SearchHomeWindow : TweeningObject
 
 	public override void MoveAndFit(float delay = 0.1f)
 	{
-		var x = transform.localPosition.x;
 		var moveOfs = transform.localPosition.x + offset.x;
 
 		for (int i = 0; i < transform.childCount; i++)
 		{
 			Transform target = transform.GetChild(i);
 			float d = delay * i;
-			// Pushes each child out by moveOfs first, then tweens it back to x so it slides in.
+			// Pushes each child out by moveOfs first, then tweens it back to its own x so it slides in.
+			var childX = target.localPosition.x;
 			target.localPosition += new Vector3(moveOfs, 0, 0);
-			target.DOLocalMoveX(x, moveDuration)
+			target.DOLocalMoveX(childX, moveDuration)
 						.SetDelay(d)
 						.SetEase(myEase)
 						.OnComplete(() => { });
