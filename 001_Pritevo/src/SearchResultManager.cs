@@ -243,7 +243,7 @@ public class SearchResultManager : MonoBehaviour
 	// Update is called once per frame
 	public void Update ()
 	{
-		if(currentPhase >= functions.Count)
+		if(currentPhase < 0 || currentPhase >= functions.Count)
 		{
 			return;
 		}
