@@ -97,7 +97,7 @@ public class StorySelect : MonoBehaviour {
         yield return StartCoroutine(loadTex);
         // Current holds the last value LoadStoryTexture yielded, which is the loaded texture on
         // success.
-        Texture2D tex = (Texture2D)loadTex.Current;
+        Texture2D tex = loadTex.Current as Texture2D;
         bool ok = _QuestMenu.CheckActiveStory(scenarioH.id);
         sub.Init(tex, scenario.id, ok, Press);
         sub.transform.localScale = Vector3.one * 0.4f;
