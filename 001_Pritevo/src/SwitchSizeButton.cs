@@ -46,7 +46,9 @@ public class SwitchSizeButton : MonoBehaviour {
         AudioManager.Instance.playSE(FileName.se["accept"]);
         if (GameManager.cur_page == GameManager.PAGE.DECK)
         {
-            deckMenu.SwitchViewSize(! isLargeMode);
+            if (deckMenu == null) deckMenu = FindObjectOfType<DeckMenu>();
+            isLargeMode = !isLargeMode;
+            deckMenu.SwitchViewSize(isLargeMode);
         }
         else if (GameManager.cur_page == GameManager.PAGE.SEARCH)
         {
