@@ -40,6 +40,7 @@ public class TabBackButton : CommandButton
         if (TabView.InRootHierarchy &&
             GameManager.curDirectoryName.ToString() != "Present" && GameManager.curDirectoryName.ToString() != "Info") {
             mySprite.enabled = false;
+            uiButton.isEnabled = false;
         } else {
             //矢印表示条件２：戻るボタンでエラーが発生する場所では消す.
             bool isInvalidDirectory = ( GameManager.curDirectoryName.ToString() == "Gacha" && GameManager.inTutorial);
