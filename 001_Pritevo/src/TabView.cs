@@ -565,6 +565,8 @@ public class TabView : ScrollView
                               + "Empty/ ,"
                               + "BackFromDefection/戻る");
                 break;
+            case "BackFromDefection":
+                goto case "TabBackButton";
             #endregion Defection
             #region Shop
             case "Authentication":
@@ -613,6 +615,7 @@ public class TabView : ScrollView
                     case "Country":
                     case "DeckHome":
                     case "Other":
+                    case "DetailFromMypage":
                         if (existTutorial)
                             result.Append("Challenge/チャレンジ\nモード,"); //↓ append state below
                         if (existStory)
@@ -762,6 +765,7 @@ public class TabView : ScrollView
                     case "Achievement":
                     case "WeeklyAchievement":
                     case "AchievementInfo":
+                    case "Defection":
                         result.Append("AchievementMain/功績,Defection/所属国変更");
                         GameManager.curDirectoryName = new System.Text.StringBuilder("Country");
                         break;
