@@ -848,7 +848,7 @@ public class TableItem : MonoBehaviour
     {
         if (general != null)
         {
-            if (DeckMenu.curDeckSortIndex == 14)
+            if (DeckMenu.curDeckSortIndex == 11)
             {
                 statusIcon.enabled = general.is_curse;
             }
