@@ -12,7 +12,7 @@ public class TableNode : MonoBehaviour
         }
 
         else {
-            startPosX = -(maxNumInLine / 2) * itemPosInterval;
+            startPosX = -((float)maxNumInLine / 2 - 0.5f) * itemPosInterval;
         }
 
         for (int i = 0; i < tableItems.Count; i++)
