@@ -84,8 +84,11 @@ public class GeneralLargeView : ScrollView
     {
         if (GameManager.boxIsUpdated)
         {
-            Reload();
-            GameManager.boxIsUpdated = false;
+            if (reloadWait <= 0)
+            {
+                Reload();
+                GameManager.boxIsUpdated = false;
+            }
         }
         else if (reloadFlag)
         {

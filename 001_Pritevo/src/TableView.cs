@@ -133,8 +133,11 @@ public class TableView : ScrollView
  
         if (GameManager.boxIsUpdated)
         {
-            Reload();
-            GameManager.boxIsUpdated = false;
+            if (reloadWait <= 0.0f)
+            {
+                Reload();
+                GameManager.boxIsUpdated = false;
+            }
         }
         else if (reloadFlag)
         {
