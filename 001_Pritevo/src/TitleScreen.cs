@@ -310,6 +310,7 @@ public class TitleScreen : MonoBehaviour {
 
 	IEnumerator _getKishuhenCode(){
 		errorNo = 0;
+		password = null;
         CorrespondenceManager.KishuhenCode kishuhenCode = new CorrespondenceManager.KishuhenCode(playerId,osType);
 		CorrespondenceManager cm = GetComponent<CorrespondenceManager>();
 		yield return StartCoroutine(cm.GetKishuhenCode(kishuhenCode,
