@@ -356,17 +356,15 @@ public class OtherMenu : PageHundler {
 
 	//スコアアタックのボタンを押すとポップアップウィンドウ確認が出てくる。ここはそれの設定。
 	public void AskForStartChallengeMode() {
-		var cw = Instantiate(window).GetComponent<ConfirmWindow>();
-
 		var challenge = GameManager.m_player.data.challenge;
 		Debug.LogWarning("チャレンジモード: " + challenge);
 
 		var curChallenge = MasterData.quest_challenge.data.Find(q => q.id == challenge.id);
 		if (curChallenge == null || m_quest == null) {
 			Debug.LogError("チャレンジモードが見つかりません。: " + challenge.id);
-			Destroy(cw.gameObject);
 			return;
 		}
+		var cw = Instantiate(window).GetComponent<ConfirmWindow>();
 		string windowText = "[000000]チャレンジモードを開始します、\nよろしいですか？\n＜＜必要兵糧" + m_quest.hyourou.ToString() + "＞＞";
 
 		if (curChallenge.entry_info2 != string.Empty) {
