@@ -199,8 +199,8 @@ public class ExpGauge : UIGauge
 				if(1 < levelUpCountTotal-levelupCount) {
 					if (rankUpCount == null) {
 						rankUpCount = rankUpImage.transform.FindChild("RankUpCount").GetComponent<UILabel>();
-						rankUpCount.enabled = true;
 					}
+					rankUpCount.enabled = true;
 					rankUpCount.text = (levelUpCountTotal - levelupCount).ToString();
 				}
 

@@ -30,6 +30,8 @@ public class GetPlayerID : SingletonMonoBehaviour<GetPlayerID>
 	public int add;
 	/// <summary>表示用のユーザーID（id + add）</summary>
 	public int fake_id;
+	/// <summary>get_player_id の err_no（902 他の端末へ移行済み、800 メンテナンス）</summary>
+	public int err_no;
 
 	IEnumerator Start()
 	{
@@ -67,13 +69,14 @@ public class GetPlayerID : SingletonMonoBehaviour<GetPlayerID>
 			NotEditor.Debug.LogWarning("GetPlayerID : プレイヤーIDを取得できませんでした。uuid = " + uuid);
 			yield break;
 		}
+		err_no = result.err_no;
 		if (result.err_no == 0)
 		{
 			writePlayerUuidIdAdd(uuid, result.id, result.add);
 		}
 		else
 		{
-			// 902 他の端末へ移行済み：id 0 でタイトルが知らせる。800 メンテナンス：保存した id のまま（タイトルはメンテナンスを知らせる）
+			// 902 他の端末へ移行済み：id 0 と err_no でタイトルが知らせる。800 メンテナンス：保存した id のまま（タイトルはメンテナンスを知らせる）
 			NotEditor.Debug.LogWarningFormat("GetPlayerID : err_no = {0} {1}", result.err_no, result.err_msg);
 			if (result.err_no != 800)
 			{

@@ -77,6 +77,7 @@ public class TitleScreen : MonoBehaviour {
 		if (GetPlayerID.Instance.status != GetPlayerID.kStatus.NewPlayer) {
 			playerId = GetPlayerID.Instance.id;
 			playerAdd = GetPlayerID.Instance.add;
+			errorNo = GetPlayerID.Instance.err_no;
 		} else {
 			//Newプレイヤー
 			titleBG.enabled = true;

@@ -54,6 +54,30 @@ namespace Pritevo.Tests
 			Assert.Equal(0, me.data.tokusei_point);
 		}
 
+		// Closing the detail (GeneralDetailWindow.Remove) hides its general on the outgame preview (delCharacter): the unit no longer counts as shown.
+		[Fact]
+		public void Job24_GeneralDetail_ClosingHidesTheGeneralsUnit()
+		{
+			PlayerOutgame me = Login();
+			int unit = me.general_box[0].unit_data.unit_id;
+			Run(AssetBundleManager.Instance, AssetBundleManager.Instance.downloadAssetBundlesForCache(), 60f);
+			GameObject kage = new GameObject("UnitKage");
+			kage.AddComponent<UnitKageMove>();
+			AssetBundle.RegisterAsset("ingame", "UnitKage", kage);
+			new GameObject("PrefabManager").AddComponent<PrefabManager>();
+			GameObject root = new GameObject("UnitRoot");
+			root.SetActive(false);
+			root.AddComponent<Pritevo.Ingame.UnitManager>().isOutgame = true;
+			Pritevo.Outgame.OutgameUnitView view = root.AddComponent<Pritevo.Outgame.OutgameUnitView>();
+			view.twPosition = new GameObject("Outgame_UnitContainer").AddComponent<TweenPosition>();
+			root.SetActive(true);
+			RunUntil(() => view.isInitEnd());
+			view.addCharacter(unit, 1f, 0f);
+			RunUntil(() => view.isExistUnit(unit));
+			view.delCharacter(unit);
+			Assert.False(view.isExistUnit(unit));
+		}
+
 		// Equipment: the chosen weapon goes on the general and the whole unit is saved (POST update_player_unit).
 		[Fact]
 		public void Job24_GeneralDetail_EquippedWeaponIsSaved()

@@ -285,6 +285,26 @@ namespace Pritevo.Tests
 		}
 
 		[Fact]
+		public void Job19_ResultGauge_ShowsHowManyLevelsWereGained()
+		{
+			Home();
+			ResultScreen();
+			ExpGauge gauge = GameObject.Find("ExpGauge").GetComponent<ExpGauge>();
+			GameObject rankUp = Obj("RankUp", null);
+			Obj("RankUpCount", rankUp.transform, typeof(UILabel));
+			Obj("Image", rankUp.transform, typeof(UISprite));
+			Set(gauge, "rankUpImagePrefab", Prefab(rankUp));
+			// as the result screen has it: the exp gained took the player from 0 to level 3 of the level table
+			GameManager.m_player.data.exp = 700;
+			gauge.wait = true;
+			gauge.UpdateGaugeWithDuration(700, 0);
+			RunUntil(() => !gauge.wait);
+			UILabel count = GameObject.Find("RankUp(Clone)").transform.Find("RankUpCount").GetComponent<UILabel>();
+			Assert.True(count.enabled);
+			Assert.Equal("2", count.text);
+		}
+
+		[Fact]
 		public void Job19_CrashRecovery_ReplaysTheSavedReplyWithoutSendingTheResultAgain()
 		{
 			int id = Home(beforeLogin: WonQuestOne);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using EngineScenes = UnityEngine.SceneManagement.SceneManager;
@@ -14,14 +15,20 @@ namespace Pritevo.Tests
 		/// <summary>
 		/// A returning player (a uuid saved on the device) and the host's TitleScene with the scene objects that
 		/// TitleScreen finds and the labels and dialog prefab its scene gives it; runs until the title takes touches.
+		/// With moved, the server has since answered that the player's data went to another device, and the device asks again.
 		/// </summary>
-		TitleScreen Title(bool tutorialDone = true)
+		TitleScreen Title(bool tutorialDone = true, bool moved = false)
 		{
 			GameManager.needVersionUp = GameManager.maintenanceMode = false;
 			FileController.Save<string>(GameManager.SD_PLAYER_UUID, Guid.NewGuid().ToString());
 			FileController.Save<bool>(GameManager.SD_TUTORIAL_COMPLETE, tutorialDone);
 			GetPlayerID pid = StartPlayer();
 			Assert.Equal(GetPlayerID.kStatus.ExistPlayer, pid.status);
+			if (moved)
+			{
+				Get<HashSet<string>>(Get<GameServerStub.World>(Server, "world"), "movedUuids").Add(pid.uuid);
+				RunPrivate(pid, "Start");
+			}
 			GameObject ui = Obj("UI Root", null);
 			GameObject bg = Obj("BG", ui.transform, typeof(UIButton), typeof(ClickToScene));
 			GameObject touch = Obj("TouchToStart", ui.transform, typeof(UISprite), typeof(UIObjectWithAnimation));
@@ -38,7 +45,7 @@ namespace Pritevo.Tests
 			Set(title, "windowPrefab", window);
 			startButton = bg.GetComponent<UIButton>();
 			startButton.enabled = false;
-			RunUntil(() => startButton.enabled);
+			if (!moved) RunUntil(() => startButton.enabled);
 			return title;
 		}
 
@@ -102,6 +109,15 @@ namespace Pritevo.Tests
 			Assert.Equal(newId, GetPlayerID.Instance.id);
 			Assert.Equal("旧端末の主", Server.GetPlayer(newId).name);
 			Assert.True(FileController.Load<bool>(GameManager.SD_TUTORIAL_COMPLETE));
+		}
+
+		[Fact]
+		public void Job07_TheOldDeviceOfMovedPlayDataIsToldSo()
+		{
+			Title(moved: true);
+			AcceptDialog("プレイデータエラー");
+			RunUntil(() => EngineScenes.GetActiveScene().name == "BootScene");
+			Assert.False(startButton != null && startButton.enabled);
 		}
 	}
 }

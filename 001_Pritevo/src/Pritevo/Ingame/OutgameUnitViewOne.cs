@@ -60,10 +60,10 @@ namespace Pritevo.Ingame {
 		/// 武将を非表示
 		/// </summary>
 		public void hide() {
-			isHideUnit = true;
 			// Keeps the current x and moves only y off-screen; going through display() also renews
 			// unit_id.
 			display(posx, OutgameUnitViewOne.kScreenOutPosY);
+			isHideUnit = true;
 		}
 
 		/// <summary>
