@@ -111,6 +111,20 @@ namespace Pritevo.Tests
 			Assert.True(FileController.Load<bool>(GameManager.SD_TUTORIAL_COMPLETE));
 		}
 
+		// No server when the code is entered: the new player can't be registered, which the title says, and nothing moves.
+		[Fact]
+		public void Job07_EnterTransferCode_WithNoServerSaysNothingWasMoved()
+		{
+			TitleScreen title = Title(tutorialDone: false);
+			int id = GetPlayerID.Instance.id;
+			config.url_root = "http://127.0.0.1:1/";
+			title.kishuhenCodeNyuuryoku();
+			ConfirmWindow.current.InputField.GetComponent<UIInput>().value = "ABCDEFGH";
+			ConfirmWindow.current.Accept();
+			RunUntil(() => ConfirmWindow.current != null && WindowText().Contains("新プレイヤーを登録できません"));
+			Assert.Equal(id, GetPlayerID.Instance.id);
+		}
+
 		[Fact]
 		public void Job07_TheOldDeviceOfMovedPlayDataIsToldSo()
 		{
