@@ -411,11 +411,12 @@ public class TitleScreen : MonoBehaviour {
 		CorrespondenceManager.RegisterPlayer result_uuid = null;
 		yield return StartCoroutine(cm.RegisterNewPlayer((CorrespondenceManager.RegisterPlayer res) => {
 			result_uuid = res;}));
-		CorrespondenceManager.UuidToId uuidToId = new CorrespondenceManager.UuidToId(result_uuid != null ? result_uuid.uuid : string.Empty);
 		CorrespondenceManager.UuidToId_rv result_newPlayer = null;
-		if (result_uuid != null)
+		if (result_uuid != null) {
+			CorrespondenceManager.UuidToId uuidToId = new CorrespondenceManager.UuidToId(result_uuid.uuid);
 			yield return StartCoroutine(cm.CreateIdFromUuid(uuidToId, (CorrespondenceManager.UuidToId_rv res) => {
 				result_newPlayer = res; }, true));
+		}
 		if (result_newPlayer != null && result_newPlayer.id != 0) {
 			playerUuid = result_uuid.uuid;
 			playerId = result_newPlayer.id;
